@@ -1,0 +1,6 @@
+namespace IxviVex
+{
+    public partial class GraphAPI
+    {
+    }
+}

@@ -1,0 +1,176 @@
+using System;
+using System.Net.Http;
+using System.Net.Http.Headers;
+using System.Net;
+using System.Threading.Tasks;
+using IxviVex.WebApi;
+using Newtonsoft.Json;
+
+namespace IxviVex
+{
+    public partial class ActWebApi
+    {
+        public async Task<Contact> AddNewContactCall(Contact NewContact)
+        {
+            string url = null;
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    if (!BaseUrl.EndsWith(@"/"))
+                        BaseUrl += @"/";
+                    url = BaseUrl + BaseEndPoint;
+                    if (!url.EndsWith(@"/"))
+                        url += @"/";
+                    url += ContactsEndPoint;
+                    var jsonString = JsonConvert.SerializeObject(NewContact);
+                    Logging.WriteLine($"{url}");
+                    Logging.WriteLine($"Url: {url}, sending JSON: {jsonString}");
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(@"application/json"));
+                    client.DefaultRequestHeaders.Add(@"ActDatabaseName", ActDatabaseName);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", BearerToken);
+                    var response = await client.PostAsync(url, new StringContent(jsonString));
+                    var result = await response.Content.ReadAsStringAsync();
+                    await Task.Delay(1);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var returnedContact = JsonConvert.DeserializeObject<Contact>(result);
+                        return returnedContact;
+                    }
+                    Logging.WriteLine($"Result from call = failure<{response.StatusCode}> JSON<{result}>");
+                }
+            }
+            catch (Exception exception)
+            {
+                if (exception is HttpRequestException)
+                {
+                    string err = $"Exception from call to ***{url}***: " + exception.Message;
+                    if (exception.InnerException != null)
+                        err += @"<" + exception.InnerException?.Message + @">";
+                    Logging.WriteLine(err, showDateTime: false);
+                    throw new Exception($"{err}\r\n{exception.StackTrace}");
+                }
+
+                if (exception.Message.StartsWith(@"Could not connect to host"))
+                    throw new Exception(
+                        $"There may be a problem related to the Custom Web Services configuration. <{BaseUrl}:{ActDatabaseName}>");
+
+                throw new Exception(Logging.InnerExceptionMessage(exception));
+            }
+
+            return null;
+        }
+
+        public async Task<RetrieveContactResult> RetrieveContactCall(string accCodeOrName, bool forceExactMatch = false)
+        {
+            string url = null;
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    if (!BaseUrl.EndsWith(@"/"))
+                        BaseUrl += @"/";
+                    url = BaseUrl + BaseEndPoint;
+                    if (!url.EndsWith(@"/"))
+                        url += @"/";
+                    url += ContactsEndPoint;
+                    if (!url.EndsWith(@"/"))
+                        url += @"/";
+                    url = $"{url}?id={accCodeOrName}&forceExactMatch={forceExactMatch}";
+                    Logging.WriteLine($"{url}");
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(@"application/json"));
+                    client.DefaultRequestHeaders.Add(@"ActDatabaseName", ActDatabaseName);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", BearerToken);
+                    var response = await client.GetAsync(url);
+                    var result = await response.Content.ReadAsStringAsync();
+                    await Task.Delay(1);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var returnedContact = JsonConvert.DeserializeObject<RetrieveContactResult>(result);
+                        return returnedContact;
+                    }
+                    Logging.WriteLine($"Result from call = failure<{response.StatusCode}> JSON<{result}>");
+                }
+            }
+            catch (Exception exception)
+            {
+                if (exception is HttpRequestException)
+                {
+                    string err = $"RetrieveContactCall method: Exception from call to ***{url}***: " + exception.Message;
+                    if (exception.InnerException != null)
+                        err += @"<" + exception.InnerException?.Message + @">";
+                    Logging.WriteLine(err, showDateTime: false);
+                    throw new Exception($"{err}\r\n{exception.StackTrace}");
+                }
+
+                if (exception.Message.StartsWith(@"Could not connect to host"))
+                    throw new Exception(
+                        $"mRetrieveContactCall method: There may be a problem related to the Custom Web Services configuration. <{BaseUrl}:{ActDatabaseName}>");
+
+                throw new Exception(Logging.InnerExceptionMessage(exception));
+            }
+
+            return null;
+        }
+
+        public async Task<Contact> GetListContactCall(string id = null)
+        {
+            string url = null;
+            try
+            {
+                using (var client = new HttpClient())
+                {
+                    if (!BaseUrl.EndsWith(@"/"))
+                        BaseUrl += @"/";
+                    url = BaseUrl + BaseEndPoint;
+                    if (!url.EndsWith(@"/"))
+                        url += @"/";
+                    url += ContactsEndPoint;
+                    if (id != null)
+                        url += @"/" + id;
+                    Logging.WriteLine($"{url}");
+                    client.DefaultRequestHeaders.Accept.Clear();
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(@"application/json"));
+                    client.DefaultRequestHeaders.Add(@"ActDatabaseName", ActDatabaseName);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", BearerToken);
+                    var response = await client.GetAsync(url);
+                    var result = await response.Content.ReadAsStringAsync();
+                    await Task.Delay(1);
+                    if (response.IsSuccessStatusCode)
+                    {
+                        var returnedContact = JsonConvert.DeserializeObject<Contact>(result);
+                        return returnedContact;
+                    }
+                    Logging.WriteLine($"Result from call = failure<{response.StatusCode}> JSON<{result}>");
+                }
+            }
+            catch (Exception exception)
+            {
+                if (exception is HttpRequestException)
+                {
+                    string err = $"Exception from call to ***{url}***: " + exception.Message;
+                    if (exception.InnerException != null)
+                        err += @"<" + exception.InnerException?.Message + @">";
+                    Logging.WriteLine(err, showDateTime: false);
+                    throw new Exception($"{err}\r\n{exception.StackTrace}");
+                }
+
+                if (exception.Message.StartsWith(@"Could not connect to host"))
+                    throw new Exception(
+                        $"There may be a problem related to the Custom Web Services configuration. <{BaseUrl}:{ActDatabaseName}>");
+
+                throw new Exception(Logging.InnerExceptionMessage(exception));
+            }
+
+            return new Contact { RowsReturned = 0 };
+        }
+
+        public async Task<TransJournalEx[]> RetrieveAccountTransactionsCall(string accCode)
+        {
+            var contact = await GetListContactCall(accCode);
+            return await RetrieveAccountTransactionsCall(contact.Reference);
+        }
+    }
+}

@@ -1,0 +1,136 @@
+using System;
+using System.Text;
+using System.Net;
+using System.Net.Http;
+using System.Threading.Tasks;
+using Newtonsoft.Json;
+using IxviVex.WebApi;
+
+namespace IxviVex
+{
+    public partial class ActWebApi
+    {
+        public async Task<bool> PatchRecordAsync(string recordType, string recordId, object recordChanges, bool datesUTC)
+        {
+            string al = "";
+
+            string UrlAction()
+            {
+                return BaseUrl + BaseEndPoint + "/" + recordType + "/" + recordId;
+            }
+
+            // Must have valid token
+            await AuthoriseAsync(false);
+
+            if (!BaseUrl.EndsWith("/"))
+            {
+                BaseUrl = BaseUrl + "/";
+            }
+
+            HttpResponseMessage response = await RestAPI.PutHttpResponseWithBearerToken
+            (
+            url: UrlAction(),
+            bearerToken: BearerToken,
+            jsonSource: JsonConvert.SerializeObject
+            (
+                value: recordChanges,
+                formatting: Newtonsoft.Json.Formatting.Indented,
+                settings: new JsonSerializerSettings()
+                {
+                    NullValueHandling = NullValueHandling.Ignore,
+                    DateFormatHandling = DateFormatHandling.IsoDateFormat,
+                    DateFormatString = "yyyy-MM-ddTHH:mm:ss" + (datesUTC ? "Z" : "")
+                }
+            ),
+            accept: Defines.contentTypeApplicationJson
+            );
+
+            string s = await response.Content.ReadAsStringAsync();
+
+            if (response.IsSuccessStatusCode)
+            {
+                return true;
+            }
+
+            if (response.StatusCode == HttpStatusCode.Unauthorized)
+            {
+                // Usually session expiry, try again with fresh session Bearer Token.
+                await AuthoriseAsync(true);
+                return await PatchRecordAsync(recordType, recordId, recordChanges, datesUTC, null);
+            }
+
+            // Try handling the error as a pure JSON message.
+            ErrorResponse x = JsonConvert.DeserializeObject<ErrorResponse>(s);
+
+            if (x != null && x.message == Strings.microsoftInvalidAuthenticationToken)
+            {
+                if (x.modelState != null && x.modelState.relationships != null && x.modelState.relationships.Length > 0)
+                {
+                    string[] msg = x.modelState.relationships;
+                    for (int i = 0; i < msg.Length; i++)
+                    {
+                        // Must provide a 'name' attribute for this resource.
+                        if (msg[i] == Strings.missingNameAttributeError)
+                        {
+                            al = "Missing name attribute.";
+                            break;
+                        }
+                    }
+                }
+            }
+            else if (response.StatusCode == HttpStatusCode.NotFound)
+            {
+                al = "Resource not found.";
+            }
+            throw new Exception(al);
+        }
+
+        public async Task<Contact> UpdateContactAsync(Contact EditedContact)
+        {
+            Contact result = null;
+
+            string UrlAction()
+            {
+                return BaseUrl + BaseEndPoint + ContactEndPoint + "/" + EditedContact.id;
+            }
+
+            // Must have valid token
+            await AuthoriseAsync(false);
+
+            using (var http = new HttpClient())
+            {
+                http.DefaultRequestHeaders.Accept.Clear();
+
+                // Web API requirement
+                http.DefaultRequestHeaders.Accept.Add(new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue(Defines.contentTypeApplicationJson));
+                http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(Defines.authenticationSchemeBearer, BearerToken);
+
+                // put is PUT !
+                string y = JsonConvert.SerializeObject
+                (
+                    value: EditedContact,
+                    formatting: Newtonsoft.Json.Formatting.Indented,
+                    settings: new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore }
+                );
+                var req = new HttpRequestMessage(new HttpMethod("PUT"), UrlAction()) { Content = new StringContent(y, Encoding.UTF8, Defines.contentTypeApplicationJson) };
+                var t = http.SendAsync(req);
+                var ress = t.Result;
+                string json = ress.Content.ReadAsStringAsync().Result;
+
+                if (ress.IsSuccessStatusCode)
+                {
+                    result = JsonConvert.DeserializeObject<Contact>(json);
+                    return result;
+                }
+
+                if (ress.StatusCode == HttpStatusCode.Unauthorized)
+                {
+                    // Session expiry, try again with fresh session Bearer Token.
+                    await AuthoriseAsync(true);
+                    return await UpdateContactAsync(EditedContact);
+                }
+                throw new Exception(string.Format("UpdateContactAsync: Unexpected status '{0}', errors '{1}'", ress.StatusCode, json));
+            }
+        }
+    }
+}
