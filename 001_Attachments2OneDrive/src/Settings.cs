@@ -35,7 +35,7 @@ namespace IxviVex.DocArchive
                 if (useWindowsAuthenication == trueOrFalseNull)
                     return "Data Source=" + actHost + ";Initial Catalog=" + actDatabase + ";Persist Security Info=True;Integrated Security=SSPI;";
                 else
-                    return "Data Source=" + actHost + ";Initial Catalog=" + actDatabase + ";Persist Security Info=True;User ID=" + sqlUsername + ";Password=" + LoadPassword(sqlSecurePassword) + ";MultipleActiveResultSets=True;";
+                    return "Data Source=" + actHost + ";Initial Catalog=" + actDatabase + ";Persist Security Info=True;User ID=" + sqlUsername + ";Password=" + sqlSecurePassword + ";MultipleActiveResultSets=True;";
             }
         }
         private string _ScheduledTaskName;
@@ -262,6 +262,7 @@ namespace IxviVex.DocArchive
         }
         #endregion
 
+        [JsonIgnore]
         public string sqlSecurePassword
         {
             get
@@ -270,6 +271,7 @@ namespace IxviVex.DocArchive
             }
         }
 
+        [JsonIgnore]
         public string actSecurePassword
         {
             get
@@ -332,11 +334,11 @@ namespace IxviVex.DocArchive
                     }
                     else if (forwardProcess != 0)
                     {
-                        if (keyValue.StartsWith("years", StringComparison.CurrentCultureIgnoreCase))
+                        if (keyValue.StartsWith("year", StringComparison.CurrentCultureIgnoreCase))
                             proccessLimit = proccessLimit.Value.AddYears(forwardProcess);
-                        else if (keyValue.StartsWith("months", StringComparison.CurrentCultureIgnoreCase))
+                        else if (keyValue.StartsWith("month", StringComparison.CurrentCultureIgnoreCase))
                             proccessLimit = proccessLimit.Value.AddMonths(forwardProcess);
-                        else if (keyValue.StartsWith("days", StringComparison.CurrentCultureIgnoreCase))
+                        else if (keyValue.StartsWith("day", StringComparison.CurrentCultureIgnoreCase))
                             proccessLimit = proccessLimit.Value.AddDays(forwardProcess);
                     }
                 }

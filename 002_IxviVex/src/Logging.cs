@@ -105,6 +105,11 @@ namespace IxviVex
         /// Returns true when the <see cref="Logging.StartLogging">.Start</see> statement has been called and is still actively in use.
         /// </summary>
         public static bool isLogging { get; set; } = false;
+
+        /// <summary>
+        /// The current time, as it is prepended to each new line of text.
+        /// </summary>
+        public static string TIME_STAMP => DateTime.Now.ToString("HH:mm:ss");
         #endregion
 
         /// <summary>
@@ -138,14 +143,14 @@ namespace IxviVex
             string basename = Path.GetFileNameWithoutExtension(filename);
 
             FilenameTemplate = basename + "_*" + extn;
-            Filename = path + @"\" + basename + fn + extn;
+            Filename = Path.Combine(path, basename + fn + extn);
 
-            if (!Directory.Exists(path)) {
+            if (path != "" && !Directory.Exists(path)) {
                 Directory.CreateDirectory(path);
             }
 
             ErrorFilenameTemplate = basename + "_*_Errors.txt";
-            ErrorFilename = path + @"\" + basename + fn + "_Errors.txt";
+            ErrorFilename = Path.Combine(path, basename + fn + "_Errors.txt");
 
             Console.WriteLine("Log file: " + Filename);
         }
@@ -171,7 +176,7 @@ namespace IxviVex
             ErrorLog = new StringBuilder();
             VerboseLog = new StringBuilder();
 
-            FileInfo fi = new FileInfo(Filename);
+            FileInfo fi = new FileInfo(Path.GetFullPath(Filename));
             string path = fi.DirectoryName;
             if (! Directory.Exists(path)) Directory.CreateDirectory(path);
 
@@ -313,14 +318,14 @@ namespace IxviVex
         /// <param name="isVerbose">
         /// Specify if this log item should be considered extra information and only logged if <see cref="Logging.VerboseLogging"/> is true.
         /// </param>
-        public static void Write(string text, bool? timestamped = null, bool? isError = false, bool? isVerbose = false) {
+        public static void Write(string text, bool? timestamped = null, bool? isError = false, bool? isVerbose = false, bool writeLength = false, bool wrapText = true, bool writeToFile = true) {
             string formatted = formatText(text, timestamped);
 
             if (isVerbose ?? false) {
                 VerboseLog.Append(formatted);
             }
 
-            if (wtr != null) {
+            if (wtr != null && writeToFile) {
                 if (((isVerbose ?? false) && VerboseLogging) || !(isVerbose ?? false)) {
                     wtr.Write(formatted);
                     currentLine = currentLine + formatted;
@@ -343,7 +348,7 @@ namespace IxviVex
         /// <summary>
         /// Writes text to the log file with a new line character at the end.
         /// </summary>
-        /// <param name="text">
+        /// <param name="message">
         /// The text to write to the log file.
         /// </param>
         /// <param name="timestamped">
@@ -364,7 +369,14 @@ namespace IxviVex
         /// <param name="toConsole">
         /// Specify if you want to write this to the console as well as writing to the log file (default uses <see cref="Logging.WriteToConsole"/>).
         /// </param>
-        public static void WriteLine(string text, bool? timestamped = null, bool includeInCurrentLog = true, bool? isError = false, bool? isVerbose = false, bool? toConsole = null) {
+        public static void WriteLine(string message, bool? timestamped = null, bool includeInCurrentLog = true, bool? isError = false, bool? isVerbose = false, bool? toConsole = null,
+            bool? showDate = null, bool? showDateTime = null, bool isFailMsg = false, bool verbose = false, bool writeToLogFileOnly = false, bool section = false, bool writeLength = false, bool addDots = true) {
+            string text = message;
+            timestamped = timestamped ?? showDate ?? showDateTime;
+            if (isFailMsg) isError = true;
+            if (verbose) isVerbose = true;
+            if (writeToLogFileOnly) toConsole = false;
+            if (section) WriteLine();
             string formatted = formatText(text, timestamped);
 
             if (isVerbose ?? false) {
@@ -407,7 +419,7 @@ namespace IxviVex
         /// <param name="timestamped">
         /// Specify if you want a timestamp prepended to the text writen (default is true).
         /// </param>
-        public static void WriteLine(Exception ex, bool timestamped = true) {
+        public static void WriteLine(Exception ex, bool timestamped = true, bool isFailMsg = true, bool doubleSpace = false) {
             string msg = formatText(InnerExceptionMessage(ex), timestamped);
 
             if (wtr != null) {
@@ -423,6 +435,8 @@ namespace IxviVex
             if (WriteToConsole) {
                 Console.Out.WriteLine(InnerExceptionMessage(ex));
             }
+
+            if (doubleSpace) WriteLine();
         }
         #endregion
 
