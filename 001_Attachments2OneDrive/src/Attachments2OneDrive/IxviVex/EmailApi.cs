@@ -6,6 +6,7 @@ using Newtonsoft.Json;
 using System.Net;
 using System.Threading.Tasks;
 using System.Net.Http.Headers;
+using System.Configuration;
 
 namespace IxviVex
 {
@@ -27,7 +28,7 @@ namespace IxviVex
         {
             string sResult = "";
 
-            string url = "http://mail.example/api/SendMail";
+            string url = ConfigurationManager.AppSettings["mailApiUrl"] ?? "http://mail.example/api/SendMail";
             // Create a POST http request
 
             Guid productGuid = string.IsNullOrWhiteSpace(productId) ? EmailApi.getCurrentAssemblyGuid() : new Guid(productId);
