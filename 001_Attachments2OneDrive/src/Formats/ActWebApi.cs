@@ -59,13 +59,13 @@ public partial class ActWebApi
 
 				string
 					url = z.BaseUrl + z.BaseEndPoint + z.ContactEndPoint,
-					skipTakeOption = $"?$top={chunk}&$skip={skip}";
+					skipTakeOption = $"$top={chunk}&$skip={skip}";
 					
 
 					if (!string.IsNullOrWhiteSpace(Filter))
-						url += $"&$filter={ Filter }{ skipTakeOption }";
+						url += $"?$filter={ Filter }&{ skipTakeOption }";
 					else
-						url += $"&$skip={ skipTakeOption }";
+						url += $"?{ skipTakeOption }";
 
 				
 
@@ -105,7 +105,7 @@ public partial class ActWebApi
 
 							authAttempts++;
 
-							await z.AuthoriseAsync(refreshAccessToken: true);
+							await z.AuthoriseAsync(forceNew: true);
 
 							tryAgain = true;
 
@@ -186,49 +186,6 @@ public partial class ActWebApi
 
 	}
 
-
-		public async Task<DropDown> GetDropDownAsync(string pickListName)
-		{
-
-			ActWebApi
-				z = this;
-
-
-
-			using (HttpClient httpClient = new HttpClient())
-			{
-
-				httpClient.DefaultRequestHeaders.Accept.Clear();
-				httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-				httpClient.DefaultRequestHeaders.Add("X-ActDatabaseName", z.ActDatabaseName);
-				httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", z.BearerToken);
-
-
-				string
-					url = z.BaseUrl + z.BaseEndPoint + z.DropDownEndPoint;
-
-				if (!string.IsNullOrWhiteSpace(pickListName))
-					url += $"?pickListName={ pickListName }&limit=0";
-
-
-				HttpResponseMessage
-					response = await httpClient.GetAsync(url);
-
-				var
-					json = await response.Content.ReadAsStringAsync();
-
-				List<DropDown>
-					dropDowns = JsonConvert.DeserializeObject<List<DropDown>>(json);
-
-					if (dropDowns != null && dropDowns.Count > 0)
-						return dropDowns[0];
-					else
-						return null;
-
-
-			}
-
-		}
 	}
 
 }

@@ -173,36 +173,6 @@ namespace IxviVex
             }
         }
 
-        public async Task<bool> DeleteContactAsync(string contactId)
-        {
-            var Msg = $"GetContactAsync({contactId})";
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var response = await client.DeleteAsync($"{ContactEndPoint}/{contactId}");
-                    var updatedContact = await response.Content.ReadAsStringAsync();
-
-                    return true;
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return false;
-                }
-            }
-        }
-
         public async Task<List<Contact>> GetContactsAsync(DateTime? editedSince = null)
         {
             var data = new JArray();
@@ -214,84 +184,12 @@ namespace IxviVex
                     new JProperty(SortByName, "dtEdited")
                 });
             }
-            return await GetContactsAsync(data);
-        }
-
-        public async Task<List<Contact>> GetContactsAsync(string Filter)
-        {
-            var Msg = $"GetContactsAsync({Filter})";
-            var contacts = new List<Contact>();
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var content = new StringContent(Filter, Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
-                    var response = await client.PostAsync($"{ContactEndPoint}/search/advanced", content);
-                    var filteredContacts = await response.Content.ReadAsStringAsync();
-                    var JResult = JObject.Parse(filteredContacts);
-                    return JResult[r("cx5jWCMAk3lpGCsF89W")][r("QziskCME5NWKuVgeaqJ")].Select(x => x.ToObject<Contact>()).ToList();
-
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return contacts;
-                }
-            }
-        }
-
-        public async Task<Contact> CreateContactAsync(Contact NewContact)
-        {
-            var Msg = $"CreateContactAsync({NewContact?.ActKey})";
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var payload = JsonConvert.SerializeObject(NewContact, Formatting.None, new JsonSerializerSettings
-                    {
-                        DefaultValueHandling = DefaultValueHandling.Ignore,
-                        Converters = { new StringEnumConverter() }
-                    });
-                    var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
-
-                    var response = await client.PostAsync($"{ContactEndPoint}", content);
-                    var updatedContact = await response.Content.ReadAsStringAsync();
-                    var JResult = JObject.Parse(updatedContact);
-
-                    return JResult.ToObject<Contact>(new JsonSerializer());
-
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return null;
-                }
-            }
+            return await GetContactsAsync(data.ToString());
         }
 
         public async Task<Contact> UpdateContactAsync(Contact EditedContact)
         {
-            var Msg = $"UpdateCompanyAsync({EditedContact?.tscontact})";
+            var Msg = $"UpdateCompanyAsync({EditedContact?.id})";
 
             using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
             {
@@ -308,7 +206,7 @@ namespace IxviVex
                     });
                     var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
 
-                    var response = await client.PutAsync($"{ContactEndPoint}/{EditedContact.tscontact}", content);
+                    var response = await client.PutAsync($"{ContactEndPoint}/{EditedContact.id}", content);
                     var updatedContact = await response.Content.ReadAsStringAsync();
                     var JResult = JObject.Parse(updatedContact);
 
@@ -338,7 +236,7 @@ namespace IxviVex
                     new JProperty(SortByName, "dtEdited")
                 });
             }
-            return await GetGroupsAsync(data);
+            return await GetGroupsAsync(data.ToString());
         }
 
         public async Task<List<Group>> GetGroupsAsync(string Filter)
@@ -374,67 +272,6 @@ namespace IxviVex
             }
         }
         
-        public async Task<List<Contact>> GetGroupContactsAsync(string groupId, DateTime? editedSince = null)
-        {
-            var data = new JArray();
-            var drawConditions = new JObject()
-            {
-                { r("WqrQ9CMvElqmMheXoA3"), "dtEdited" },
-                { r("LK0iqGMbXoWpu8rsJ3y"), false }
-            };
-            data.Add(drawConditions);
-            
-            if (editedSince.HasValue)
-            {
-                var searchCondition = new JObject()
-                {
-                    new JProperty(EditSinceFilter, LocalDateToUtc(editedSince.Value))
-                };
-                data.Add(searchCondition);
-            }
-            
-            return await GetGroupContactsAsync(groupId, data);
-        }
-
-        public async Task<List<Contact>> GetGroupContactsAsync(string groupId, string filter = null, string select = null)
-        {
-            var Msg = $"GetGroupContactsAsync({groupId})";
-            var contacts = new List<Contact>();
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var requestUrl = $"{GroupEndPoint}/{groupId}/contacts/selected?";
-
-                    if (filter != null)
-                        requestUrl = requestUrl + "&filter=" + filter;
-                    if (select != null)
-                        requestUrl = requestUrl + "&Select=" + select;
-
-                    var response = await client.GetAsync(requestUrl);
-                    var groupContacts = await response.Content.ReadAsStringAsync();
-                    
-                    return JObject.Parse(groupContacts)
-                        .SelectMany<KeyValuePair<string, JToken>, Contact>(j => j.Value.Select(x => x.ToObject<Contact>())).ToList();
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return contacts;
-                }
-            }
-        }
-
         public async Task<List<Contact>> GetGroupContactsAsync(string groupId, string filter = null, string select = null, int startIndex = 0, int pageSize = 50)
         {
             var Msg = $"GetGroupContactsAsync({groupId})";
@@ -479,95 +316,6 @@ namespace IxviVex
             }
         }
         
-        public async Task<List<History>> GetContactHistoriesAsync(string contactId, string filter, int pageSize = 50)
-        {
-            var Msg = $"GetContactHistoriesAsync({contactId})";
-            var histories = new List<History>();
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var accessToken = await AuthoriseAsync(); // so we know how long the result lasts
-                    var requestPage = 1;
-                    bool hasMore = true;
-                    while (hasMore)
-                    {
-                        var pageResult = await GetContactHistoriesSinglePageAsync(contactId, filter, r("sUA3PqmCo97NNnTujf1"), r("vL63DChaw5CzaBVCrZ0"), pageSize, requestPage);
-                        if (pageResult != null)
-                        {
-                            if (pageResult.Count < pageSize) hasMore = false;
-
-                            requestPage++;
-                            histories.AddRange(pageResult);
-                        }
-                        else
-                        {
-                            hasMore = false;
-                        }
-                    }
-                    return histories;
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return histories;
-                }
-            }
-        }
-
-        public async Task<List<History>> GetContactHistoriesSinglePageAsync(string contactId, string filter, string orderBy, string select, int pageSize, int requestPage, int? retryCount = null)
-        {
-            var Msg = $"GetContactHistoriesSinglePageAsync({contactId},,,,{pageSize},{requestPage},{retryCount})";
-            var histories = new List<History>();
-            retryCount = retryCount ?? 0;
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync(); // so we know how long the result lasts
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var ActServ = $"{ContactEndPoint}/{contactId}/historysearch?";
-                    ActServ += $"{DataFormat.Hateoas1}";
-                    ActServ += $"&{r("vZeLlOjmy5H")}{filter}";
-                    ActServ += $"&{r("hZrB8AYxqGr")}{pageSize}";
-                    ActServ += $"&{r("CbXvwhIpI9K")}{requestPage}";
-                    ActServ += $"&{r("SsLC1j1hD0x")}";
-                    if (!string.IsNullOrEmpty(select)) ActServ += $"&{r("odjTkD8Z6D7")}{select}";
-
-                    var response = await client.GetAsync(ActServ);
-                    var action = await response.Content.ReadAsStringAsync();
-                    var allActions = JObject.Parse(action);
-                    histories = allActions[r("cx5jWCMAk3lpGCsF89W")][r("QziskCME5NWKuVgeaqJ")].Select(x => x.ToObject<History>()).ToList();
-
-                    if (histories == null)
-                    {
-                        throw new Exception(r("WE5xmtnJpWate6O"));
-                    }
-
-                    return histories;
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return histories;
-                }
-            }
-        }
-
         public async Task<List<History>> GetContactDocumentSinglePageAsync(string contactId, string filter, string orderBy, string select, int pageSize, int requestPage, int retryCount = 0)
         {
             var Msg = $"GetContactDocumentSinglePageAsync({contactId},,,,{pageSize},{requestPage},{retryCount})";
@@ -715,7 +463,7 @@ namespace IxviVex
 
         public async Task<History> UpdateHistoryAsync(History editedHistory)
         {
-            var Msg = $"UpdateHistoryAsync({editedHistory?.tshistory})";
+            var Msg = $"UpdateHistoryAsync({editedHistory?.id})";
 
             using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
             {
@@ -732,7 +480,7 @@ namespace IxviVex
                     });
                     var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
 
-                    var response = await client.PutAsync($"{HistoryEndPoint}/{editedHistory.tshistory}", content);
+                    var response = await client.PutAsync($"{HistoryEndPoint}/{editedHistory.id}", content);
                     var updatedNote = await response.Content.ReadAsStringAsync();
                     var JResult = JObject.Parse(updatedNote);
 
@@ -845,49 +593,6 @@ namespace IxviVex
             }
         }
 
-        public async Task<History> CreateHistoryAsync(History NewHistory, bool datesUTC = true)
-        {
-            var Msg = $"CreateHistoryAsync({datesUTC})";
-            var AddedHistory = new History();
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var payload = JsonConvert.SerializeObject(NewHistory, Formatting.None, new JsonSerializerSettings {DefaultValueHandling = DefaultValueHandling.Ignore, Converters = {new StringEnumConverter()}});
-                    
-                    var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
-
-                    var response = await client.PostAsync($"{HistoryEndPoint}", content);
-
-                    if (response.IsSuccessStatusCode)
-                    {
-                        var createdEvent = await response.Content.ReadAsStringAsync();
-                        var JResult = JObject.Parse(createdEvent);
-                        return JResult.ToObject<History>();
-                    }
-                    else
-                    {
-                        return AddedHistory;
-                    }
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return new History();
-                }
-            }
-        }
-
         public async Task<bool> PatchHistoryAsync(History historyChanges, bool datesUTC = true)
         {
             var Msg = $"PatchHistoryAsync({datesUTC})";
@@ -905,7 +610,7 @@ namespace IxviVex
 
                     var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
 
-                    var response = await client.PatchAsync($"{HistoryEndPoint}/{historyChanges.tshistory}", content);
+                    var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), $"{HistoryEndPoint}/{historyChanges.id}") { Content = content });
 
                     return response.IsSuccessStatusCode;
                 }
@@ -938,7 +643,7 @@ namespace IxviVex
 
                     var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
 
-                    var response = await client.PatchAsync($"{BaseEndPoint}/{recordType}/{recordId}", content);
+                    var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), $"{BaseEndPoint}{recordType}/{recordId}") { Content = content });
 
                     return response.IsSuccessStatusCode;
                 }
@@ -971,7 +676,7 @@ namespace IxviVex
 
                     var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
 
-                    var response = await client.PutAsync($"{BaseEndPoint}/{recordType}/{recordId}", content);
+                    var response = await client.PutAsync($"{BaseEndPoint}{recordType}/{recordId}", content);
 
                     return response.IsSuccessStatusCode;
                 }

@@ -33,21 +33,21 @@ namespace IxviVex
                     getListUrl = $"{BaseUrl}{BaseEndPoint}{ContactEndPoint}/" +
                                  $"{contactId}/{HistoryEndPoint}?";
 
-                var paging = string.Format("$top={0}&skip={1}", pageSize, skip);
+                var paging = string.Format("$top={0}&$skip={1}", pageSize, skip);
 
                 var requestUri = getListUrl;
 
                 // Build out the request filter
                 if (!string.IsNullOrWhiteSpace(filter))
-                    requestUri += $"filter={filter}&{paging}";
+                    requestUri += $"$filter={filter}&{paging}";
                 else
                     requestUri += paging;
 
                 if (!string.IsNullOrWhiteSpace(select))
-                    requestUri += $"&select={select}";
+                    requestUri += $"&$select={select}";
 
                 if (!string.IsNullOrWhiteSpace(orderBy))
-                    requestUri += $"&orderBy={orderBy}";
+                    requestUri += $"&$orderby={orderBy}";
 
                 requestUri = requestUri.TrimEnd(new[] { '?' });
 

@@ -1,16 +1,12 @@
 using System;
 using Newtonsoft.Json;
 using System.Security.Cryptography.X509Certificates;
-using Microsoft.Identity.Client;
 using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using Newtonsoft.Json.Converters;
 using System.Threading;
 using System.IO;
-using Microsoft.Graph;
-using Microsoft.Graph.Auth;
-using Microsoft.Graph.Core;
 using System.Text.Json;
 using System.Threading.Tasks;
 
@@ -19,16 +15,12 @@ namespace IxviVex
     using System;
     using Newtonsoft.Json;
     using System.Security.Cryptography.X509Certificates;
-    using Microsoft.Identity.Client;
     using System.Threading.Tasks;
     using System.Net.Http;
     using System.Net.Http.Headers;
     using Newtonsoft.Json.Converters;
     using System.Threading;
     using System.IO;
-    using Microsoft.Graph;
-    using Microsoft.Graph.Auth;
-    using Microsoft.Graph.Core;
     using System.Text.Json;
     using System.Threading.Tasks;
 
@@ -42,7 +34,7 @@ namespace IxviVex
 
             using (var _client = new HttpClient())
             {
-                requestUrl = BaseUrl + BaseEndPoint + AttachmentEndPoint + "(" + parentRecordType + ")" + "(" + recordId;
+                requestUrl = BaseUrl + BaseEndPoint + AttachmentEndPoint + "(" + parentRecordType + ")" + "(" + recordId + ")";
                 _client.DefaultRequestHeaders.Accept.Clear();
                 _client.DefaultRequestHeaders.Accept.Add(
                     new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));
@@ -89,7 +81,7 @@ namespace IxviVex
 
             using (var _client = new HttpClient())
             {
-                requestUrl = BaseUrl + BaseEndPoint + ContactEndPoint + "(" + contactId;
+                requestUrl = BaseUrl + BaseEndPoint + ContactEndPoint + "(" + contactId + ")";
                 _client.DefaultRequestHeaders.Accept.Clear();
                 _client.DefaultRequestHeaders.Accept.Add(
                     new System.Net.Http.Headers.MediaTypeWithQualityHeaderValue("application/json"));

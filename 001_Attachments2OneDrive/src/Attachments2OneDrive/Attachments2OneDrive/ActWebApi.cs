@@ -7,7 +7,7 @@ using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Text;
 using System.Threading.Tasks;
-using static IxviVex.WebApi;
+using IxviVex.WebApi;
 
 namespace IxviVex
 {
@@ -104,9 +104,9 @@ namespace IxviVex
        
                     if (ErrorResponse != null && ErrorResponse.message == "Object reference not set to an instance of an object.")
                     {
-                        if (ErrorResponse.modelState != null && ErrorResponse.modelState.Count() > 0)
+                        if (ErrorResponse.modelState != null && ErrorResponse.modelState.relationships.Count() > 0)
                         {
-                            String[] Errors = (String[])ErrorResponse.modelState;
+                            String[] Errors = (String[])ErrorResponse.modelState.relationships;
 
                             for (Int32 I = 0; I < Errors.Length; I++)
                             {

@@ -80,9 +80,9 @@ namespace IxviVex
 					response = await response2.Content.ReadAsStringAsync();
 					List<WebApi.User> users = JsonConvert.DeserializeObject<List<WebApi.User>>(response);
 
-					WebApi.User found = users.FirstOrDefault(u => u.LoginName == userLogonName);
+					WebApi.User found = users.FirstOrDefault(u => u.username == userLogonName);
 					if (found == null)
-						found = users.FirstOrDefault(u => string.Equals(u.LoginName, userLogonName, StringComparison.OrdinalIgnoreCase));
+						found = users.FirstOrDefault(u => string.Equals(u.username, userLogonName, StringComparison.OrdinalIgnoreCase));
 
 					user = found;
 				}

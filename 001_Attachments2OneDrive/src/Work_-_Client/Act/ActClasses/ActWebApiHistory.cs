@@ -5,7 +5,6 @@
  * Purpose: Handle Histories
 * ================================================ */
 
-using ActShared; 
 using IxviVex.WebApi;
 using Newtonsoft.Json;    // use NuGet to add Json package 
 using Newtonsoft.Json.Serialization;

@@ -4,7 +4,7 @@ using System.Net.Http.Headers;
 using System.Threading.Tasks;
 using Newtonsoft.Json;
 using System.IO;
-using static IxviVex.WebApi;
+using IxviVex.WebApi;
 
 namespace IxviVex
 {
