@@ -6,11 +6,23 @@ using System.Windows;
 using IxviVex.UI.Act;
 using Microsoft.Win32.TaskScheduler;
 using Action = Microsoft.Win32.TaskScheduler.Action;
+using Trigger = Microsoft.Win32.TaskScheduler.Trigger;
 
 namespace IxviVex
 {
 	internal class ScheduledTask
 	{
+		public const string taskName = "Document Archive";
+
+		/// <summary>The action of the archive task: Archive.exe beside this program, given the settings file.</summary>
+		[MethodImpl(MethodImplOptions.NoInlining)]
+		public static ExecAction ArchiveAction(string settingsFilename)
+		{
+			var applicationFolder = System.Reflection.Assembly.GetExecutingAssembly().Location;
+			String filePath = System.IO.Directory.GetParent(applicationFolder).FullName;
+			return new ExecAction(filePath + @"\Archive.exe", "\"" + System.IO.Path.GetFullPath(settingsFilename) + "\"", filePath);
+		}
+
 		[MethodImpl(MethodImplOptions.NoInlining)]
 		public static TaskState? GetScheduledTask(string taskName)
 		{

@@ -1,4 +1,3 @@
-using IxviVex.GraphAccessManagement;
 using Microsoft.Graph;
 using System;
 using System.Security.AccessControl;

@@ -443,7 +443,43 @@ namespace IxviVex.UI
         #endregion
 
         #region methods
-        
+        public bool hasChanges;
+
+        public SettingsViewModel(DocArchive.Settings settings)
+        {
+            this.actDatabaseName = settings.actDatabase;
+            this.actDatabaseHost = settings.actHost;
+            this.actUsername = settings.actUsername;
+            this.actWebApiUrl = settings.actWebApiUrl;
+            this.destinationFolder = settings.destinationFolder;
+            this.processActivity = settings.processActivityAttachments;
+            this.processDocument = settings.processDocumentAttachments;
+            this.processHistory = settings.processHistoryAttachments;
+            this.processNotes = settings.processNoteAttachments;
+            this.processShortCuts = settings.processShortCuts;
+            this.processAfter = settings.processAfter;
+            this.ScheduledTaskName = settings.ScheduledTaskName;
+            this.sharepointUrl = settings.sharepointUrl;
+            this.sqlUsername = settings.sqlUsername;
+            this.supportEmail = settings.supportEmail;
+            this.useActApi = settings.useActWebApi;
+            this.useActSQL = settings.useSQL;
+            this.useActSdk = settings.useActSDK;
+            this.useWindowsAuth = settings.useWindowsAuthenication;
+            this.useSQLAuth = settings.useWindowsAuthenication == false;
+            this.useYearlyFolders = settings.useYearlyFolder;
+            this.userAccount = new UserCredentials()
+            {
+                accessToken = settings.userAccount?.accessToken,
+                emailAddress = settings.userAccount?.emailAddress,
+                registrationToken = settings.userAccount?.registrationToken
+            };
+            this.fileCheckIn = settings.filesRequireCheckIn;
+
+            this.PropertyChanged += (sender, e) => this.hasChanges = true;
+            this.userAccount.PropertyChanged += (sender, e) => this.hasChanges = true;
+        }
+
         public DocArchive.Settings toDocArchiveSettings(SecureString secureActPassword, SecureString secureSQLPassword)
         {
             DocArchive.Settings settings = new DocArchive.Settings()

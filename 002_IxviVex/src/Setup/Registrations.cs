@@ -24,7 +24,7 @@ namespace IxviVex
                 serialNumber = serialNumber,
                 productId = productId
             }, Formatting.None, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
-            var jsonResponse = await PostHttpResponse(url, null, json, "Register.S/N.global", null, null);
+            var jsonResponse = await PostHttpResponse(url, (AuthenticationHeaderValue)null, json, "Register.S/N.global", null, null);
             if ((jsonResponse?.IsSuccessStatusCode ?? false))
             {
                 var contentResponse = await jsonResponse.Content.ReadAsStringAsync();
@@ -42,7 +42,7 @@ namespace IxviVex
                 emailAddress = emailAddress,
                 productId = productId
             }, Formatting.None, new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore });
-            var jsonResponse = await PostHttpResponse(url, null, json, "Register.S/N.global", null, null);
+            var jsonResponse = await PostHttpResponse(url, (AuthenticationHeaderValue)null, json, "Register.S/N.global", null, null);
             if ((jsonResponse?.IsSuccessStatusCode ?? false))
             {
                 var contentResponse = await jsonResponse.Content.ReadAsStringAsync();
@@ -57,7 +57,7 @@ namespace IxviVex
 
         static Registrations()
         {
-            baseUrl = "https://licensing-api.example/";
+            baseUrl = System.Configuration.ConfigurationManager.AppSettings["licensingApiUrl"] ?? "https://licensing-api.example/";
         }
     }
 }

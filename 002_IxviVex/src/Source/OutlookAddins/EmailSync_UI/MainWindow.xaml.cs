@@ -37,7 +37,7 @@ namespace IxviVex.UI
                     loadedSettings = new Settings();
                 if (loadedSettings.userAccount == null)
                 {
-                    loadedSettings.userAccount = new UserCredentials();
+                    loadedSettings.userAccount = new DocArchive.UserCredentials();
                 }
                 DataContext = new SettingsViewModel(loadedSettings);
 
@@ -146,7 +146,7 @@ namespace IxviVex.UI
                     var accounts = await app.GetAccountsAsync();
                     account = accounts.FirstOrDefault(x => x.Username.Equals(emailAccount, StringComparison.CurrentCultureIgnoreCase));
 
-                    if (action.Equals("Clear account", StringComparison.CurrentCultureIgnoreCase))
+                    if (action.Equals("Authorised", StringComparison.CurrentCultureIgnoreCase))
                     {
                         if (MessageBox.Show("The account cache for email account '" + emailAccount + "' will be cleared!\r\nDo you want to continue?", this.Title, MessageBoxButton.OKCancel, MessageBoxImage.Warning) == MessageBoxResult.OK)
                         {
@@ -273,9 +273,18 @@ namespace IxviVex.UI
                     = txtSqlUsername.Visibility = Visibility.Visible;
         }
 
-        private void btnTesAPI_Click(object sender, RoutedEventArgs e)
+        private async void btnTesAPI_Click(object sender, RoutedEventArgs e)
         {
             s = this.DataContext as SettingsViewModel;
+            try
+            {
+                var token = await new ActWebApi(s.actWebApiUrl, s.actDatabaseName, s.actUsername, pwdActPassword.Password).AuthoriseAsync(true);
+                MessageBox.Show(string.IsNullOrWhiteSpace(token) ? "The Act! Web API refused the log on." : "The Act! Web API accepted the log on.", "Test");
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show(ex.Message, "Test", MessageBoxButton.OK, MessageBoxImage.Error);
+            }
         }
 
         private void btnOpenScheduler_Click(object sender, RoutedEventArgs e)
@@ -300,7 +309,7 @@ Please click 'OK' and specify database settings first.",
                 return;
             }
 
-            if (((string)btnTask.Content).Contains("Create"))
+            if (((string)btnTask.Content).Contains("Not Installed"))
             {
                 if (string.IsNullOrWhiteSpace(s.ScheduledTaskName))
                     s.ScheduledTaskName = "Document archive upload " + s.actDatabaseName;
@@ -309,9 +318,7 @@ Please click 'OK' and specify database settings first.",
                 trigger.SetRepetition(TimeSpan.FromMinutes(10), TimeSpan.FromHours(0).Add(TimeSpan.FromHours(12)));
                 trigger.StartBoundary = DateTime.Today.Add(TimeSpan.FromHours(7).Add(TimeSpan.FromMinutes(5)));
 
-                var applicationFolder = System.Reflection.Assembly.GetExecutingAssembly().Location;
-                String filePath = Directory.GetParent(applicationFolder).FullName;
-                ExecAction showNotepad = new ExecAction(filePath + @"\Archive.exe", null, filePath);
+                ExecAction showNotepad = ScheduledTask.ArchiveAction(settingsFilename);
 
 
                 var info = ScheduledTask.CreateScheduledTask(
@@ -324,12 +331,12 @@ Please click 'OK' and specify database settings first.",
 
                 ((SettingsViewModel)DataContext).ScheduledTaskName = s.ScheduledTaskName;
             }
-            else if (((string)btnTask.Content).Contains("Start"))
+            else if (((string)btnTask.Content).Contains("Installed"))
             {
                 // Timer Service
                 ScheduledTask.StartScheduledTask(s.ScheduledTaskName);
             }
-            else if (((string)btnTask.Content).Contains("Stop"))
+            else if (((string)btnTask.Content).Contains("Enabled"))
             {
                 ScheduledTask.StopScheduledTask(s.ScheduledTaskName);
             }
@@ -373,7 +380,7 @@ Please click 'OK' and specify database settings first.",
             }
             catch (Exception ex)
             {
-                System.Windows.MessageBox.Show(Exceptions.Logging.InnerExceptionMessage(ex, true), "Error trying to upload file to Team SharePoint website link");
+                System.Windows.MessageBox.Show(Logging.InnerExceptionMessage(ex, true), "Error trying to upload file to Team SharePoint website link");
             }
         }
 

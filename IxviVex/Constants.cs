@@ -1,0 +1,10 @@
+namespace IxviVex.Services
+{
+    /// <summary>
+    /// Values that the REST calls share.
+    /// </summary>
+    internal static class Constants
+    {
+        public const string CONTENTTYPEJSON = "application/json";
+    }
+}
