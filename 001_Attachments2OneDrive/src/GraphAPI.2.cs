@@ -16,34 +16,6 @@ namespace IxviVex
 {
     public partial class GraphAPI
     {
-        /// <summary>
-        /// Akceptuje metodę POST w formacie:
-        /// URL metoda JSON
-        /// </summary>
-        /// <param name="url"></param>
-        /// <param name="json"></param>
-        /// <returns></returns>
-        private async Task<HttpResponseMessage> PostHttpResponseWithToken(string url, string json)
-        {
-            await ValidateAccessToken();
-
-            HttpClient client = new HttpClient();
-
-            try
-            {
-                HttpRequestMessage httpRequestMessage = new HttpRequestMessage(HttpMethod.Post, url);
-                httpRequestMessage.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authResult.AccessToken);
-                httpRequestMessage.Headers.Add("Prefer", "IdType=\"ImmutableId\"");
-                httpRequestMessage.Content = new StringContent(json, Encoding.UTF8, "application/json");
-
-                return await client.SendAsync(httpRequestMessage);
-            }
-            catch (Exception)
-            {
-                return null;
-            }
-        }
-
         public async Task<BatchResponse> BatchRequest(BatchRequest batchRequest)
         {
             var responseHandler = new ResponseHandler(new Serializer());

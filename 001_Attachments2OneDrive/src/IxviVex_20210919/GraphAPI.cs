@@ -48,7 +48,7 @@ namespace IxviVex
 
             ResponseHandler responseHandler = new ResponseHandler(new Serializer());
 
-            HttpResponseMessage httpResponse = await this.GetHttpResponseWithToken(this.GetEndPointURL(folderPathURL, useMeAccount: true));
+            HttpResponseMessage httpResponse = await this.GetHttpResponseWithToken(this.GetEndPointURL(folderPathURL, isMe: true));
 
             await httpResponse.Content.ReadAsStringAsync();
 
@@ -93,7 +93,7 @@ namespace IxviVex
             }
             ResponseHandler responseHandler = new ResponseHandler(new Serializer());
 
-            HttpResponseMessage httpResponse = await this.GetHttpResponseWithToken(this.GetEndPointURL(folderPathURL, useMeAccount: true));
+            HttpResponseMessage httpResponse = await this.GetHttpResponseWithToken(this.GetEndPointURL(folderPathURL, isMe: true));
 
             string result = null;
             try
@@ -131,7 +131,7 @@ namespace IxviVex
             }
             catch (ServiceException ex)
             {
-                Logging.WriteLine(string.Concat(this.GetEndPointURL(folderPathURL, useMeAccount: true), "\r\n", ex.ResponseHeaders, "\r\n\r\n", ex.Message, "\r\n\r\n", result));
+                Logging.WriteLine(string.Concat(this.GetEndPointURL(folderPathURL, isMe: true), "\r\n", ex.ResponseHeaders, "\r\n\r\n", ex.Message, "\r\n\r\n", result));
                 if (httpResponse != null)
                     Logging.WriteLine("Route: " + httpResponse.RequestMessage.RequestUri);
                 throw;
@@ -139,7 +139,7 @@ namespace IxviVex
             }
             catch (Exception ex)
             {
-                Logging.WriteExceptionDetails(ex);
+                Logging.WriteLine(ex);
                 throw;
             }
 

@@ -25,7 +25,7 @@ namespace IxviVex
             [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
             get
             {
-                return Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location) + ".msalcache.bin2";
+                return Path.GetDirectoryName(System.Reflection.Assembly.GetExecutingAssembly().Location) + ".msalcache.bin2";
             }
         }
 
@@ -39,7 +39,7 @@ namespace IxviVex
                 args.TokenCache.DeserializeMsalV3(File.Exists(CacheFilePath)
                         ? ProtectedData.Unprotect(File.ReadAllBytes(CacheFilePath),
                                                   null,
-                                                  DataProtectionScope.LocalMachine)
+                                                  DataProtectionScope.CurrentUser)
                         : null);
             }
         }

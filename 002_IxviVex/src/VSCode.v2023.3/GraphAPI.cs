@@ -7,8 +7,6 @@ using System.Net.Http;
 using System.Threading.Tasks;
 using System.Web;
 using System.Windows;
-using Attachments2OneDrive.Setup;
-using static Attachments2OneDrive.Setup.Utils;
 namespace IxviVex
     {
     public partial class GraphAPI

@@ -57,64 +57,6 @@ namespace IxviVex
             return messages;
         }
 
-        public async Task<MailFolder> Get_MailFolder(string folderPath)
-        {
-            MailFolder f = null;
-
-            if (String.IsNullOrWhiteSpace(folderPath))
-            {
-                return f;
-            }
-
-            string[] mailFolders = folderPath.Split(new[] { '/', '\\' }, StringSplitOptions.RemoveEmptyEntries);
-            int i;
-
-            if (mailFolders == null || mailFolders.Length == 0)
-            {
-                return f;
-            }
-
-            Logging.WriteLine($"Searching for {mailFolders[0]}", null, true, false, false, null);
-            MailFolder rootFolder = await Get_MailFolder(mailFolders[0]);
-
-            if (rootFolder == null)
-            {
-                Logging.WriteLine($"Missing root Mail Folder {mailFolders[0]}", null, true, false, false, null);
-                return null;
-            }
-
-            f = rootFolder;
-            string folderRoute = rootFolder.DisplayName;
-
-            if (mailFolders.Length > 1)
-            {
-                for (i = 1; i < mailFolders.Length; i++)
-                {
-                    Logging.Write($"Route: {folderRoute} searching for {mailFolders[i]}", null, false, false);
-                    List<MailFolder> ls = await Get_ChildMailFolders(f.Id);
-
-                    if (ls == null || ls.Count <= 0)
-                    {
-                        Logging.WriteLine($"Failure listing child Mail Folders", false, true, true, false, null);
-                        return null;
-                    }
-
-                    MailFolder folder = ls.FirstOrDefault(x => x.DisplayName == mailFolders[i]);
-                    if (folder == null)
-                    {
-                        Logging.WriteLine($"Missing Mail Folder {mailFolders[i]}", null, true, true, false, null);
-                        return null;
-                    }
-
-                    f = folder;
-                    folderRoute = folderRoute + "/" + folder.DisplayName;
-                    Logging.WriteLine($"Found", false, true, false, false, null);
-                }
-            }
-
-            return f;
-        }
-
         public async Task<Site> Get_SiteFromServerPath(string serverPath)
         {
             Site site = null;

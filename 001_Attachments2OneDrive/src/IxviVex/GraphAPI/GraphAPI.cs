@@ -66,7 +66,7 @@ namespace IxviVex
         #region Constructors
         public GraphAPI(string[] apiScopes = null)
         {
-            graphAPIEndpoint = "https://graph.microsoft.com/v1.0/";
+            graphAPIEndpoint = System.Configuration.ConfigurationManager.AppSettings["graphApiUrl"] ?? "https://graph.microsoft.com/v1.0/";
             graphAPIEndpoint_Categories = "me/outlook/masterCategories";
             graphAPIEndpoint_MailFolders = "me/mailFolders";
             graphAPIEndpoint_Sites = "sites";
@@ -96,7 +96,7 @@ namespace IxviVex
             bool skipAzureConnect = false;
             try
             {
-                sid = new SecurityIdentifier(WindowsIdentity.GetCurrent().User.ToString());
+                sid = Environment.OSVersion.Platform == PlatformID.Win32NT ? WindowsIdentity.GetCurrent().User : new SecurityIdentifier(WellKnownSidType.WorldSid, null);
                 accountName = userAccount;
                 if (!skipAzureConnect)
                 {
@@ -517,7 +517,7 @@ namespace IxviVex
             try
             {
                 //Get the Drives for this site
-                string responseString = await GetHttpContentWithToken(GetEndPointURL(graphAPIEndpoint_Sites + "/" + siteId + "/" + graphAPIEndpoint_Drives));
+                string responseString = await GetHttpContentWithToken(graphAPIEndpoint + graphAPIEndpoint_Sites + "/" + siteId + "/" + graphAPIEndpoint_Drives);
                 List<Drive> driveList = new List<Drive>();
                 System.Text.Json.JsonDocument jsonDocument = System.Text.Json.JsonDocument.Parse(responseString);
                 var outerList = jsonDocument.RootElement.EnumerateObject().Select(r => r);

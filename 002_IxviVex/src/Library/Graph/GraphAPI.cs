@@ -4,16 +4,13 @@ using System.Threading.Tasks;
 using System.Net.Http;
 using System.Net.Http.Headers;
 using System.Web;
-using Microsoft.Extensions.Configuration;
 using Microsoft.Identity.Client;
 using Microsoft.Graph;
 using Microsoft.Graph.Auth;
 
 using Newtonsoft.Json;
-using IxviVex.Attachments;
 using System.Linq;
 using System.Text;
-using static IxviVex.Attachments.Utility;
 
 namespace IxviVex {
     /// <summary>

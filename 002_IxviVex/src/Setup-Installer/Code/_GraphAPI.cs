@@ -59,25 +59,5 @@ namespace IxviVex
 			return result;
 		}
 		#endregion
-		#region HTTP Delete Request with Token
-		public async Task<HttpResponseMessage> DeleteHttpResponseWithToken(string url)
-		{
-			HttpResponseMessage response = null;
-			await ValidateAccessToken().ConfigureAwait(false);
-			var client = new HttpClient();
-			try
-			{
-				var httpDeleteRequest = new HttpRequestMessage(HttpMethod.Delete, url);
-				httpDeleteRequest.Headers.Authorization = new AuthenticationHeaderValue("Bearer", authResult.AccessToken);
-				httpDeleteRequest.Headers.Add("Prefer", "legacy-behavior=\"true\" ");
-				response = await client.SendAsync(httpDeleteRequest).ConfigureAwait(false);
-			}
-			catch (Exception)
-			{
-				response = null;
-			}
-			return response;
-		}
-		#endregion
 	}
 }

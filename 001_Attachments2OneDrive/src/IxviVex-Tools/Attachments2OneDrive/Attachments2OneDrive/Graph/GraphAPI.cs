@@ -12,35 +12,6 @@ namespace IxviVex
 {
   public partial class GraphAPI
   {
-    public async Task<Site?> GetSite(string serverPath)
-    {
-      Site? ret = null;
-
-      Logging.Write("Getting SharePoint site...");
-
-      string? endpoint = GetEndPointURL(graphAPIEndpoint_Sites) + FormatServerURL(serverPath);
-
-      Logging.Write($"GET '{endpoint}'...", false, false, false);
-
-      ResponseHandler responseHandler = new ResponseHandler(new Serializer());
-      HttpResponseMessage response = await GetHttpResponseWithToken(endpoint);
-      await response.Content.ReadAsStringAsync();
-      ret = await responseHandler.HandleResponse<Site>(response);
-
-      Logging.WriteLine($"Got site '{ret?.DisplayName}' ({ret?.Name}) {ret?.WebUrl}", false);
-
-      if (ret == null)
-      {
-        Logging.WriteLine("Site not found", false);
-      }
-      else
-      {
-        Logging.WriteLine($"Site ID: {ret.Id}", false);
-      }
-
-      return ret;
-    }
-
     public async Task<MailFolder?> GetMailFolder(string? folderPath)
     {
       MailFolder? ret = null;
