@@ -24,7 +24,6 @@ namespace Microsoft.Graph
     {
         [JsonProperty("name")] public string Name { get; set; }
         [JsonProperty("description")] public string Description { get; set; }
-        [JsonProperty("webUrl")] public string WebUrl { get; set; }
     }
 
     public class DriveItem : Entity
