@@ -67,22 +67,7 @@ namespace IxviVex.Tests
 
         public const string User = "archivist@contoso.example", CachedToken = "cached-access-token";
 
-        /// <summary>
-        /// Signs <see cref="User"/> in as the sign-in would: writes the MSAL (v3 JSON) token cache that GraphApp reads
-        /// through TokenCacheHelper, with the account, an access token for the scopes asked and a refresh token.
-        /// </summary>
-        public static void SignIn()
-        {
-            const string uid = "11111111-1111-1111-1111-111111111111", tid = "22222222-2222-2222-2222-222222222222";
-            const string home = uid + "." + tid, env = "login.microsoftonline.com";
-            long now = DateTimeOffset.UtcNow.ToUnixTimeSeconds(), expires = now + 3600;
-            string scopes = "user.read mail.read Mail.ReadBasic Files.ReadAll https://graph.microsoft.com/.default";
-            string json = $@"{{
- ""Account"": {{ ""a"": {{ ""home_account_id"": ""{home}"", ""environment"": ""{env}"", ""realm"": ""{tid}"", ""local_account_id"": ""{uid}"", ""username"": ""{User}"", ""authority_type"": ""MSSTS"" }} }},
- ""AccessToken"": {{ ""t"": {{ ""home_account_id"": ""{home}"", ""environment"": ""{env}"", ""client_id"": ""{GraphApp.ClientId}"", ""secret"": ""{CachedToken}"", ""credential_type"": ""AccessToken"", ""realm"": ""{tid}"", ""target"": ""{scopes}"", ""cached_at"": ""{now}"", ""expires_on"": ""{expires}"", ""extended_expires_on"": ""{expires}"" }} }},
- ""RefreshToken"": {{ ""r"": {{ ""home_account_id"": ""{home}"", ""environment"": ""{env}"", ""client_id"": ""{GraphApp.ClientId}"", ""secret"": ""refresh-token"", ""credential_type"": ""RefreshToken"" }} }}
-}}";
-            File.WriteAllBytes(TokenCacheHelper.CacheFilePath, ProtectedData.Protect(Encoding.UTF8.GetBytes(json), null, DataProtectionScope.CurrentUser));
-        }
+        /// <summary>Signs <see cref="User"/> in through the sign-in stand-in, into the cache GraphApp reads.</summary>
+        public static void SignIn() => SignInStandIn.MicrosoftSignIn.Write(TokenCacheHelper.CacheFilePath, User, CachedToken);
     }
 }
