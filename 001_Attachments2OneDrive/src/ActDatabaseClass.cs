@@ -28,6 +28,12 @@ namespace IxviVex
 		}
 		private ActFramework actfwk;
 
+		public ActDatabase(ActFramework _ActFramework)
+		{
+			actfwk = _ActFramework;
+			Version = new Assembly(actfwk.GetType().Assembly);
+		}
+
 		/// <summary>
 		/// Return if this is a remote database.  Delegate to framework.
 		/// </summary>

@@ -21,6 +21,8 @@ namespace IxviVex
 {
     public class Opportunities : MutableEntities
     {
+        public Opportunities(ActLibrary actLibrary) : base(actLibrary, RecordType.Opportunity) { }
+
         /// <summary>
         /// TotalDiscount - Sum of product's (Price - DiscountPrice) * Quantity for all products associated with an opportunity.
         /// </summary>
