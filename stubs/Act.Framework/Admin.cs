@@ -133,7 +133,9 @@ namespace Act.Framework.PickLists
         public PickList CreatePickList(PickListType type, string name, string description)
         {
             if (GetPickList(name) != null) throw new ArgumentException("Pick list " + name + " exists");
-            return new PickList(new PickListRec { Name = name, Description = description, Type = type.ToString() });
+            var list = new PickList(new PickListRec { Name = name, Description = description, Type = type.ToString() });
+            UpdatePickList(list);
+            return list;
         }
 
         public PickList GetPickList(string name) => fw.D.PickLists.Where(p => string.Equals(p.Name, name, StringComparison.OrdinalIgnoreCase)).Select(p => new PickList(p)).FirstOrDefault();
@@ -141,7 +143,7 @@ namespace Act.Framework.PickLists
         public IEnumerable<PickList> GetPickLists() => fw.D.PickLists.Select(p => new PickList(p)).ToList();
         public PickListFieldBindingInfo GetPickListBindingInfo(ComponentModel.DBFieldDescriptor field) => new PickListFieldBindingInfo(field.F);
 
-        /// <summary>Writes the pick list and its items to the database file (adds it when new).</summary>
+        /// <summary>Writes the pick list and its items to the database file.</summary>
         public void UpdatePickList(PickList list)
         {
             list.P.Items = list.Items.Select(i => new PickItemRec { Value = i.Value, Description = i.Description }).ToList();

@@ -97,7 +97,7 @@ namespace Act.Framework.ComponentModel
         {
             var a = new List<Attribute> { new MutableEntities.AllowEmptyFieldAttribute(f.AllowEmpty) };
             if (f.Default != null) a.Add(new MutableEntities.DefaultFieldValueAttribute(f.Default));
-            if (f.Length > 0) a.Add(new MutableEntities.StringSizeAttribute(f.Length));
+            if (Db.ClrType((FieldDataType)Enum.Parse(typeof(FieldDataType), f.Type, true)) == typeof(string)) a.Add(new MutableEntities.StringSizeAttribute(f.Length > 0 ? f.Length : int.MaxValue));
             return a.ToArray();
         }
 
@@ -128,7 +128,9 @@ namespace Act.Framework.ComponentModel
         {
             switch (how)
             {
-                case MutableEntities.FieldNameType.Alias: return string.Equals(name, F.Alias ?? F.RecordType + "." + DisplayName, StringComparison.OrdinalIgnoreCase);
+                case MutableEntities.FieldNameType.Alias: // "Table.Name" unless the file gives one; the table part may be left out
+                    string alias = F.Alias ?? F.RecordType + "." + F.Name;
+                    return string.Equals(name, alias, StringComparison.OrdinalIgnoreCase) || string.Equals(F.RecordType + "." + name, alias, StringComparison.OrdinalIgnoreCase);
                 case MutableEntities.FieldNameType.DisplayName: return string.Equals(name, DisplayName, StringComparison.OrdinalIgnoreCase);
                 default: return string.Equals(name, F.Name, StringComparison.OrdinalIgnoreCase) || string.Equals(name, TableName + "." + F.Name, StringComparison.OrdinalIgnoreCase);
             }

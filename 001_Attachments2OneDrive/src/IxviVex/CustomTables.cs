@@ -12,6 +12,13 @@ namespace IxviVex
         private Act.Framework.ActFramework actfwk;
         private List<string> TrueValues;
 
+        public CustomTables(ActLibrary actLibrary)
+        {
+            al = actLibrary;
+            actfwk = al.actfwk;
+            TrueValues = new List<string> { "T", "True", "true", "t", "Yes", "yes", "Y" };
+        }
+
         public Act.Framework.CustomEntities.CustomEntityDescriptor ed { get; set; }
         public Act.Framework.CustomEntities.CustomSubEntityManager<T> manager { get; set; }
 

@@ -1499,7 +1499,7 @@ namespace IxviVex
             return actDB.Version.Major > 21;
         }
 
-        public static string htmlLineTemplate = @"<p align='{0}' color='{1}' font-family='{2}' font-size='{3}'>{4}</p>";
+        public static string htmlLineTemplate = @"<p>{0}</p>";
 
         public string FormatHTMLDetails(string plainText)
         {

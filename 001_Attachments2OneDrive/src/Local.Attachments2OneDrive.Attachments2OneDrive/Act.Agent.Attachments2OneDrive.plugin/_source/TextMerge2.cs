@@ -22,6 +22,11 @@ namespace IxviVex
 		private char openBracket = '«';
 		private char closeBracket = '»';
 
+		public TextMerge(ActLibrary actLibrary)
+		{
+			this.ac = actLibrary;
+		}
+
 		public char FieldSeparator
 		{
 			get { return this.fieldSeparator; }
