@@ -26,7 +26,7 @@ namespace Act.Framework.Activities
         internal ActivityType(TypeRec t) { T = t; }
         public string Name => T.Name;
         public int ActivityTypeId => T.ID;
-        public string Image => T.Description;
+        public string Image => T.Image;
     }
 
     public class BareCustomHistoryType
@@ -218,7 +218,7 @@ namespace Act.Framework.Activities
         public void InsertCustomActivityType(string name, string description, string image, bool isCustom, BareCustomHistoryType[] results)
         {
             if (GetActivityType(name) != null) throw new ArgumentException("Activity type " + name + " exists");
-            fw.D.ActivityTypes.Add(new TypeRec { ID = fw.D.ActivityTypes.Select(t => t.ID).DefaultIfEmpty(0).Max() + 1, Name = name, Description = image });
+            fw.D.ActivityTypes.Add(new TypeRec { ID = fw.D.ActivityTypes.Select(t => t.ID).DefaultIfEmpty(0).Max() + 1, Name = name, Description = description, Image = image });
             foreach (var r in results ?? new BareCustomHistoryType[0])
             {
                 r.T.ID = fw.D.HistoryTypes.Select(t => t.ID).DefaultIfEmpty(0).Max() + 1; r.T.ActivityType = name;

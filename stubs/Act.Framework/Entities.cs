@@ -231,8 +231,8 @@ namespace Act.Framework.Database
             fw.D.Save();
         }
 
-        public void SecuritySetDefaultAccess(FieldDescriptor field, FieldSecurityAccessEnum access) { }
-        public void SecuritySetTeams(FieldDescriptor field, FieldSecurityAccessListItem[] teams) { }
+        public void SecuritySetDefaultAccess(FieldDescriptor field, FieldSecurityAccessEnum access) { field.F.Access = access.ToString(); fw.D.Save(); }
+        public void SecuritySetTeams(FieldDescriptor field, FieldSecurityAccessListItem[] teams) { field.F.TeamAccess = teams.ToDictionary(t => t.Team, t => t.Access); fw.D.Save(); }
     }
 
     public class AddressTemplate { public string ID { get; } }

@@ -23,7 +23,8 @@ namespace Act.Framework
 
     internal class FieldRec
     {
-        public string RecordType, Name, Alias, DisplayName, Type = "Character", PickList, Default, Mask, AddressTemplate;
+        public string RecordType, Name, Alias, DisplayName, Type = "Character", PickList, Default, Mask, AddressTemplate, Access;
+        public Dictionary<string, char> TeamAccess;
         public bool Primary, ReadOnly, AllowEmpty = true, LimitToList, MultiSelect;
         public int Length;
     }
@@ -62,7 +63,7 @@ namespace Act.Framework
 
     internal class UserRec { public Guid ID = Guid.NewGuid(), ContactID; public string LoginName, DisplayName, Password, Role = "Standard"; }
     internal class TeamRec { public Guid ID = Guid.NewGuid(); public string Name; public List<Guid> UserIDs = new List<Guid>(); }
-    internal class TypeRec { public int ID; public string Name, Description, ActivityType; public bool IsDefault; public int ClearType; public List<string> Results; }
+    internal class TypeRec { public int ID; public string Name, Description, Image, ActivityType; public bool IsDefault; public int ClearType; public List<string> Results; }
     internal class PickItemRec { public object Value; public string Description; }
     internal class PickListRec { public string Name, Description, Type = "PickList"; public bool LimitToList, MultiSelect; public List<PickItemRec> Items = new List<PickItemRec>(); }
     internal class AssociationRec { public Guid ContactOne, ContactTwo; public string Role; public bool AddToGroup; }

@@ -13,7 +13,8 @@ namespace IxviVex.Tests
         [Fact]
         public void LogsOnAndReadsTheDatabasesUsersTeamsAndSessions()
         {
-            var al = LogOn(Create());
+            string path = Create();
+            var al = LogOn(path);
 
             Assert.True(al.isLoggedIn());
             Assert.Equal("Chris Huffman", al.Users.GetMyRecord().FullName);
@@ -25,6 +26,10 @@ namespace IxviVex.Tests
             Assert.Equal(1, al.actDB.NumberOfLoggedInUsers);
             Assert.Equal("Chris", al.actDB.LoggedInUserNames.Trim());
             Assert.True(al.actDB.isDBUnlocked);
+
+            var allison = new ActLibrary(path, null, "Allison", null, true);
+            Assert.Equal("Allison Mikola", allison.actfwk.CurrentUser.DisplayName);
+            Assert.Equal("Chris", allison.actDB.OtherLoggedInUserNames.Trim());
         }
 
         [Fact]
