@@ -63,7 +63,7 @@ namespace Act.Framework
 
     internal class UserRec { public Guid ID = Guid.NewGuid(), ContactID; public string LoginName, DisplayName, Password, Role = "Standard"; }
     internal class TeamRec { public Guid ID = Guid.NewGuid(); public string Name; public List<Guid> UserIDs = new List<Guid>(); }
-    internal class TypeRec { public int ID; public string Name, Description, Image, ActivityType; public bool IsDefault; public int ClearType; public List<string> Results; }
+    internal class TypeRec { public int ID; public string Name, Description, Image, ActivityType; public bool IsDefault; public int ClearType; }
     internal class PickItemRec { public object Value; public string Description; }
     internal class PickListRec { public string Name, Description, Type = "PickList"; public bool LimitToList, MultiSelect; public List<PickItemRec> Items = new List<PickItemRec>(); }
     internal class AssociationRec { public Guid ContactOne, ContactTwo; public string Role; public bool AddToGroup; }
