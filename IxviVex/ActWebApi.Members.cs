@@ -14,6 +14,9 @@ namespace IxviVex
         /// <summary>Path from a contact to its histories (Work - Client history piece).</summary>
         private string HistoriesExpand => "/histories";
 
+        /// <summary>Records per page when a search is not given a page size (notes piece).</summary>
+        private const int PAGE_SIZE = 50;
+
         /// <summary>Folder that SaveAttachmentAsync downloads into, and the file it last wrote there.</summary>
         private string Folder => Path.Combine(Path.GetTempPath(), "Attachments2OneDrive");
         private string destFolder;

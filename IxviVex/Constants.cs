@@ -6,5 +6,6 @@ namespace IxviVex.Services
     internal static class Constants
     {
         public const string CONTENTTYPEJSON = "application/json";
+        public const string SortableDateTimeFormat = "s";
     }
 }

@@ -15,7 +15,7 @@ namespace IxviVex
     public partial class ActWebApi
     {
         #region Get Record Methods
-        public async Task<bool> PatchRecordAsync(string recordType, string recordId, object recordChanges, bool datesUTC, int? retryCount)
+        public async Task<bool> PatchRecordAsync(string recordType, string recordId, object recordChanges, bool datesUTC, int? retryCount = null)
         {
             bool result;
 
@@ -28,7 +28,7 @@ namespace IxviVex
 
             try
             {
-                string url = BaseUrl + BaseEndPoint + @"/records/" + recordType + "/" + recordId;
+                string url = BaseUrl + BaseEndPoint + recordType + "/" + recordId;
                 string jsonString = JsonConvert.SerializeObject(recordChanges, Formatting.Indented, new JsonSerializerSettings
                 {
                     NullValueHandling = NullValueHandling.Ignore,

@@ -37,7 +37,8 @@ namespace Servers
 
         /// <summary>POST authorise (no token), then with "Authorization: Bearer {token}": GET myrecord, users,
         /// history, contacts/{id}/history, contacts/{id}/documentsearch|activitysearch|notesearch (an empty id: all
-        /// contacts), attachments/?$filter=((objecttypecode eq '{type}') and (objectid eq '{id}')),
+        /// contacts), notes/ and contacts/{id}/notes/ (paged by nextpage.fetchrows and nextpage.skip),
+        /// attachments/?$filter=((objecttypecode eq '{type}') and (objectid eq '{id}')),
         /// DELETE attachments/({type})({id}), GET/PATCH/PUT {type}/{id}.</summary>
         [Route("/actapi/")]
         private void ActApi(HttpListenerContext context, string path)
@@ -74,6 +75,12 @@ namespace Servers
                 {
                     var found = ActSearch(db, "histories", parts.Length == 3 ? parts[1] : "", query);
                     Reply(context, 200, ActPage(found, query, int.Parse(query["$skip"] ?? "0")));
+                }
+                else if (method == "GET" && Regex.IsMatch(path, "^(contacts/[^/]*/)?notes/?$", RegexOptions.IgnoreCase))
+                {
+                    var found = ActSearch(db, "notes", parts.Length > 2 ? parts[1] : "", query);
+                    int rows = int.Parse(query["nextpage.fetchrows"] ?? "0");
+                    Reply(context, 200, ActPage(found, query, int.Parse(query["nextpage.skip"] ?? "0")).Take(rows > 0 ? rows : int.MaxValue).ToList());
                 }
                 else if (method == "GET" && parts.Length == 3 && parts[0].Equals("contacts", StringComparison.OrdinalIgnoreCase) && actSearches.ContainsKey(parts[2]))
                 {

@@ -15,6 +15,7 @@ using System.Text;
 using System.IO.Compression;
 using Act.Framework;
 using Act.Shared.Collections;
+using IxviVex.Services;
 
 namespace IxviVex
 {
@@ -27,56 +28,6 @@ namespace IxviVex
 				queryString = Uri.EscapeDataString(String.Format(EditSinceFilter, editedSince.Value.ToString(Constants.SortableDateTimeFormat)));
 
 			return await GetContactsAsync(queryString);
-		}
-
-		public async Task<List<Contact>> GetContactsAsync(string Filter)
-		{
-			// If an access token is available, use it
-			if (TokenIsSet)
-			{
-				if ((TokenType == TokenType.Bearer) && (BearerTokenExpiresOn <= DateTime.Now))
-				{
-					await AuthoriseAsync(true);
-				}
-			}
-
-			using (HttpClient client = new HttpClient())
-			{
-				// Request the resource
-				client.DefaultRequestHeaders.Accept.Clear();
-				client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-				client.DefaultRequestHeaders.Add("X-ACT-TenantID", ActDatabaseName);
-
-				if (TokenIsSet)
-					switch (TokenType)
-					{
-						case TokenType.Basic:
-							var creds = string.Format("{0}:{1}", Username, Password);
-							var credbytes = UTF8Encoding.UTF8.GetBytes(creds);
-							client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(credbytes));
-							break;
-
-						case TokenType.Bearer:
-							client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", BearerToken);
-							break;
-					}
-
-				// If no filter has been specified, apply a default filter to remove deleted records
-				if (String.IsNullOrWhiteSpace(Filter))
-					Filter = "todel eq 0";
-
-				var response = await client.GetAsync(BaseUrl + BaseEndPoint + ContactEndPoint + $"/?$filter={Filter}&nextpage.fetchrows=50");
-				if (response.IsSuccessStatusCode)
-				{
-					// Get the response
-					var customerJsonString = await response.Content.ReadAsStringAsync();
-
-					// Deserialise the data (results in a list of contacts)
-					return JsonConvert.DeserializeObject<List<Contact>>(customerJsonString);
-				}
-				else
-					throw new Exception(string.Format($"GetCustomersAsync - API returned HTTP {response.StatusCode}"));
-			}
 		}
 
 		// Get a single page of contact notes
@@ -95,7 +46,7 @@ namespace IxviVex
 				if (string.IsNullOrWhiteSpace(contactId))
 					requestUri = BaseUrl + BaseEndPoint + NotesEndPoint + "/?";
 				else
-					requestUri = BaseUrl + BaseEndPoint + ContactEndPoint + "/" + contactId + NotesEndPoint + "/?";
+					requestUri = BaseUrl + BaseEndPoint + ContactEndPoint + "/" + contactId + "/" + NotesEndPoint + "/?";
 
 				string paging = string.Format("nextpage.fetchrows={0}&nextpage.skip={1}", pageSize, skip);
 

@@ -173,58 +173,6 @@ namespace IxviVex
             }
         }
 
-        public async Task<List<Contact>> GetContactsAsync(DateTime? editedSince = null)
-        {
-            var data = new JArray();
-            if (editedSince.HasValue)
-            {
-                data.Add(new JObject()
-                {
-                    new JProperty(EditSinceFilter, LocalDateToUtc(editedSince.Value)),
-                    new JProperty(SortByName, "dtEdited")
-                });
-            }
-            return await GetContactsAsync(data.ToString());
-        }
-
-        public async Task<Contact> UpdateContactAsync(Contact EditedContact)
-        {
-            var Msg = $"UpdateCompanyAsync({EditedContact?.id})";
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var payload = JsonConvert.SerializeObject(EditedContact, Formatting.None, new JsonSerializerSettings
-                    {
-                        DefaultValueHandling = DefaultValueHandling.Ignore,
-                        Converters = { new StringEnumConverter() }
-                    });
-                    var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
-
-                    var response = await client.PutAsync($"{ContactEndPoint}/{EditedContact.id}", content);
-                    var updatedContact = await response.Content.ReadAsStringAsync();
-                    var JResult = JObject.Parse(updatedContact);
-
-                    return JResult.ToObject<Contact>();
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return null;
-                }
-            }
-        }
-
         public async Task<List<Group>> GetGroupsAsync(DateTime? editedSince = null)
         {
             var data = new JArray();
@@ -359,55 +307,6 @@ namespace IxviVex
                     }
                     Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
                     return histories;
-                }
-            }
-        }
-
-        public async Task<List<Note>> GetContactNoteSinglePageAsync(string contactId, string filter, string orderBy, string select, int pageSize, int requestPage, int retryCount = 0)
-        {
-            var Msg = $"GetContactNoteSinglePageAsync({contactId},,,,{pageSize},{requestPage},{retryCount})";
-            var notes = new List<Note>();
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync(); // so we know how long the result lasts
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var ActServ = $"{ContactEndPoint}/{contactId}/notesearch?";
-                    ActServ += $"{DataFormat.Hateoas1}";
-                    ActServ += $"&{r("vZeLlOjmy5H")}{filter}";
-                    ActServ += $"&{r("hZrB8AYxqGr")}{pageSize}";
-                    ActServ += $"&{r("CbXvwhIpI9K")}{requestPage}";
-                    ActServ += $"&{r("SsLC1j1hD0x")}";
-                    if (!string.IsNullOrEmpty(select)) ActServ += $"&{r("odjTkD8Z6D7")}{select}";
-
-                    var response = await client.GetAsync(ActServ);
-
-                    var associatedNotes = await response.Content.ReadAsStringAsync();
-                    var jzob = JObject.Parse(associatedNotes);
-                    notes = jzob[r("cx5jWCMAk3lpGCsF89W")][r("QziskCME5NWKuVgeaqJ")].Select(x => x.ToObject<Note>()).ToList();
-
-                    if (notes == null)
-                    {
-                        throw new Exception(r("WE5xmtnJpWate6O"));
-                    }
-
-                    return notes;
-
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return notes;
                 }
             }
         }
@@ -589,73 +488,6 @@ namespace IxviVex
                     }
                     Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
                     return null;
-                }
-            }
-        }
-
-        public async Task<bool> PatchHistoryAsync(History historyChanges, bool datesUTC = true)
-        {
-            var Msg = $"PatchHistoryAsync({datesUTC})";
-            var AddedHistory = new History();
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var payload = JsonConvert.SerializeObject(historyChanges, Formatting.None, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore, Converters = { new StringEnumConverter() } });
-
-                    var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
-
-                    var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), $"{HistoryEndPoint}/{historyChanges.id}") { Content = content });
-
-                    return response.IsSuccessStatusCode;
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return false;
-                }
-            }
-        }
-
-        public async Task<bool> PatchRecordAsync(string recordType, string recordId, object recordChanges, bool datesUTC = true, int? retryCount = null)
-        {
-            var Msg = $"PatchRecordAsync({recordType}, {recordId}, {retryCount ?? 0})";
-
-            using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
-            {
-                try
-                {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
-                    var accessToken = await AuthoriseAsync();
-                    client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
-
-                    var payload = JsonConvert.SerializeObject(recordChanges, Formatting.None, new JsonSerializerSettings { DefaultValueHandling = DefaultValueHandling.Ignore, Converters = { new StringEnumConverter() } });
-
-                    var content = new StringContent(payload, System.Text.Encoding.UTF8, r("QeJqdmxHJbeVbPyvcTs"));
-
-                    var response = await client.SendAsync(new HttpRequestMessage(new HttpMethod("PATCH"), $"{BaseEndPoint}{recordType}/{recordId}") { Content = content });
-
-                    return response.IsSuccessStatusCode;
-                }
-                catch (Exception ex)
-                {
-                    var JSONError = ex.ToString();
-                    if (Errors.LoadFromJson(JSONError))
-                    {
-                        JSONError = Errors.All.FirstOrDefault().Message;
-                    }
-                    Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return false;
                 }
             }
         }

@@ -52,7 +52,7 @@ namespace IxviVex
                 // Unauthorized (e.g. token has expired?)
                 // Refresh the Act WebApi token
                 await this.AuthoriseAsync(true);
-                return await this.PatchHistoryAsync(historyChanges, true);
+                return await this.PatchHistoryAsync(historyChanges, datesUTC);
             }
 
             var errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(s);

@@ -1,0 +1,11 @@
+namespace IxviVex
+{
+    /// <summary>
+    /// Header values of the Act! Web API calls (UpdateContactAsync).
+    /// </summary>
+    internal static class Defines
+    {
+        public const string contentTypeApplicationJson = "application/json";
+        public const string authenticationSchemeBearer = "Bearer";
+    }
+}
