@@ -1,5 +1,10 @@
 using System;
 using System.IO;
+using Xunit;
+
+// Mono runs the test classes one at a time: in parallel it sometimes fails to load methods, and the
+// stand-in servers share one port.
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
 
 namespace IxviVex.Tests
 {
