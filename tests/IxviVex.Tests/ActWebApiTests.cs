@@ -19,6 +19,13 @@ namespace IxviVex.Tests
     /// <summary>The jobs of ActWebApi that the archiver's Web API backend (ActApi) uses, against a local listener.</summary>
     public class ActWebApiTests
     {
+        // The archiver logs from its start; so do these tests.
+        public ActWebApiTests()
+        {
+            Logging.SetFilename(System.IO.Path.Combine(TestFiles.NewFolder(), "log.txt"));
+            Logging.StartLogging();
+        }
+
         /// <summary>One request as the listener saw it (path without the "/api/" root).</summary>
         public class Call
         {
