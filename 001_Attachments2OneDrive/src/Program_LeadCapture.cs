@@ -46,16 +46,16 @@ namespace IxviVex
 						settings = Settings.Load(pArgs);
 					}
 					
-					Logging.WriteLine("Xml File=" + Path.GetFullPath(pArgs), showDate: true);
+					Logging.WriteLine("Xml File=" + (pArgs != "" ? Path.GetFullPath(pArgs) : ""), showDate: true);
 					settings.GetProcessOffsetDate();
 					supportEmail = settings.supportEmail;
 					if (settings != null && settings.HasValidSettings())
 					{
-						Act act_database = null;
+						DocArchive.Act act_database = null;
 						if (settings.useSQL == true)
 						{
 							Logging.WriteLine("ActSDK, SQL Server: "+ settings.actDatabase + ", Acer Server: " + settings.actHost + ".", showDate: true);
-							act_database = new ActSQL(settings);
+							act_database = new DocArchive.ActSQL(settings);
 						}
 						else if (settings.useActWebApi == true)
 						{
@@ -100,7 +100,7 @@ namespace IxviVex
 
 						var subject = "Error: Act! to OneDrive log";
 						
-						await EmailApi.SendEmail_ViaApi(supportEmail, subject, logText_Email, "Please open the attached log file for more information.");
+						await EmailApi.SendEmail_ViaApi(supportEmail, subject, logText_Email, null);
 					}
 					catch (Exception ex)
 					{

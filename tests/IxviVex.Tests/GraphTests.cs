@@ -36,8 +36,8 @@ namespace IxviVex.Tests
         public async Task SiteIsFoundByItsUrlAndItsDrivesListed()
         {
             using (var graph = new GraphServer(r =>
-                r.Path == "/v1.0/sites/contoso.sharepoint.com:sites/Team" ? Reply(200, @"{""id"":""site-1"",""name"":""Team""}")
-                : r.Path == "/v1.0/sites/site-1/drives" ? Reply(200, @"{""value"":[{""id"":""d1"",""name"":""Documents"",""description"":""Team files""}]}")
+                r.Path == "/graph/v1.0/sites/contoso.sharepoint.com:sites/Team" ? Reply(200, @"{""id"":""site-1"",""name"":""Team""}")
+                : r.Path == "/graph/v1.0/sites/site-1/drives" ? Reply(200, @"{""value"":[{""id"":""d1"",""name"":""Documents"",""description"":""Team files""}]}")
                 : Reply(404)))
             {
                 var drives = await new DocumentArchiveMSGraph(User, "saved-token").GetMyDrives("contoso.sharepoint.com/sites/Team");
@@ -63,9 +63,9 @@ namespace IxviVex.Tests
                 Assert.Equal("report 1.pdf", item.Name);
                 Assert.True(content.SequenceEqual(received.ToArray()));
                 Assert.Equal(new[] {
-                    "POST /v1.0/sites/site-1/drive/root:/Attachments/report.pdf:/microsoft.graph.createUploadSession Bearer cached-access-token bytes",
+                    "POST /graph/v1.0/sites/site-1/drive/root:/Attachments/report.pdf:/microsoft.graph.createUploadSession Bearer cached-access-token bytes",
                     "PUT /upload/1  bytes 0-16383999/16385000", "PUT /upload/1  bytes 16384000-16384999/16385000",
-                    "POST /v1.0/sites/site-1/drive/items/item-1/microsoft.graph.checkin Bearer cached-access-token bytes" },
+                    "POST /graph/v1.0/sites/site-1/drive/items/item-1/microsoft.graph.checkin Bearer cached-access-token bytes" },
                     graph.Requests.Select(r => $"{r.Method} {r.Path} {r.Authorization} bytes{r.ContentRange?.Substring(5)}"));
                 Assert.Contains(@"""@microsoft.graph.conflictBehavior"":""rename""", graph.Requests[0].Text);
                 Assert.Equal(@"{""comment"":""Archived""}", graph.Requests[3].Text);
@@ -99,7 +99,7 @@ namespace IxviVex.Tests
 
                 Assert.Equal("site-1", (await api.Get_Site("contoso.sharepoint.com/sites/Team/Projects")).Id);
                 await Assert.ThrowsAsync<Exception>(() => api.Get_Site("contoso.sharepoint.com"));
-                Assert.Equal("/v1.0/sites/contoso.sharepoint.com:sites/Team/Projects", graph.Requests.Single().Path);
+                Assert.Equal("/graph/v1.0/sites/contoso.sharepoint.com:sites/Team/Projects", graph.Requests.Single().Path);
             }
         }
 
@@ -137,7 +137,7 @@ namespace IxviVex.Tests
                 var item = await new DocumentArchive(User, "saved-token", true).UploadFile(source, "Attachments/notes.txt", "site-1", "Archived");
 
                 Assert.Equal("item-1", item.Id);
-                Assert.Matches(@"^/v1.0/sites/site-1/drive/root:/Attachments/notes_\d{6}_\d{6}.txt:/microsoft.graph.createUploadSession$", graph.Requests[2].Path);
+                Assert.Matches(@"^/graph/v1.0/sites/site-1/drive/root:/Attachments/notes_\d{6}_\d{6}.txt:/microsoft.graph.createUploadSession$", graph.Requests[2].Path);
                 Assert.EndsWith("/microsoft.graph.checkin", graph.Requests.Last().Path);
             }
         }

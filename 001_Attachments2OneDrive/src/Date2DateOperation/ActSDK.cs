@@ -6,7 +6,6 @@ using System.Windows;
 using Act.Framework;
 using Act.Framework.Histories;
 using Act.Framework.Activities;
-using static IxviVex.DocArchive.OneDrive;
 using Microsoft.Graph;
 using System.IO;
 
@@ -20,6 +19,12 @@ namespace IxviVex.DocArchive
             get => actLibrary;
             set => actLibrary = value;
         }
+
+        public ActSDK(Settings settings) : base(settings)
+        {
+            al = new ActLibrary(s.actDatabase, s.actHost, s.actUsername, s.actSecurePassword);
+        }
+
         public override bool? processAttachments(DateTime? recordOffsetDate = null, bool? isTrial =null)
         {
             inTrial = isTrial;

@@ -19,9 +19,16 @@ namespace IxviVex.DocArchive
         private string currentUserContactId;
 
         private ActWebApi api { get; set; }
+
+        private const string HISTORY = "history", DOCUMENT = "documents", ACTIVITY = "activities", NOTE = "notes";
         #endregion
 
         #region Public methods & event handlers
+        public ActApi(Settings settings) : base(settings)
+        {
+            api = new ActWebApi(s.actWebApiUrl, s.actDatabase, s.actUsername, s.actSecurePassword);
+            tempFolderPath = Path.GetTempPath();
+        }
 
         #endregion
 
@@ -43,8 +50,8 @@ namespace IxviVex.DocArchive
             var wasAnyRecordsProcessedOk = false;
 
             // Authenticate to MS Graph
-            var graphServiceClient = api.AuthoriseAsync(isInteractive: false).Result;
-            if (!string.IsNullOrWhiteSpace(graphServiceClient))
+            var graphServiceClient = api.AuthoriseAsync().Result;
+            if (string.IsNullOrWhiteSpace(graphServiceClient))
             {
                 Logging.WriteLine(graphServiceClient, isFailMsg: true);
                 return false;
@@ -53,12 +60,12 @@ namespace IxviVex.DocArchive
             // retrieve information and set relevant variables for the current user (ie current contact)
             if (this.inTrial == true)
             {
-                Logging.WriteLine($"Retrieving information for the current user {settings.actUsername}...");
+                Logging.WriteLine($"Retrieving information for the current user {s.actUsername}...");
                 var userContact = api.GetMyRecordAsync().Result;
                 currentUserContactId = userContact.id;
             }
 
-            if (settings.processHistoryAttachments == true)
+            if (s.processHistoryAttachments == true)
             {
                 // Process history attachments
                 if (!ProcessHistoryAttachments(recordOffsetDate))
@@ -84,7 +91,7 @@ namespace IxviVex.DocArchive
             }
 
             // process activity attachments
-            if (settings.processActivityAttachments == true)
+            if (s.processActivityAttachments == true)
             {
                 if (!ProcessActivityAttachments(recordOffsetDate))
                 {
@@ -98,7 +105,7 @@ namespace IxviVex.DocArchive
             }
 
             // Process note attachments
-            if (settings.processNoteAttachments == true)
+            if (s.processNoteAttachments == true)
             {
                 // Note attachments do not contain enough supporting information in the
                 //   API so they are not processed
@@ -114,7 +121,7 @@ namespace IxviVex.DocArchive
         /// <returns>full path name for a file in the temp folder</returns>
         [MethodImpl(MethodImplOptions.NoInlining)]
         private string GetTempFileName(string filename) =>
-            tempFolderPath + @"\" + Path.GetFileName(filename);
+            Path.Combine(tempFolderPath, Path.GetFileName(filename));
 
         /// <summary>
         /// Obtains the last processed record create date
@@ -202,7 +209,7 @@ namespace IxviVex.DocArchive
             {
                 if (recordOffsetDate != null)
                 {
-                    filter = $"created eq {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
+                    filter = $"created gt {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
                     Logging.Write($"Retrieving history attachments created since {recordOffsetDate}...");
                 }
                 else
@@ -226,7 +233,7 @@ namespace IxviVex.DocArchive
                     List<History> documentHistories = null;
                     try
                     {
-                        documentHistories = api.GetContactHistoriesSinglePageAsync(currentUserContactId, filter, expand: "attachment", select: null, top: pageSize, skip: pageNo++).Result;
+                        documentHistories = api.GetContactHistoriesSinglePageAsync(currentUserContactId, filter, orderBy: null, select: null, pageSize: pageSize, requestPage: pageNo++, retryCount: null).Result;
 
                         // process the records
                         if (documentHistories != null && documentHistories.Count > 0)
@@ -321,7 +328,7 @@ namespace IxviVex.DocArchive
             {
                 if (recordOffsetDate != null)
                 {
-                    filter = $"created eq {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
+                    filter = $"created gt {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
                     Logging.Write($"Retrieving document attachments created since {recordOffsetDate}...");
                 }
                 else
@@ -343,7 +350,7 @@ namespace IxviVex.DocArchive
 
                     // retrieve history records
                     List<History> contactDocuments = null;
-                    contactDocuments = api.GetContactDocumentSinglePageAsync(currentUserContactId, filter, expand: "attachment", select: null, top: pageSize, skip: pageNo++, searchSeriesDocumentID: 0).Result;
+                    contactDocuments = api.GetContactDocumentSinglePageAsync(currentUserContactId, filter, orderBy: null, select: null, pageSize: pageSize, requestPage: pageNo++).Result;
 
                     // process the records
                     if (contactDocuments != null && contactDocuments.Count > 0)
@@ -419,7 +426,7 @@ namespace IxviVex.DocArchive
             {
                 if (recordOffsetDate != null)
                 {
-                    filter = $"created eq {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
+                    filter = $"created gt {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
                     Logging.Write($"Retrieving activity attachments created since {recordOffsetDate}...");
                 }
                 else
@@ -441,7 +448,7 @@ namespace IxviVex.DocArchive
 
                     // retrieve history records
                     List<Activity> activities = null;
-                    activities = api.GetContactActivitiesSinglePageAsync(currentUserContactId, filter, expand: "attachment", select: null, top: pageSize, skip: pageNo++, searchSeriesDocumentID: 0).Result;
+                    activities = api.GetContactActivitiesSinglePageAsync(currentUserContactId, filter, orderBy: null, select: null, pageSize: pageSize, requestPage: pageNo++).Result;
 
                     // process the records
                     if (activities != null && activities.Count > 0)
@@ -505,7 +512,7 @@ namespace IxviVex.DocArchive
             string filter = null;
             if (recordOffsetDate != null)
             {
-                filter = $"created eq {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
+                filter = $"created gt {ActDatabase.actMinDate.ToUniversalTime()} and startTime lt {recordOffsetDate.Value.ToUniversalTime()}";
                 Logging.Write($"Retrieving note attachments created since {recordOffsetDate}...");
             }
             else
@@ -526,7 +533,7 @@ namespace IxviVex.DocArchive
 
                     // retrieve note records
                     List<Note> notes = null;
-                    notes = api.GetContactNoteSinglePageAsync(currentUserContactId, filter, expand: "attachment", select: null, top: pageSize, skip: pageNo++).Result;
+                    notes = api.GetContactNoteSinglePageAsync(currentUserContactId, filter, orderBy: null, select: null, pageSize: pageSize, requestPage: pageNo++).Result;
 
                     // process the records
                     if (notes != null && notes.Count > 0)
@@ -603,8 +610,8 @@ namespace IxviVex.DocArchive
 
             // upload the attachment to OneDrive/SharePoint
             DriveItem uploadedItem = UploadFile(
-                sourceFilePath: attachmentFilePath,
-                destinationSubPath: GetDestinationPath(Path.GetFileName(attachmentFilePath), settings.destinationFolder, settings.useYearlyFolder == true ? recordYear : (int?)null)
+                sourcePath: attachmentFilePath,
+                destinationPath: GetDestinationPath(Path.GetFileName(attachmentFilePath), s.destinationFolder, s.useYearlyFolder == true ? recordYear : (int?)null)
             ).Result;
             if (uploadedItem != null)
             {
@@ -724,8 +731,8 @@ namespace IxviVex.DocArchive
 
             // upload the attachment to OneDrive/SharePoint
             DriveItem uploadedItem = UploadFile(
-                sourceFilePath: attachmentFilePath,
-                destinationSubPath: GetDestinationPath(Path.GetFileName(attachmentFilePath), settings.destinationFolder, settings.useYearlyFolder == true ? documentRecord.startTime.Value.Year : (int?)null)
+                sourcePath: attachmentFilePath,
+                destinationPath: GetDestinationPath(Path.GetFileName(attachmentFilePath), s.destinationFolder, s.useYearlyFolder == true ? documentRecord.startTime.Value.Year : (int?)null)
             ).Result;
 
             // update the document record with the OneDrive/SharePoint URL

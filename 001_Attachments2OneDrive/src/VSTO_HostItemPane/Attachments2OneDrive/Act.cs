@@ -9,7 +9,6 @@ using System.Threading.Tasks;
 using System.Windows.Forms;
 using Act.Framework;
 using Act.Shared.Collections;
-using IxviVex.Framework.Filesystem;
 using Microsoft.Graph;
 using Exception = System.Exception;
 

@@ -11,6 +11,12 @@ namespace IxviVex.DocArchive
 
         private IxviVex.ActSQL sql { get; set; }
 
+        public ActSQL(Settings settings) : base(settings)
+        {
+            sqlConnectionString = s.sqlConnectionString;
+            sql = new IxviVex.ActSQL(sqlConnectionString);
+        }
+
         public override bool? processAttachments(DateTime? recordOffsetDate = null, bool? isTrial = true)
         {
             inTrial = isTrial;
