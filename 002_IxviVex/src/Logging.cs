@@ -322,7 +322,7 @@ namespace IxviVex
             string formatted = formatText(text, timestamped);
 
             if (isVerbose ?? false) {
-                VerboseLog.Append(formatted);
+                VerboseLog?.Append(formatted);
             }
 
             if (wtr != null && writeToFile) {
@@ -380,7 +380,7 @@ namespace IxviVex
             string formatted = formatText(text, timestamped);
 
             if (isVerbose ?? false) {
-                VerboseLog.AppendLine(formatted);
+                VerboseLog?.AppendLine(formatted);
             }
 
             if (wtr != null) {

@@ -62,34 +62,54 @@ namespace IxviVex.Tests
             Assert.False(File.Exists(Path.Combine(Path.GetDirectoryName(database), "Attachments", "quote.pdf")));
         }
 
-        [Fact]
-        public void WebApiBackendMovesTheUsersAttachmentsAndKeepsTheDateOfTheLastOneMoved()
+        /// <summary>The Act! Web API database "Demo" (user Chris, contact c-1) with these records, and settings for it.</summary>
+        private Settings WebApi(string histories, string activities = "")
         {
             Directory.CreateDirectory(Path.Combine(state, "actapi"));
             File.WriteAllText(Path.Combine(state, "contract.pdf"), "%PDF contract");
             File.WriteAllText(Path.Combine(state, "agenda.txt"), "agenda");
-            // h-2 has no start time: the history pass stops there, and keeps h-1's create date for the next run;
-            // h-3 is another contact's record, which a trial run leaves alone
-            File.WriteAllText(Path.Combine(state, "actapi", "Demo.json"), @"{ ""users"": [ { ""username"": ""Chris"", ""password"": ""secret"", ""contactId"": ""c-1"" } ],
-              ""contacts"": [ { ""id"": ""c-1"" } ], ""histories"": [
-                { ""id"": ""h-1"", ""details"": ""Signed"", ""startTime"": ""2024-02-01T10:00:00"", ""created"": ""2024-02-01T10:05:00"", ""contacts"": [ { ""id"": ""c-1"" } ], ""attachment"": { ""fileName"": ""contract.pdf"" } },
-                { ""id"": ""h-2"", ""created"": ""2024-02-02T10:00:00"", ""contacts"": [ { ""id"": ""c-1"" } ], ""attachment"": { ""fileName"": ""missing.pdf"" } },
-                { ""id"": ""h-3"", ""startTime"": ""2024-02-01T10:00:00"", ""contacts"": [ { ""id"": ""c-2"" } ], ""attachment"": { ""fileName"": ""contract.pdf"" } } ],
-              ""activities"": [ { ""id"": ""a-1"", ""seriesID"": ""s-1"", ""startTime"": ""2023-03-01T09:00:00"", ""contacts"": [ { ""id"": ""c-1"" } ], ""attachment"": { ""fileName"": ""agenda.txt"" } } ] }");
+            File.WriteAllText(Path.Combine(state, "actapi", "Demo.json"), $@"{{ ""users"": [ {{ ""username"": ""Chris"", ""password"": ""secret"", ""contactId"": ""c-1"" }} ],
+                ""contacts"": [ {{ ""id"": ""c-1"" }} ], ""histories"": [ {histories} ], ""activities"": [ {activities} ] }}");
             var settings = NewSettings();
             (settings.useActWebApi, settings.actWebApiUrl, settings.actDatabase, settings.actUsername, settings.actPassword)
                 = (true, $"http://127.0.0.1:{StandInServersTests.Port}/actapi/api/", "Demo", "Chris", Settings.SavePassword("secret"));
+            return settings;
+        }
 
-            Archive(settings);
+        private JToken WebApiRecords(string type) => JObject.Parse(File.ReadAllText(Path.Combine(state, "actapi", "Demo.json")))[type];
+
+        [Fact]
+        public void WebApiBackendMovesTheUsersAttachmentsAndKeepsTheDateOfTheLastOneMoved()
+        {
+            // h-2 has no start time: the history pass stops there, and keeps h-1's create date for the next run;
+            // h-3 is another contact's record, which a trial run leaves alone
+            Archive(WebApi(@"{ ""id"": ""h-1"", ""details"": ""Signed"", ""startTime"": ""2024-02-01T10:00:00"", ""created"": ""2024-02-01T10:05:00"", ""contacts"": [ { ""id"": ""c-1"" } ], ""attachment"": { ""fileName"": ""contract.pdf"" } },
+                { ""id"": ""h-2"", ""created"": ""2024-02-02T10:00:00"", ""contacts"": [ { ""id"": ""c-1"" } ], ""attachment"": { ""fileName"": ""missing.pdf"" } },
+                { ""id"": ""h-3"", ""startTime"": ""2024-02-01T10:00:00"", ""contacts"": [ { ""id"": ""c-2"" } ], ""attachment"": { ""fileName"": ""contract.pdf"" } }",
+                @"{ ""id"": ""a-1"", ""seriesID"": ""s-1"", ""startTime"": ""2023-03-01T09:00:00"", ""contacts"": [ { ""id"": ""c-1"" } ], ""attachment"": { ""fileName"": ""agenda.txt"" } }"));
 
             Assert.Equal("%PDF contract", File.ReadAllText(Drive("2024/contract.pdf")));
             Assert.Equal("agenda", File.ReadAllText(Drive("2023/agenda.txt")));
-            var db = JObject.Parse(File.ReadAllText(Path.Combine(state, "actapi", "Demo.json")));
-            Assert.Matches("^<p><a href=\"[^\"]*/Act%20Attachments/2024/contract.pdf\".*</p>Signed$", (string)db["histories"][0]["details"]);
-            Assert.Contains("/Act%20Attachments/2023/agenda.txt", (string)db["activities"][0]["details"]);
-            Assert.Null(db["histories"][0]["attachment"] ?? db["activities"][0]["attachment"]);
-            Assert.NotNull(db["histories"][2]["attachment"]);
+            JToken histories = WebApiRecords("histories"), activity = WebApiRecords("activities")[0];
+            Assert.Matches("^<p><a href=\"[^\"]*/Act%20Attachments/2024/contract.pdf\".*</p>Signed$", (string)histories[0]["details"]);
+            Assert.Contains("/Act%20Attachments/2023/agenda.txt", (string)activity["details"]);
+            Assert.Null(histories[0]["attachment"] ?? activity["attachment"]);
+            Assert.NotNull(histories[2]["attachment"]);
             Assert.Equal(new DateTime(2024, 2, 1, 10, 5, 0), DateTime.Parse(File.ReadAllText(Path.Combine(run, "history-lastRecordCreateTime.txt"))));
+        }
+
+        [Fact]
+        public void FirstRunMovesOnlyAttachmentsOlderThanTheCutOff()
+        {
+            var settings = WebApi($@"{{ ""id"": ""h-1"", ""startTime"": ""2024-02-01T10:00:00"", ""created"": ""2024-02-01T10:05:00"", ""contacts"": [ {{ ""id"": ""c-1"" }} ], ""attachment"": {{ ""fileName"": ""contract.pdf"" }} }},
+                {{ ""id"": ""h-2"", ""startTime"": ""{DateTime.Today:s}"", ""created"": ""{DateTime.Today:s}"", ""contacts"": [ {{ ""id"": ""c-1"" }} ], ""attachment"": {{ ""fileName"": ""agenda.txt"" }} }}");
+            settings.processAfter = "1 month";
+
+            Archive(settings);
+
+            var histories = WebApiRecords("histories");
+            Assert.Null(histories[0]["attachment"]);
+            Assert.NotNull(histories[1]["attachment"]);
         }
 
         [Fact]
