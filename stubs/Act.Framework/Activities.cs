@@ -137,15 +137,7 @@ namespace Act.Framework.Activities
         public Attachment Attachment => R.Attachment == null ? null : new Attachment(Fw, R.Attachment, R.ID);
     }
 
-    public class ActivityList : IEnumerable<Activity>
-    {
-        readonly List<Activity> items;
-        internal ActivityList(IEnumerable<Activity> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public Activity this[int index] => items[index];
-        public IEnumerator<Activity> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
-    }
+    public class ActivityList : RecordList<Activity> { internal ActivityList(IEnumerable<Activity> items) : base(items) { } }
 
     public class ActivityFieldDescriptor : IFieldReader
     {

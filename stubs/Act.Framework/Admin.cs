@@ -190,15 +190,7 @@ namespace Act.Framework.Notes
         public void Update() => Fw.D.Put(Fw.D.Notes, R);
     }
 
-    public class NoteList : IEnumerable<Note>
-    {
-        readonly List<Note> items;
-        internal NoteList(IEnumerable<Note> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public Note this[int index] => items[index];
-        public IEnumerator<Note> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
-    }
+    public class NoteList : RecordList<Note> { internal NoteList(IEnumerable<Note> items) : base(items) { } }
 
     public class NoteManager
     {
@@ -295,15 +287,7 @@ namespace Act.Framework.CustomEntities
         public object this[string name, FieldNameType how] { get => Fd(name, how).GetValue(e); set => Fd(name, how).SetValue(e, value); }
     }
 
-    public class CustomEntityList<T> : IEnumerable<T>
-    {
-        readonly List<T> items;
-        internal CustomEntityList(IEnumerable<T> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public T this[int index] => items[index];
-        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
-        IEnumerator IEnumerable.GetEnumerator() => items.GetEnumerator();
-    }
+    public class CustomEntityList<T> : RecordList<T> { internal CustomEntityList(IEnumerable<T> items) : base(items) { } }
 
     /// <summary>The rows and fields of one custom table.</summary>
     public class CustomSubEntityManager<T> where T : CustomSubEntity

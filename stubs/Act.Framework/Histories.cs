@@ -57,15 +57,7 @@ namespace Act.Framework.Histories
         public void Update() { R.EditDate = DateTime.Now; Fw.D.Put(Fw.D.Histories, R); }
     }
 
-    public class HistoryList : IEnumerable<History>
-    {
-        readonly List<History> items;
-        internal HistoryList(IEnumerable<History> items) { this.items = items.ToList(); }
-        public int Count => items.Count;
-        public History this[int index] => items[index];
-        public IEnumerator<History> GetEnumerator() => items.GetEnumerator();
-        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
-    }
+    public class HistoryList : Act.Shared.Collections.RecordList<History> { internal HistoryList(IEnumerable<History> items) : base(items) { } }
 
     public class HistoryFieldDescriptor : IFieldReader
     {

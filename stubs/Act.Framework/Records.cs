@@ -63,6 +63,17 @@ namespace Act.Shared.Collections
         internal DataList(IEnumerable<Guid> ids) { Ids = ids.ToList(); }
         public bool Contains(object item) => item is MutableEntity e && Ids.Contains(e.ID);
     }
+
+    /// <summary>The read-only list of records a query returns (activities, histories, notes, custom entities).</summary>
+    public class RecordList<T> : IEnumerable<T>
+    {
+        readonly List<T> items;
+        internal RecordList(IEnumerable<T> items) { this.items = items.ToList(); }
+        public int Count => items.Count;
+        public T this[int index] => items[index];
+        public IEnumerator<T> GetEnumerator() => items.GetEnumerator();
+        System.Collections.IEnumerator System.Collections.IEnumerable.GetEnumerator() => items.GetEnumerator();
+    }
 }
 
 namespace Act.Framework.Contacts
