@@ -1,3 +1,5 @@
+using IxviVex.Services;
+
 namespace IxviVex
 {
     /// <summary>
@@ -5,7 +7,7 @@ namespace IxviVex
     /// </summary>
     internal static class Defines
     {
-        public const string contentTypeApplicationJson = "application/json";
+        public const string contentTypeApplicationJson = Constants.CONTENTTYPEJSON;
         public const string authenticationSchemeBearer = "Bearer";
     }
 }

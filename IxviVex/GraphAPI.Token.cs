@@ -10,8 +10,8 @@ namespace IxviVex
     /// </summary>
     public partial class GraphAPI
     {
-        private const string GraphAPI_ClientId = "00000000-0000-0000-0000-000000000000";
-        private const string GraphAPI_Authority = "https://login.microsoftonline.com/common";
+        internal const string GraphAPI_ClientId = "00000000-0000-0000-0000-000000000000";
+        internal const string GraphAPI_Authority = "https://login.microsoftonline.com/common";
         private const string ResultOK = "OK";
         private const string ResultFAIL = "FAILED";
         private const string ResultSKIP = "SKIPPED";

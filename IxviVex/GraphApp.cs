@@ -12,9 +12,9 @@ namespace IxviVex
         private static IPublicClientApplication publicClientApp;
 
         /// <summary>The application (client) id registered with Azure AD.</summary>
-        public static string ClientId { get; set; } = "00000000-0000-0000-0000-000000000000";
+        public static string ClientId { get; set; } = GraphAPI.GraphAPI_ClientId;
 
-        public static string Authority { get; set; } = "https://login.microsoftonline.com/common";
+        public static string Authority { get; set; } = GraphAPI.GraphAPI_Authority;
 
         /// <summary>The application for the current <see cref="ClientId"/>, built on first use.</summary>
         public static IPublicClientApplication PublicClientApp
