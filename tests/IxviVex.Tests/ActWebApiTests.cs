@@ -1,12 +1,9 @@
 using System;
 using System.Collections.Generic;
-using System.Collections.Specialized;
 using System.IO;
 using System.Linq;
 using System.Net;
 using System.Net.Sockets;
-using System.Text;
-using System.Threading.Tasks;
 using IxviVex.WebApi;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -26,70 +23,31 @@ namespace IxviVex.Tests
             Logging.StartLogging();
         }
 
-        /// <summary>One request as the listener saw it (path without the "/api/" root).</summary>
-        public class Call
+        /// <summary>A small Act! Web API on a free port of 127.0.0.1 (paths without the "/api/" root).</summary>
+        private sealed class Listener : TestListener
         {
-            public string Method, Path, Auth, Body;
-            public NameValueCollection Query;
-        }
-
-        /// <summary>A small Act! Web API on 127.0.0.1: answers each request with what the test's handler returns.</summary>
-        private sealed class Listener : IDisposable
-        {
-            private readonly HttpListener listener = new HttpListener();
-            private readonly Func<Call, (int, string)> handler;
-            public readonly List<Call> Calls = new List<Call>();
             public readonly string Url;
 
-            public Listener(Func<Call, (int, string)> handler)
+            public Listener(Func<Request, (int, string)> handler) : base(Root(out var url), "/api/", handler) { Url = url; }
+
+            private static string Root(out string url)
             {
                 var probe = new TcpListener(IPAddress.Loopback, 0);
                 probe.Start();
-                var port = ((IPEndPoint)probe.LocalEndpoint).Port;
+                var root = $"http://127.0.0.1:{((IPEndPoint)probe.LocalEndpoint).Port}";
                 probe.Stop();
-                this.handler = handler;
-                Url = $"http://127.0.0.1:{port}/api/";
-                listener.Prefixes.Add($"http://127.0.0.1:{port}/");
-                listener.Start();
-                Task.Run(Serve);
+                url = root + "/api/";
+                return root;
             }
-
-            private async Task Serve()
-            {
-                while (listener.IsListening)
-                {
-                    HttpListenerContext context;
-                    try { context = await listener.GetContextAsync(); } catch { return; }
-                    var request = context.Request;
-                    var call = new Call
-                    {
-                        Method = request.HttpMethod,
-                        Path = request.RawUrl.Split('?')[0].Substring("/api/".Length),
-                        Query = request.QueryString,
-                        Auth = request.Headers["Authorization"],
-                        Body = new StreamReader(request.InputStream).ReadToEnd(),
-                    };
-                    lock (Calls) Calls.Add(call);
-                    var (status, body) = handler(call);
-                    var bytes = Encoding.UTF8.GetBytes(body ?? "");
-                    context.Response.StatusCode = status;
-                    context.Response.OutputStream.Write(bytes, 0, bytes.Length);
-                    context.Response.Close();
-                }
-            }
-
-            public List<Call> Made(string method) { lock (Calls) return Calls.Where(c => c.Method == method).ToList(); }
-
-            public void Dispose() => listener.Close();
         }
 
         /// <summary>The token service: each authorisation hands out the next token.</summary>
-        private static (int, string) Token(Call call, ref int issued) =>
+        private static (int, string) Token(TestListener.Request call, ref int issued) =>
             (200, new JObject { { "token", "token" + ++issued } }.ToString());
 
         private static ActWebApi Client(Listener server) => new ActWebApi(server.Url, "ActDemo", "Chris", "s3cret");
 
-        private static string Page<T>(IEnumerable<T> records, Call call, int page) =>
+        private static string Page<T>(IEnumerable<T> records, TestListener.Request call, int page) =>
             JsonConvert.SerializeObject(records.Skip(page * int.Parse(call.Query["$top"])).Take(int.Parse(call.Query["$top"])));
 
         [Fact]
@@ -101,7 +59,7 @@ namespace IxviVex.Tests
                 var api = Client(server);
                 Assert.Equal("token1", api.AuthoriseAsync().Result);
                 Assert.Equal("token1", api.AuthoriseAsync().Result);
-                var login = JObject.Parse(server.Made("POST").Single().Body);
+                var login = JObject.Parse(server.Made("POST").Single().Text);
                 Assert.Equal(("ActDemo", "Chris", "s3cret"), ((string)login["ActDatabaseName"], (string)login["ActUserName"], (string)login["ActPassword"]));
 
                 api.BearerTokenExpiry = DateTime.Now;
@@ -122,7 +80,7 @@ namespace IxviVex.Tests
         {
             var issued = 0;
             using (var server = new Listener(c => c.Path == "authorise" ? Token(c, ref issued)
-                : c.Path == "myrecord" && c.Auth == "Bearer token1" ? (200, "{\"id\":\"C-me\",\"fullName\":\"Chris Huffman\"}") : (401, "")))
+                : c.Path == "myrecord" && c.Authorization == "Bearer token1" ? (200, "{\"id\":\"C-me\",\"fullName\":\"Chris Huffman\"}") : (401, "")))
             {
                 var api = Client(server);
                 api.AuthoriseAsync().Wait();
@@ -137,7 +95,7 @@ namespace IxviVex.Tests
             var attachment = new Attachment { fileName = "quote.pdf" };
             var histories = Enumerable.Range(1, 3).Select(i => new History { id = "H" + i, attachment = attachment }).ToList();
             var activities = Enumerable.Range(1, 3).Select(i => new Activity { id = "A" + i, seriesID = "S" + i, attachment = attachment }).ToList();
-            string Search<T>(List<T> records, Call c) => $"{{\"_embedded\":{{\"items\":{Page(records, c, int.Parse(c.Query["page"]))}}}}}";
+            string Search<T>(List<T> records, TestListener.Request c) => $"{{\"_embedded\":{{\"items\":{Page(records, c, int.Parse(c.Query["page"]))}}}}}";
             using (var server = new Listener(c =>
                 c.Path == "authorise" ? Token(c, ref issued)
                 : c.Path == "contacts/C-me/history" ? (200, Page(histories, c, int.Parse(c.Query["$skip"]) / int.Parse(c.Query["$top"])))
@@ -161,7 +119,7 @@ namespace IxviVex.Tests
 
                 var gets = server.Made("GET");
                 Assert.Equal(6, gets.Count);
-                Assert.All(gets, g => Assert.Equal((filter, "Bearer token1"), (g.Query["$filter"], g.Auth)));
+                Assert.All(gets, g => Assert.Equal((filter, "Bearer token1"), (g.Query["$filter"], g.Authorization)));
                 Assert.All(gets.Where(g => g.Path.EndsWith("search")), g => Assert.Equal("attachment", g.Query["$expand"]));
                 Assert.Single(server.Made("POST"));
             }
@@ -193,9 +151,9 @@ namespace IxviVex.Tests
                 Assert.False(api.PutRecordAsync("documents", "D9", new History { id = "D9" }, true).Result);
 
                 var patch = server.Made("PATCH").Single();
-                Assert.Equal(("history/H1", "Bearer token1"), (patch.Path, patch.Auth));
-                Assert.Equal(new JObject { { "id", "H1" }, { "details", link }, { "historyTypeID", 5 } }.ToString(), JObject.Parse(patch.Body).ToString());
-                Assert.Equal("a.doc", (string)JObject.Parse(server.Made("PUT").First().Body)["regarding"]);
+                Assert.Equal(("history/H1", "Bearer token1"), (patch.Path, patch.Authorization));
+                Assert.Equal(new JObject { { "id", "H1" }, { "details", link }, { "historyTypeID", 5 } }.ToString(), JObject.Parse(patch.Text).ToString());
+                Assert.Equal("a.doc", (string)JObject.Parse(server.Made("PUT").First().Text)["regarding"]);
             }
         }
 
@@ -208,7 +166,7 @@ namespace IxviVex.Tests
                 var api = Client(server);
                 Assert.True(api.DeleteAttachmentAsync("history", "H1", 0).Result);
                 Assert.False(api.DeleteAttachmentAsync("history", "H2", 0).Result);
-                Assert.Equal("Bearer token1", server.Made("DELETE").First().Auth);
+                Assert.Equal("Bearer token1", server.Made("DELETE").First().Authorization);
             }
         }
 
