@@ -159,5 +159,12 @@ namespace IxviVex.Tests
             Assert.Equal("Tom & Jerry\nsecond", ActLibrary.clean_Details("<html><body><p>Tom &amp; Jerry</p><p>second</p></body></html>"));
             Assert.Equal("plain <b", ActLibrary.clean_Details("plain <b"));
         }
+
+        [Fact]
+        public void EmailAddressTakesLettersAndDigitsBeforeTheAt()
+        {
+            Assert.True(ActLibrary.validate_EmailAddress("ann.lee2@acme.com"));
+            Assert.False(ActLibrary.validate_EmailAddress("ann lee@acme.com"));
+        }
     }
 }

@@ -1367,7 +1367,7 @@ namespace IxviVex
         {
             if (_EmailAddress != null && _EmailAddress.ToString() != "")
             {
-                Regex clsRegex = new Regex(@"^[-!#$%&'*+\\.?/^_`{}~]+@[a-zA-Z0-9]+[\w-]+\.[a-zA-Z]{2,4}$");
+                Regex clsRegex = new Regex(@"^[-!#$%&'*+\\.?/^_`{}~\w]+@[a-zA-Z0-9]+[\w-]+\.[a-zA-Z]{2,4}$");
 
                 if (clsRegex.IsMatch(_EmailAddress.ToString()) == false)
                     return false;
