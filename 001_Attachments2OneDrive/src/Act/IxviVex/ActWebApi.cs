@@ -25,7 +25,7 @@ namespace IxviVex
 
                     var requestUrl = string.IsNullOrWhiteSpace(contactId)
                         ? string.Concat(BaseUrl, BaseEndPoint, HistoryEndPoint)
-                        : string.Concat(BaseUrl, BaseEndPoint, ContactEndPoint, "/", contactId, "/histories");
+                        : string.Concat(BaseUrl, BaseEndPoint, ContactEndPoint, "/", contactId, "/history");
                     var paging = string.Format("$orderBy=sequence%20desc&$top={0}&$skip={1}", pageSize, requestPage);
 
                     if (string.IsNullOrWhiteSpace(filter))

@@ -41,7 +41,7 @@ namespace IxviVex
 
             for (_RequestPage = 0, _AxDataCount = p_PageSize; _AxDataCount > 0; _RequestPage++)
             {
-                List<History> _AxData = await GetContactHistoriesSinglePageAsync(p_ContactId, p_Filter, "", "", p_PageSize, _RequestPage);
+                List<History> _AxData = await GetContactHistoriesSinglePageAsync(p_ContactId, p_Filter, "", "", p_PageSize, _RequestPage, retryCount: null);
 
                 _AxDataCount = (_AxData != null) ? _AxData.Count : 0;
 
