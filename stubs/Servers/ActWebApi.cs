@@ -1,7 +1,9 @@
 // Stand-in for the Act! Web API that IxviVex.ActWebApi calls (actWebApiUrl = http://127.0.0.1:<port>/actapi/api/):
-// authorise, my record, users, history lists, document/activity/note searches, attachment download and delete,
-// record GET/PATCH/PUT. A database is the file <state>/actapi/<database name>.json, read on each request and
-// written back after each change; a record's attachment is a real file named by its attachment.fileName.
+// authorise, my record, users, contact and history lists, document/activity/note searches, new contacts and
+// histories, contact deletion, groups and their contacts, history types, attachment download, upload and delete,
+// fields, pick lists, custom tables, record GET/PATCH/PUT. A database is the file <state>/actapi/<database name>.json,
+// read on each request and written back after each change; a record's attachment is a real file named by its
+// attachment.fileName.
 using System;
 using System.Collections.Generic;
 using System.Collections.Specialized;
@@ -9,6 +11,7 @@ using System.Globalization;
 using System.IO;
 using System.Linq;
 using System.Net;
+using System.Text;
 using System.Text.RegularExpressions;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
@@ -36,10 +39,14 @@ namespace Servers
         };
 
         /// <summary>POST authorise (no token), then with "Authorization: Bearer {token}": GET myrecord, users,
-        /// history, contacts/{id}/history, contacts/{id}/documentsearch|activitysearch|notesearch (an empty id: all
-        /// contacts), notes/ and contacts/{id}/notes/ (paged by nextpage.fetchrows and nextpage.skip),
+        /// contacts, history, contacts/{id}/history, contacts/{id}/documentsearch|activitysearch|notesearch (an empty
+        /// id: all contacts), notes/ and contacts/{id}/notes/ (paged by nextpage.fetchrows and nextpage.skip),
         /// attachments/?$filter=((objecttypecode eq '{type}') and (objectid eq '{id}')),
-        /// DELETE attachments/({type})({id}), GET/PATCH/PUT {type}/{id}.</summary>
+        /// DELETE attachments/({type})({id}), GET/PATCH/PUT {type}/{id}; POST contacts and history (a new record),
+        /// DELETE contacts({id}); POST groups/search/advanced and historytypes/search/advanced, GET historytypes,
+        /// groups('{id}')/contacts ($first, $skip) and groups/{id}/contacts/selected (pageSize, startIndex, filter,
+        /// select); POST attachments/CreateHistoryAttachment?HistoryId={id}; GET fields/{display name}/{record type},
+        /// picklists/{id}, customtables/{name}[/{filter}].</summary>
         [Route("/actapi/")]
         private void ActApi(HttpListenerContext context, string path)
         {
@@ -70,12 +77,43 @@ namespace Servers
                 }
                 else if (method == "GET" && path.Equals("users", StringComparison.OrdinalIgnoreCase))
                     Reply(context, 200, ActRecords(db, "users").Select(u => new JObject(u.Properties().Where(p => p.Name != "password"))).ToList());
-                else if (method == "GET" && (path.Equals("history", StringComparison.OrdinalIgnoreCase)
+                else if (method == "GET" && (path.Equals("history", StringComparison.OrdinalIgnoreCase) || path.Equals("contacts", StringComparison.OrdinalIgnoreCase)
                     || (parts.Length == 3 && parts[0].Equals("contacts", StringComparison.OrdinalIgnoreCase) && parts[2].Equals("history", StringComparison.OrdinalIgnoreCase))))
                 {
-                    var found = ActSearch(db, "histories", parts.Length == 3 ? parts[1] : "", query);
+                    var found = ActSearch(db, actCollections[parts[parts.Length - 1]], parts.Length == 3 ? parts[1] : "", query);
                     Reply(context, 200, ActPage(found, query, int.Parse(query["$skip"] ?? "0")));
                 }
+                else if (method == "POST" && Regex.IsMatch(path, "^(contacts|history)$", RegexOptions.IgnoreCase))
+                {
+                    var record = JObject.Parse(ReadBody(context));
+                    record["id"] = Guid.NewGuid().ToString();
+                    (db[actCollections[path]] as JArray ?? (JArray)(db[actCollections[path]] = new JArray())).Add(record);
+                    ActSave(database, db);
+                    Reply(context, 201, record);
+                }
+                else if (method == "DELETE" && Regex.Match(path, @"^contacts\(([^)]*)\)$", RegexOptions.IgnoreCase) is var deleted && deleted.Success)
+                {
+                    var contact = ActFind(db, "contacts", deleted.Groups[1].Value);
+                    if (contact == null)
+                        Reply(context, 404, new { message = $"No contact {deleted.Groups[1].Value}." });
+                    else
+                    {
+                        contact.Remove();
+                        ActSave(database, db);
+                        Reply(context, 204, null);
+                    }
+                }
+                else if (method == "POST" && Regex.IsMatch(path, "^(groups|historytypes)/search/advanced$", RegexOptions.IgnoreCase))
+                {
+                    var found = ActAdvancedSearch(db, parts[0].Equals("groups", StringComparison.OrdinalIgnoreCase) ? "groups" : "historyTypes", ReadBody(context));
+                    Reply(context, 200, new JObject { ["_embedded"] = new JObject { ["items"] = new JArray(found) } });
+                }
+                else if (method == "GET" && path.Equals("historytypes", StringComparison.OrdinalIgnoreCase))
+                    Reply(context, 200, new JObject { ["historyTypes"] = new JArray(ActRecords(db, "historyTypes")) });
+                else if (method == "GET" && Regex.Match(path, @"^groups(\('([^']*)'\)/contacts|/([^/]*)/contacts/selected)$", RegexOptions.IgnoreCase) is var inGroup && inGroup.Success)
+                    ActGroupContacts(context, db, inGroup.Groups[3].Success, inGroup.Groups[3].Success ? inGroup.Groups[3].Value : inGroup.Groups[2].Value);
+                else if (method == "POST" && path.Equals("attachments/CreateHistoryAttachment", StringComparison.OrdinalIgnoreCase))
+                    ActUpload(context, db, database, query["HistoryId"]);
                 else if (method == "GET" && Regex.IsMatch(path, "^(contacts/[^/]*/)?notes/?$", RegexOptions.IgnoreCase))
                 {
                     var found = ActSearch(db, "notes", parts.Length > 2 ? parts[1] : "", query);
@@ -91,6 +129,20 @@ namespace Servers
                 }
                 else if (parts[0].Equals("attachments", StringComparison.OrdinalIgnoreCase))
                     ActAttachment(context, db, database, method, parts.Length > 1 ? parts[1] : "");
+                else if (method == "GET" && parts.Length == 3 && parts[0].Equals("fields", StringComparison.OrdinalIgnoreCase))
+                    Reply(context, 200, ActRecords(db, "fields").Where(f => string.Equals((string)f["displayName"], parts[1], StringComparison.OrdinalIgnoreCase)
+                        && string.Equals((string)f["recordType"], parts[2], StringComparison.OrdinalIgnoreCase)).ToList());
+                else if (method == "GET" && parts.Length == 2 && parts[0].Equals("picklists", StringComparison.OrdinalIgnoreCase))
+                {
+                    var pickList = ActFind(db, "picklists", parts[1]);
+                    Reply(context, pickList == null ? 404 : 200, pickList ?? (object)new { message = $"No pick list {parts[1]}." });
+                }
+                else if (method == "GET" && Regex.Match(path, "^customtables/([^/]+)/?(.*)$", RegexOptions.IgnoreCase) is var table && table.Success)
+                {
+                    var rows = ActRecords(db, "customtables").FirstOrDefault(t => string.Equals((string)t["name"], table.Groups[1].Value, StringComparison.OrdinalIgnoreCase))?["rows"] as JArray;
+                    if (rows == null) Reply(context, 404, new { message = $"No custom table {table.Groups[1].Value}." });
+                    else Reply(context, 200, rows.OfType<JObject>().Where(r => ActMatches(r, table.Groups[2].Value)).ToList());
+                }
                 else if (parts.Length == 2 && actCollections.ContainsKey(parts[0]) && (method == "GET" || method == "PATCH" || method == "PUT"))
                 {
                     var record = ActFind(db, actCollections[parts[0]], parts[1]);
@@ -164,6 +216,56 @@ namespace Servers
             }
         }
 
+        /// <summary>POST attachments/CreateHistoryAttachment?HistoryId={id}, multipart with the file: keeps it as
+        /// attachments/{id}/{file name} in the state folder, makes it the history's attachment and answers
+        /// {"id","attachment"}.</summary>
+        private void ActUpload(HttpListenerContext context, JObject db, string database, string historyId)
+        {
+            var latin1 = Encoding.GetEncoding(28591);   // one character per byte: the file's bytes survive the text search
+            string body, boundary = Regex.Match(context.Request.ContentType ?? "", "boundary=\"?([^\";]+)").Groups[1].Value;
+            using (var reader = new StreamReader(context.Request.InputStream, latin1)) body = reader.ReadToEnd();
+            var part = Regex.Match(body, "filename=\"?([^\";\r\n]+)[^\r\n]*\r\n(?:[^\r\n]+\r\n)*\r\n(.*?)\r\n--" + Regex.Escape(boundary), RegexOptions.Singleline);
+            var history = ActFind(db, "histories", historyId);
+            if (history == null || !part.Success)
+            {
+                Reply(context, 404, new { message = $"No history {historyId}, or no file." });
+                return;
+            }
+            string name = part.Groups[1].Value.Split('/', '\\').Last(), fileName = $"attachments/{historyId}/{name}";
+            var bytes = latin1.GetBytes(part.Groups[2].Value);
+            Directory.CreateDirectory(Path.GetDirectoryName(Path.Combine(StateFolder, fileName)));
+            File.WriteAllBytes(Path.Combine(StateFolder, fileName), bytes);
+            history["attachment"] = new JObject { ["fileName"] = fileName, ["displayName"] = name, ["fileSize"] = bytes.Length };
+            ActSave(database, db);
+            Reply(context, 201, new JObject { ["id"] = historyId, ["attachment"] = history["attachment"] });
+        }
+
+        /// <summary>GET groups('{id}')/contacts ($filter, $select, $first, $skip: a JSON array) or
+        /// groups/{id}/contacts/selected (filter, select, pageSize, startIndex: {"items":[...]}): the group's contacts,
+        /// those listed in its "contacts".</summary>
+        private static void ActGroupContacts(HttpListenerContext context, JObject db, bool selected, string groupId)
+        {
+            var query = context.Request.QueryString;
+            var paging = new NameValueCollection { ["$filter"] = query[selected ? "filter" : "$filter"], ["$select"] = query[selected ? "select" : "$select"], ["$top"] = query[selected ? "pageSize" : "$first"] };
+            var group = ActFind(db, "groups", groupId);
+            if (group == null)
+            {
+                Reply(context, 404, new { message = $"No group {groupId}." });
+                return;
+            }
+            var page = ActPage(ActSearch(db, "contacts", "", paging).Where(c => ActLinks(group, (string)c["id"])).ToList(), paging, int.Parse(query[selected ? "startIndex" : "$skip"] ?? "0"));
+            Reply(context, 200, selected ? new JObject { ["items"] = new JArray(page) } : (object)page);
+        }
+
+        /// <summary>The records that meet every criterion of a search/advanced body: a list of objects whose properties
+        /// are "field": value (equal) or "field op {0}": value; "sortBy" is not a criterion.</summary>
+        private static List<JObject> ActAdvancedSearch(JObject db, string collection, string body)
+        {
+            var clauses = JArray.Parse(body).OfType<JObject>().SelectMany(c => c.Properties()).Where(p => p.Name != "sortBy").Select(p =>
+                string.Format(p.Name.Contains("{0}") ? p.Name : p.Name + " eq {0}", p.Value.Type == JTokenType.Date ? ((DateTime)p.Value).ToString("s") : (string)p.Value));
+            return ActRecords(db, collection).Where(r => ActMatches(r, string.Join(" and ", clauses))).ToList();
+        }
+
         private string ActDatabaseFile(string database) => Path.Combine(ActFolder, database + ".json");
 
         private void ActSave(string database, JObject db) => File.WriteAllText(ActDatabaseFile(database), db.ToString(Formatting.Indented));
@@ -177,9 +279,13 @@ namespace Servers
         private static List<JObject> ActSearch(JObject db, string collection, string contactId, NameValueCollection query)
         {
             return ActRecords(db, collection)
-                .Where(r => contactId == "" || (r["contacts"] as JArray)?.Any(c => string.Equals((string)c["id"], contactId, StringComparison.OrdinalIgnoreCase)) == true)
+                .Where(r => contactId == "" || ActLinks(r, contactId))
                 .Where(r => ActMatches(r, query["$filter"])).ToList();
         }
+
+        /// <summary>Whether the record's "contacts" ([{"id":...}]) list the contact.</summary>
+        private static bool ActLinks(JObject record, string contactId) =>
+            (record["contacts"] as JArray)?.Any(c => string.Equals((string)c["id"], contactId, StringComparison.OrdinalIgnoreCase)) == true;
 
         /// <summary>$top records from <paramref name="skip"/> on (all when there is no $top), with the $select fields only.</summary>
         private static List<JObject> ActPage(List<JObject> found, NameValueCollection query, int skip)
