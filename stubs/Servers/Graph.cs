@@ -46,6 +46,8 @@ namespace Servers
                 Reply(context, 200, new { value = new[] { DriveJson(user) } });
             else if (user != null && first == "drive")
                 DriveItems(context, user, rest);
+            else if (user != null && MailboxSegments.Contains(first))
+                Mailbox(context);   // Mailbox.cs
             else if (first == "drives" && rest != "")
                 DriveItems(context, rest.Split('/')[0], rest.Contains("/") ? rest.Substring(rest.IndexOf('/') + 1) : "");
             else
