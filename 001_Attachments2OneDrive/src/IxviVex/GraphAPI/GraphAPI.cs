@@ -67,16 +67,16 @@ namespace IxviVex
         public GraphAPI(string[] apiScopes = null)
         {
             graphAPIEndpoint = System.Configuration.ConfigurationManager.AppSettings["graphApiUrl"] ?? "https://graph.microsoft.com/v1.0/";
-            graphAPIEndpoint_Categories = "me/outlook/masterCategories";
-            graphAPIEndpoint_MailFolders = "me/mailFolders";
+            graphAPIEndpoint_Categories = "outlook/masterCategories";
+            graphAPIEndpoint_MailFolders = "mailFolders";
             graphAPIEndpoint_Sites = "sites";
             graphAPIEndpoint_Drives = "drives";
             graphAPIEndpoint_Contacts = "contacts";
             graphAPIEndpoint_ChildFolders = "childFolders";
             graphAPIEndpoint_Messages = "messages";
             graphAPIEndpoint_SingleMessage = "messages/{id}";
-            graphAPIEndpoint_SingleMessageValue = "messages/? $value";
-            graphAPIEndpoint_MoveMessageValue = "/v1.0/messages/? $value";
+            graphAPIEndpoint_SingleMessageValue = "messages/{0}/$value";
+            graphAPIEndpoint_MoveMessageValue = "messages/{0}/move";
             scopes = new string[]
             {
                 "user.read",
@@ -806,7 +806,7 @@ namespace IxviVex
                         ShowMostRecentOnly = true,
                         PageSize = IxviVexConfiguration.MaxInboxRequests
                     };
-                    requestUrl = QueryHelpers.BuildOutlookRequestUrlPeopleSearch(graphAPIEndpoint + "me/contacts", outlookContactQuery, IxviVexConfiguration.UseImmutableID, false);
+                    requestUrl = QueryHelpers.BuildOutlookRequestUrlPeopleSearch(graphAPIEndpoint_Contacts, outlookContactQuery, IxviVexConfiguration.UseImmutableID, false);
                     responseString = await GetHttpContentWithToken(GetEndPointURL(requestUrl));
                 }
                 UserContactsCollectionResponse contacts;
@@ -849,7 +849,7 @@ namespace IxviVex
         {
             try
             {
-                var response = await PostHttpResponseWithToken(GetEndPointURL(graphAPIEndpoint + "$batch"), JsonConvert.SerializeObject(batchRequest));
+                var response = await PostHttpResponseWithToken(GetEndPointURL("$batch"), JsonConvert.SerializeObject(batchRequest));
                 string value = await response.Content.ReadAsStringAsync();
                 var outlookBatchResponse = JsonConvert.DeserializeObject<BatchResponse>(value);
                 return outlookBatchResponse;
