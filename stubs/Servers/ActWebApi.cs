@@ -297,23 +297,10 @@ namespace Servers
                 .ToList();
         }
 
-        /// <summary>Clauses "field op value" joined with "and" (op: eq ne gt ge lt le); a date is written as the
-        /// client's DateTime.ToString() (current culture, or the invariant one). A missing field matches only "ne".</summary>
+        /// <summary>$filter (<see cref="FilterMatches"/>); a date is written as the client's DateTime.ToString()
+        /// (current culture, or the invariant one).</summary>
         private static bool ActMatches(JObject record, string filter)
-        {
-            if (string.IsNullOrWhiteSpace(filter)) return true;
-            foreach (var clause in Regex.Split(filter.Trim(), @"\s+and\s+", RegexOptions.IgnoreCase))
-            {
-                var m = Regex.Match(clause.Trim().TrimStart('(').TrimEnd(')'), @"^(\w+)\s+(eq|ne|gt|ge|lt|le)\s+(.+)$", RegexOptions.IgnoreCase);
-                if (!m.Success) throw new FormatException($"'{clause}' is not a clause 'field op value'.");
-                var compared = ActCompare(record.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase), m.Groups[3].Value.Trim().Trim('\''));
-                var op = m.Groups[2].Value.ToLowerInvariant();
-                if (compared == null ? op != "ne"
-                    : !(op == "eq" ? compared == 0 : op == "ne" ? compared != 0 : op == "gt" ? compared > 0 : op == "ge" ? compared >= 0 : op == "lt" ? compared < 0 : compared <= 0))
-                    return false;
-            }
-            return true;
-        }
+            => FilterMatches(filter, (field, literal) => ActCompare(record.GetValue(field, StringComparison.OrdinalIgnoreCase), literal));
 
         /// <summary>The field's value against a literal: as dates when the field is a date, as numbers when it is
         /// a number, else as text (case-insensitive); null when the field is missing or null.</summary>

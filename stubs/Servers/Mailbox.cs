@@ -140,7 +140,7 @@ namespace Servers
         /// with the $select fields (and id), and "@odata.nextLink" while more follow.</summary>
         private static JObject MailPage(IEnumerable<JObject> items, NameValueCollection query, Uri url)
         {
-            var found = items.Where(i => MailMatches(i, query["$filter"])).ToList();
+            var found = items.Where(i => FilterMatches(query["$filter"], (field, value) => MailCompare((string)i.GetValue(field, StringComparison.OrdinalIgnoreCase), value))).ToList();
             var order = (query["$orderby"] ?? "").Split(' ');
             if (order[0] != "")
                 found.Sort((a, b) => MailCompare((string)a.GetValue(order[0], StringComparison.OrdinalIgnoreCase), (string)b.GetValue(order[0], StringComparison.OrdinalIgnoreCase))
@@ -158,20 +158,6 @@ namespace Servers
                 page["@odata.nextLink"] = url.GetLeftPart(UriPartial.Path) + "?" + rest + (rest == "" ? "" : "&") + "$skip=" + (skip + top);
             }
             return page;
-        }
-
-        /// <summary>$filter: clauses "field op value" joined with "and" (op: eq ne gt ge lt le; value 'text', or a date).</summary>
-        private static bool MailMatches(JObject item, string filter)
-        {
-            if (string.IsNullOrWhiteSpace(filter)) return true;
-            return Regex.Split(filter.Trim(), @"\s+and\s+", RegexOptions.IgnoreCase).All(clause =>
-            {
-                var m = Regex.Match(clause.Trim(), @"^(\w+)\s+(eq|ne|gt|ge|lt|le)\s+'?(.*?)'?$", RegexOptions.IgnoreCase);
-                if (!m.Success) throw new FormatException($"'{clause}' is not a clause 'field op value'.");
-                int c = MailCompare((string)item.GetValue(m.Groups[1].Value, StringComparison.OrdinalIgnoreCase), m.Groups[3].Value);
-                var op = m.Groups[2].Value.ToLowerInvariant();
-                return op == "eq" ? c == 0 : op == "ne" ? c != 0 : op == "gt" ? c > 0 : op == "ge" ? c >= 0 : op == "lt" ? c < 0 : c <= 0;
-            });
         }
 
         /// <summary>Two values as points in time when both are dates (UTC unless they say otherwise), else as text (case-insensitive).</summary>

@@ -10,6 +10,7 @@ using System.Net;
 using System.Net.Sockets;
 using System.Reflection;
 using System.Text;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Newtonsoft.Json;
 
@@ -149,6 +150,25 @@ namespace Servers
             var file = Path.Combine(dir, $"{Directory.GetFiles(dir).Length + 1:0000}.json");
             File.WriteAllText(file, text);
             return file;
+        }
+
+        /// <summary>Whether a record meets a $filter: clauses "field op value" joined with "and" (op: eq ne gt ge lt le);
+        /// <paramref name="compare"/> gives the record's field against the value, null when the field is missing
+        /// (which only "ne" meets).</summary>
+        protected static bool FilterMatches(string filter, Func<string, string, int?> compare)
+        {
+            if (string.IsNullOrWhiteSpace(filter)) return true;
+            foreach (var clause in Regex.Split(filter.Trim(), @"\s+and\s+", RegexOptions.IgnoreCase))
+            {
+                var m = Regex.Match(clause.Trim().TrimStart('(').TrimEnd(')'), @"^(\w+)\s+(eq|ne|gt|ge|lt|le)\s+(.+)$", RegexOptions.IgnoreCase);
+                if (!m.Success) throw new FormatException($"'{clause}' is not a clause 'field op value'.");
+                var compared = compare(m.Groups[1].Value, m.Groups[3].Value.Trim().Trim('\''));
+                var op = m.Groups[2].Value.ToLowerInvariant();
+                if (compared == null ? op != "ne"
+                    : !(op == "eq" ? compared == 0 : op == "ne" ? compared != 0 : op == "gt" ? compared > 0 : op == "ge" ? compared >= 0 : op == "lt" ? compared < 0 : compared <= 0))
+                    return false;
+            }
+            return true;
         }
     }
 }
