@@ -137,7 +137,8 @@ namespace Servers
         }
 
         /// <summary>Items that match $filter, ordered by $orderby ("field [asc|desc]"), $top of them from $skip on,
-        /// with the $select fields (and id), and "@odata.nextLink" while more follow.</summary>
+        /// with the $select fields (and id), "@odata.context" (the base address, $metadata#, the path asked for) as
+        /// Graph's lists carry it, and "@odata.nextLink" while more follow.</summary>
         private static JObject MailPage(IEnumerable<JObject> items, NameValueCollection query, Uri url)
         {
             var found = items.Where(i => FilterMatches(query["$filter"], (field, value) => MailCompare((string)i.GetValue(field, StringComparison.OrdinalIgnoreCase), value))).ToList();
@@ -147,8 +148,11 @@ namespace Servers
                     * (order.Last().Equals("desc", StringComparison.OrdinalIgnoreCase) ? -1 : 1));
             int skip = int.Parse(query["$skip"] ?? "0"), top = int.Parse(query["$top"] ?? "0");
             var select = query["$select"]?.Split(',');
+            var asked = url.GetLeftPart(UriPartial.Path);
+            int graphBase = asked.IndexOf("/v1.0/", StringComparison.OrdinalIgnoreCase) + "/v1.0/".Length;
             var page = new JObject
             {
+                ["@odata.context"] = asked.Substring(0, graphBase) + "$metadata#" + asked.Substring(graphBase),
                 ["value"] = new JArray(found.Skip(skip).Take(top > 0 ? top : int.MaxValue)
                     .Select(i => select == null ? i : new JObject(i.Properties().Where(p => p.Name == "id" || select.Contains(p.Name, StringComparer.OrdinalIgnoreCase)))))
             };

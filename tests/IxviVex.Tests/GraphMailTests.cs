@@ -99,6 +99,16 @@ namespace IxviVex.Tests
         }
 
         [Fact]
+        public async Task OutlookCategoriesOfAnEmptyMailboxAreNotFound()
+        {
+            File.Delete(file);
+            var api = await SignedIn();
+
+            Assert.False(await api.CheckOffice365Category("Archived", "preset4"));
+            Assert.False(await api.AddActOutlookCategory("Act", "preset1"));
+        }
+
+        [Fact]
         public async Task ContactsArePagedCreatedAndRemoved()
         {
             var api = await SignedIn();
