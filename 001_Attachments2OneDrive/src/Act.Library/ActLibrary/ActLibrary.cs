@@ -183,7 +183,7 @@ namespace IxviVex
         public string getTemplateFileName(string filename, bool checkstartswith)
         {
             if (File.Exists(string.Format(@"{0}\{1}", templatepath, filename)))
-                return null;
+                return string.Format(@"{0}\{1}", templatepath, filename);
             object fn = filename + "";
             int i = filename.LastIndexOf('.');
             if (i > -1)
@@ -424,7 +424,7 @@ namespace IxviVex
         public static string CleanFilename(string FILENAME)
         {
             string s = "";
-            List<char> invalids = new List<char>(Path.GetInvalidPathChars());
+            List<char> invalids = new List<char>(Path.GetInvalidFileNameChars());
             invalids.Add('/');
             string name = FILENAME;
             for (int i = 0; i < name.Length; i++)
@@ -438,7 +438,7 @@ namespace IxviVex
         public static string CleanFilename(string FILENAME, string REPLACE_CHAR)
         {
             string s = "";
-            List<char> invalids = new List<char>(Path.GetInvalidPathChars());
+            List<char> invalids = new List<char>(Path.GetInvalidFileNameChars());
             invalids.Add('/');
             string name = FILENAME;
             for (int i = 0; i < name.Length; i++)
@@ -627,6 +627,11 @@ namespace IxviVex
                         no += c;
                         isDollared = true;
                     }
+                    else
+                    {
+                        isDollar = false;
+                        STR_WITHOUTDOLLAR += c;
+                    }
                 }
                 else
                     STR_WITHOUTDOLLAR += c;
@@ -655,7 +660,7 @@ namespace IxviVex
         }
         public static object formatDateTimeValue(DateTime _Value)
         {
-            return (_Value == DateTime.MinValue || _Value == DateTime.MaxValue) ? (object)string.Empty : (object)_Value.ToString("yyyy-MM-dd hh:mm");
+            return (_Value == DateTime.MinValue || _Value == DateTime.MaxValue) ? (object)string.Empty : (object)_Value.ToString("yyyy-MM-dd HH:mm");
         }
         public static object formatTimeValue(DateTime _Value)
         {
@@ -727,7 +732,7 @@ namespace IxviVex
             for (int index = 0; index < strArray.Length; ++index)
             {
                 string str = strArray[index];
-                plainText = plainText + char.ToUpper(str[0]) + str.Substring(1, str.Length - 1) + " ";
+                plainText = plainText + (str.Length > 0 ? char.ToUpper(str[0]) + str.Substring(1, str.Length - 1) : "") + " ";
             }
             return plainText;
         }
