@@ -120,7 +120,7 @@ namespace IxviVex
                     var response = await _client.GetAsync(requestUrl);
                     string strResponse = await response.Content.ReadAsStringAsync();
 
-                    if (!string.IsNullOrWhiteSpace(strResponse))
+                    if (response.IsSuccessStatusCode && !string.IsNullOrWhiteSpace(strResponse))
                     {
                         var obj = JsonConvert.DeserializeObject<dynamic>(strResponse);
                         var createdon = obj["createdon"];
