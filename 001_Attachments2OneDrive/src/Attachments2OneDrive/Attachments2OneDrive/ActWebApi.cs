@@ -41,7 +41,7 @@ namespace IxviVex
                 }
                 catch (HttpRequestException ex)
                 {
-                    if (String.IsNullOrWhiteSpace(ex.Message) == false && ex.Message.Contains("401"))
+                    if (String.IsNullOrWhiteSpace(ex.Message) || ex.Message.Contains("401") == false)
                     {
                         StringBuilder           Text = new StringBuilder();
                         
@@ -119,13 +119,22 @@ namespace IxviVex
                     {
                         ResponseText = "The history end point was not found.";
                     }
-                    else if (HttpResponse.StatusCode == HttpStatusCode.Unauthorized)
+                    else if (HttpResponse.StatusCode == HttpStatusCode.Unauthorized && RetryCount < 3)
                     {
-                        await AuthoriseAsync(true);
+                        RetryCount++;
 
-                        History Result = await CreateHistoryAsync(NewHistory, datesUTC);
+                        try
+                        {
+                            await AuthoriseAsync(true);
 
-                        return Result;
+                            History Result = await CreateHistoryAsync(NewHistory, datesUTC);
+
+                            return Result;
+                        }
+                        finally
+                        {
+                            RetryCount = 0;
+                        }
                     }
 
                     throw new Exception(ResponseText);
