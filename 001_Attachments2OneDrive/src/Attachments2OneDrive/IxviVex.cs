@@ -33,12 +33,12 @@ namespace IxviVex
               }
             case ActWebRequestType.Contact:
               {
-                urlIncompleteActivity = $"{BaseUrl}{BaseEndPoint}{ContactEndPoint}?contactid=({contactId})/UserActivity";
+                urlIncompleteActivity = $"{BaseUrl}{BaseEndPoint}{ContactEndPoint}({contactId})/UserActivity";
                 break;
               }
           }
 
-          var url = $"{urlIncompleteActivity}{(requestPage == 0 ? "" : $@"?$top={pageSize}&$skip={requestPage}")}{(string.IsNullOrWhiteSpace(filter) ? "" : $@"$filter={filter}{(requestPage == 0 ? "?" : "&")}")}{(string.IsNullOrWhiteSpace(select) ? "" : $@"$select={select}{(requestPage == 0 ? "?" : "&")}")}{(string.IsNullOrWhiteSpace(orderBy) ? "" : $@"$orderby={orderBy}")}";
+          var url = $"{urlIncompleteActivity}?{(requestPage == 0 ? "" : $@"$top={pageSize}&$skip={requestPage}&")}{(string.IsNullOrWhiteSpace(filter) ? "" : $@"$filter={filter}&")}{(string.IsNullOrWhiteSpace(select) ? "" : $@"$select={select}&")}{(string.IsNullOrWhiteSpace(orderBy) ? "" : $@"$orderby={orderBy}")}".TrimEnd('?', '&');
           var httpClient = new HttpClient();
           httpClient.DefaultRequestHeaders.Accept.Clear();
           httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -78,11 +78,12 @@ namespace IxviVex
                 }
             }
           }
-          else if (response.StatusCode == HttpStatusCode.Unauthorized)
+          else if (response.StatusCode == HttpStatusCode.Unauthorized && retryCount < 3)
           {
+            retryCount++;
             await AuthoriseAsync(true);
 
-            return GetActivitiesAsync(requestPage, pageSize, contactId, filter, select, orderBy).Result;
+            continue;
           }
 
           throw new Exception($@"Error - GetActivitiesAsync - {response.StatusCode}");
@@ -131,7 +132,7 @@ namespace IxviVex
       if (!string.IsNullOrWhiteSpace(contactId))
       {
         using var httpClient = new HttpClient();
-        var url = $"{BaseUrl}{BaseEndPoint}{ContactEndPoint}({contactId}";
+        var url = $"{BaseUrl}{BaseEndPoint}{ContactEndPoint}({contactId})";
         {
           httpClient.DefaultRequestHeaders.Accept.Clear();
           httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
@@ -155,7 +156,11 @@ namespace IxviVex
           {
             await AuthoriseAsync(true);
 
-            return await GetContactAsync(contactId);
+            httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", BearerToken);
+            response = httpClient.GetAsync(url).Result;
+            jsonString = await response.Content.ReadAsStringAsync();
+            if (response.IsSuccessStatusCode)
+              return JsonConvert.DeserializeObject<Contact>(jsonString);
           }
 
           throw new Exception($@"Error - GetContactAsync - {response.StatusCode} - {jsonString}");
