@@ -40,8 +40,9 @@ namespace IxviVex
                 Directory.CreateDirectory(saveToFolder);
             }
             HttpResponseMessage Response = httpClient.GetAsync(Uri).Result;
+            Response.EnsureSuccessStatusCode();
 
-            var fileName = Path.GetFileName(Response.Content.Headers.ContentDisposition.FileName.Replace("\"", ""));
+            var fileName = Path.GetFileName(Response.Content.Headers.ContentDisposition?.FileName?.Replace("\"", ""));
             var saveToFile = saveToFolder + fileName;
             if (string.IsNullOrEmpty(fileName) || fileName == "." || fileName == ".." ||
                 !Path.GetFullPath(saveToFile).StartsWith(Path.GetFullPath(saveToFolder), StringComparison.OrdinalIgnoreCase))
@@ -57,7 +58,7 @@ namespace IxviVex
             if (httpClient == null)
                 httpClient = new HttpClient();
 
-            using (var ms = new MemoryStream(httpClient.GetAsync(Uri).Result.Content.ReadAsByteArrayAsync().Result))
+            var ms = new MemoryStream(httpClient.GetAsync(Uri).Result.Content.ReadAsByteArrayAsync().Result);
             {
                 return Image.FromStream(ms);
             }
@@ -67,7 +68,7 @@ namespace IxviVex
             if (httpClient == null)
                 httpClient = new HttpClient();
 
-            using (var ms = new MemoryStream(httpClient.GetAsync(Uri).Result.Content.ReadAsByteArrayAsync().Result))
+            var ms = new MemoryStream(httpClient.GetAsync(Uri).Result.Content.ReadAsByteArrayAsync().Result);
             {
                 return new Bitmap(ms);
             }
