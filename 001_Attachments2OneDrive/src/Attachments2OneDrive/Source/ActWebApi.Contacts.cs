@@ -30,7 +30,7 @@ namespace IxviVex
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(@"application/json"));
                     client.DefaultRequestHeaders.Add(@"ActDatabaseName", ActDatabaseName);
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", BearerToken);
-                    var response = await client.PostAsync(url, new StringContent(jsonString));
+                    var response = await client.PostAsync(url, new StringContent(jsonString, System.Text.Encoding.UTF8, @"application/json"));
                     var result = await response.Content.ReadAsStringAsync();
                     await Task.Delay(1);
                     if (response.IsSuccessStatusCode)
@@ -77,7 +77,7 @@ namespace IxviVex
                     url += ContactsEndPoint;
                     if (!url.EndsWith(@"/"))
                         url += @"/";
-                    url = $"{url}?id={accCodeOrName}&forceExactMatch={forceExactMatch}";
+                    url = $"{url}?id={Uri.EscapeDataString(accCodeOrName ?? string.Empty)}&forceExactMatch={forceExactMatch}";
                     Logging.WriteLine($"{url}");
                     client.DefaultRequestHeaders.Accept.Clear();
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(@"application/json"));
