@@ -30,7 +30,7 @@ namespace IxviVex
                     client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue(@"application/json"));
                     client.DefaultRequestHeaders.Add(@"ActDatabaseName", ActDatabaseName);
                     client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue(@"Bearer", BearerToken);
-                    var response = await client.PostAsync(url, new StringContent(jsonString));
+                    var response = await client.PostAsync(url, new StringContent(jsonString, System.Text.Encoding.UTF8, @"application/json"));
                     var result = await response.Content.ReadAsStringAsync();
                     await Task.Delay(1);
                     if (response.IsSuccessStatusCode)
