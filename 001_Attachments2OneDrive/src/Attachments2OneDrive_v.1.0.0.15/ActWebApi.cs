@@ -35,7 +35,16 @@ namespace IxviVex
                 else if (response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
                 {
                     await AuthoriseAsync(true);
-                    return await GetAttachmentAsync(parentRecordType, recordId, fileName);
+                    httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", BearerToken);
+                    response = await httpClient.GetAsync(url);
+                    if (!response.IsSuccessStatusCode)
+                        return null;
+                    byte[] retryByteArray = await response.Content.ReadAsByteArrayAsync();
+                    if (retryByteArray == null)
+                        return null;
+                    File.WriteAllBytes(fileName, retryByteArray);
+
+                    return fileName;
                 }
                 else
                     return null;
