@@ -270,7 +270,7 @@ namespace IxviVex
             {
                 return null;
             }
-            else if (string.IsNullOrWhiteSpace(searchValue as string))
+            else if (searchValue is string && string.IsNullOrWhiteSpace((string)searchValue))
             {
                 return null;
             }
@@ -367,7 +367,7 @@ namespace IxviVex
                 if (fromDate.HasValue && !toDate.HasValue)
                 {
 
-                    _criterias = new Act.Framework.Lookups.Criteria[] { new Act.Framework.Lookups.Criteria(Act.Framework.Lookups.LogicalOperator.And, 0, 0, cc, Act.Framework.Lookups.OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString("yyyy-MM-dd 00:00:00")) };
+                    _criterias = new Act.Framework.Lookups.Criteria[] { new Act.Framework.Lookups.Criteria(Act.Framework.Lookups.LogicalOperator.None, 0, 0, cc, Act.Framework.Lookups.OperatorEnum.GreaterThanOrEqual, fromDate.Value.ToString("yyyy-MM-dd 00:00:00")) };
                 }
                 else if (!fromDate.HasValue && toDate.HasValue)
                 {
