@@ -106,7 +106,7 @@ namespace IxviVex.DocArchive
                             if (s.processShortCuts == true)
                             {
                                 string linkedFile = FileShortcuts.GetLinkedFile(h.AttachmentFileName);
-                                attachmentUri = "file://" + System.Net.WebUtility.UrlEncode(linkedFile);
+                                attachmentUri = new Uri(linkedFile).AbsoluteUri;
                                 attachmentDisplayName = Path.GetFileName(linkedFile);
                             }
                         }
@@ -181,6 +181,11 @@ namespace IxviVex.DocArchive
                 {
                     string attachmentUri = null;
                     string attachmentDisplayName = null;
+
+                    if (a.Attachment == null)
+                    {
+                        continue;
+                    }
 
                     if (!File.Exists(a.Attachment.FileName))
                     {
