@@ -159,7 +159,8 @@ namespace IxviVex.DocArchive
                                 {
                                     if (String.IsNullOrWhiteSpace(ex.Message) || (ex.Message.Contains("activeCheckoutNotFound") == false))
                                     {
-                                        throw ex;
+                                        Logging.WriteLine("Exception: " + Logging.InnerExceptionMessage(ex, true), false, true, true, false);
+                                        return null;
                                     }    
                                 }
 
