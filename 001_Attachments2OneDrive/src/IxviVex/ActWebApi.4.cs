@@ -52,7 +52,15 @@ namespace IxviVex
                 {
                     // Session expiry, try again with fresh session Bearer Token.
                     await AuthoriseAsync(true);
-                    return await UpdateContactAsync(EditedContact);
+                    http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(Defines.authenticationSchemeBearer, BearerToken);
+                    var retryReq = new HttpRequestMessage(new HttpMethod("PUT"), UrlAction()) { Content = new StringContent(y, Encoding.UTF8, Defines.contentTypeApplicationJson) };
+                    ress = await http.SendAsync(retryReq);
+                    json = await ress.Content.ReadAsStringAsync();
+                    if (ress.IsSuccessStatusCode)
+                    {
+                        result = JsonConvert.DeserializeObject<Contact>(json);
+                        return result;
+                    }
                 }
                 throw new Exception(string.Format("UpdateContactAsync: Unexpected status '{0}', errors '{1}'", ress.StatusCode, json));
             }
