@@ -74,7 +74,7 @@ namespace IxviVex
 
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var data = new JObject
                     {
                         { "ActDatabaseName", ActDatabaseName },
@@ -119,7 +119,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -150,7 +150,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -196,7 +196,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -229,7 +229,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
                     client.Timeout = new TimeSpan(0,2,00);
@@ -273,7 +273,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync(); // so we know how long the result lasts
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -320,7 +320,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync(); // so we know how long the result lasts
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -368,7 +368,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -381,6 +381,10 @@ namespace IxviVex
 
                     var response = await client.PutAsync($"{HistoryEndPoint}/{editedHistory.id}", content);
                     var updatedNote = await response.Content.ReadAsStringAsync();
+                    if (!response.IsSuccessStatusCode)
+                    {
+                        throw new Exception(updatedNote);
+                    }
                     var JResult = JObject.Parse(updatedNote);
 
                     return JResult.ToObject<History>();
@@ -406,7 +410,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
                     var filter = $"{r("UIJMuPja4mia9r9BRsH")}{historyTypeName}{r("w4VXGCPbx1J")}";
@@ -438,7 +442,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
                     var response = await client.GetAsync($"{HistoryTypeEndPoint}");
@@ -469,7 +473,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
@@ -500,7 +504,7 @@ namespace IxviVex
             {
                 try
                 {
-                    var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
+                    using var client = new HttpClient() { BaseAddress = new Uri(BaseUrl) };
                     var accessToken = await AuthoriseAsync();
                     client.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(r("RJs4zBYg3"), accessToken);
 
