@@ -179,6 +179,8 @@ namespace IxviVex
 
                     var result = client.PutAsync(url, content);
                     var response = await result;
+                    if (!response.IsSuccessStatusCode)
+                        return default(T);
 
                     return JsonConvert.DeserializeObject<T>(await response.Content.ReadAsStringAsync());
                 }
@@ -388,7 +390,7 @@ namespace IxviVex
                             break;
                         case "metrics":
 
-                            IxviVex.WebApi.Address metrics = record.GetType().GetProperty(split[0]).GetValue(record, null) as IxviVex.WebApi.Address;
+                            object metrics = record.GetType().GetProperty(split[0]).GetValue(record, null);
                             if (metrics != null)
                             {
                                 value = metrics.GetType().GetProperty(split[1]).GetValue(metrics, null);
@@ -460,7 +462,7 @@ namespace IxviVex
                         case "udfs":
 
                             Dictionary<string, object> udfsDict = record.GetType().GetProperty(split[0]).GetValue(record, null) as Dictionary<string, object>;
-                            if (udfsDict != null && udfsDict.ContainsKey(split[1]))
+                            if (udfsDict != null)
                             {
 
                                 udfsDict[split[1]] = fieldValue;
@@ -481,7 +483,7 @@ namespace IxviVex
                             }
                             break;
                         case "metrics":
-                            IxviVex.WebApi.Address metrics = record.GetType().GetProperty(split[0]).GetValue(record, null) as IxviVex.WebApi.Address;
+                            object metrics = record.GetType().GetProperty(split[0]).GetValue(record, null);
                             if (metrics != null)
                             {
 
