@@ -31,7 +31,7 @@ namespace IxviVex
         public string nextID(string fieldName, int defaultValue, int paddingCount, Char paddingCharacter)
         {
             CompanyList cl = null;
-            int n = 0;
+            int n = 0, v;
             cl = base.actfwk.Companies.GetCompanies(new SortCriteria[] { new SortCriteria(ac.Companies.getCompanyFieldDescriptor(fieldName), System.ComponentModel.ListSortDirection.Descending) });
             n = defaultValue;
             if ((cl != null) && (cl.Count > 0))
@@ -40,8 +40,8 @@ namespace IxviVex
                 {
                     try
                     {
-                        if (int.TryParse(ac.Companies.getField_String(c, fieldName), out n))
-                            break;
+                        if (int.TryParse(ac.Companies.getField_String(c, fieldName), out v))
+                        { n = v; break; }
                     }
                     catch { continue; }
                 }
@@ -127,7 +127,7 @@ namespace IxviVex
         public CompanyList lookupCompanies(CompanyFieldDescriptor fd, string fieldValue,
             OperatorEnum operater = OperatorEnum.Equals, string sortByFieldName = null) =>
                 ((CompanyLookup)base.actfwk.Lookups.LookupCompaniesReplace(
-                    fieldValue, OperatorEnum.Equals, fd)).GetCompanies(
+                    fieldValue, operater, fd)).GetCompanies(
                         sortByFieldName != null ? new SortCriteria[] { new SortCriteria(this.getFieldDescriptor(sortByFieldName), System.ComponentModel.ListSortDirection.Ascending) } : this.SortBy_CompanyName);
 
         public CompanyList getCompanies(string fieldName, string[] fieldValues,
@@ -146,7 +146,7 @@ namespace IxviVex
                 if (column == null) return null;
                 criteria_list = new List<Criteria>();
                 foreach (string v in fieldValues)
-                    criteria_list.Add(new Criteria(LogicalOperator.Or, 0, 0, column, OperatorEnum.Equals, v));
+                    criteria_list.Add(new Criteria(LogicalOperator.Or, 0, 0, column, operater, v));
                 if (criteria_list.Count > 0)
                 {
                     SortCriteria[] sort = sortByFieldName != null ? new SortCriteria[] { new SortCriteria(this.getFieldDescriptor(sortByFieldName), System.ComponentModel.ListSortDirection.Ascending) } : this.SortBy_CompanyName;
@@ -170,7 +170,7 @@ namespace IxviVex
                 CriteriaColumn column = actfwk.Lookups.GetCriteriaColumn(fd);
                 Criteria[] criteria = null;
                 if (fromDate.HasValue && !toDate.HasValue)
-                    criteria = new Criteria[] { new Criteria(LogicalOperator.And, 0, 0,
+                    criteria = new Criteria[] { new Criteria(LogicalOperator.None, 0, 0,
                         column, OperatorEnum.GreaterThanEquals, fromDate.Value.ToString("yyyy-MM-dd")) };
                 else if (!fromDate.HasValue && toDate.HasValue)
                     criteria = new Criteria[] { new Criteria(LogicalOperator.None, 0, 0,
