@@ -601,6 +601,7 @@ namespace IxviVex
                 string result = getField_StringN(entity, fd, stringFormat);
                 if (!string.IsNullOrEmpty(result))
                 {
+                    result = System.Net.WebUtility.HtmlEncode(result);
                     if (result.Contains(Environment.NewLine))
                         result = result.Replace(Environment.NewLine, "<br/>");
                     else if (result.Contains("\n"))
@@ -1127,7 +1128,6 @@ namespace IxviVex
                                 if (d >= ni)
                                 {
                                     ni = d + 1;
-                                    break;
                                 }
                             }
                         }
