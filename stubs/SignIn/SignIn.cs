@@ -14,7 +14,7 @@ namespace SignInStandIn
     {
         /// <summary>The client id and scopes of the product's GraphApp / UsernamePasswordProvider.</summary>
         public const string ClientId = "00000000-0000-0000-0000-000000000000";
-        public const string Scopes = "user.read mail.read Mail.ReadBasic Files.ReadAll https://graph.microsoft.com/.default";
+        public const string Scopes = "user.read mail.read Mail.ReadBasic Files.Read.All https://graph.microsoft.com/.default";
 
         /// <summary>The cache file TokenCacheHelper uses for a program whose IxviVex.dll is in <paramref name="programFolder"/>.</summary>
         public static string CacheFile(string programFolder) => Path.GetFullPath(programFolder).TrimEnd('/', '\\') + ".msalcache.bin2";

@@ -36,7 +36,7 @@ namespace IxviVex.Tests
         public async Task SiteIsFoundByItsUrlAndItsDrivesListed()
         {
             using (var graph = new GraphServer(r =>
-                r.Path == "/graph/v1.0/sites/contoso.sharepoint.com:sites/Team" ? Reply(200, @"{""id"":""site-1"",""name"":""Team""}")
+                r.Path == "/graph/v1.0/sites/contoso.sharepoint.com:/sites/Team" ? Reply(200, @"{""id"":""site-1"",""name"":""Team""}")
                 : r.Path == "/graph/v1.0/sites/site-1/drives" ? Reply(200, @"{""value"":[{""id"":""d1"",""name"":""Documents"",""description"":""Team files""}]}")
                 : Reply(404)))
             {
@@ -99,7 +99,7 @@ namespace IxviVex.Tests
 
                 Assert.Equal("site-1", (await api.Get_Site("contoso.sharepoint.com/sites/Team/Projects")).Id);
                 await Assert.ThrowsAsync<Exception>(() => api.Get_Site("contoso.sharepoint.com"));
-                Assert.Equal("/graph/v1.0/sites/contoso.sharepoint.com:sites/Team/Projects", graph.Requests.Single().Path);
+                Assert.Equal("/graph/v1.0/sites/contoso.sharepoint.com:/sites/Team/Projects", graph.Requests.Single().Path);
             }
         }
 

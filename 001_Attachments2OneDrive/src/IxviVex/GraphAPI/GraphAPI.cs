@@ -82,7 +82,7 @@ namespace IxviVex
                 "user.read",
                 "mail.read",            
                 "Mail.ReadBasic",
-                "Files.ReadAll"
+                "Files.Read.All"
             };
             if (apiScopes != null)
             {
@@ -392,22 +392,27 @@ namespace IxviVex
             try
             {
                 //Get the mail folders available
-                string responseString = await GetHttpContentWithToken(GetEndPointURL(graphAPIEndpoint_MailFolders));
-                System.Text.Json.JsonDocument jsonDocument = System.Text.Json.JsonDocument.Parse(responseString);
-                var list = jsonDocument.RootElement.GetProperty("value").EnumerateArray().Select(r => r);
+                string pageUrl = GetEndPointURL(graphAPIEndpoint_MailFolders);
                 MailFolder folder = null;
-                foreach (var folderJson in list)
+                while (folder == null && !string.IsNullOrEmpty(pageUrl))
                 {
-                    string rawJSON = folderJson.ToString();
-                    folder = JsonConvert.DeserializeObject<MailFolder>(rawJSON);
-                    if (folder.DisplayName.Equals(folderName, StringComparison.CurrentCultureIgnoreCase))
+                    string responseString = await GetHttpContentWithToken(pageUrl);
+                    System.Text.Json.JsonDocument jsonDocument = System.Text.Json.JsonDocument.Parse(responseString);
+                    var list = jsonDocument.RootElement.GetProperty("value").EnumerateArray().Select(r => r);
+                    foreach (var folderJson in list)
                     {
-                        break;
+                        string rawJSON = folderJson.ToString();
+                        folder = JsonConvert.DeserializeObject<MailFolder>(rawJSON);
+                        if (folder.DisplayName.Equals(folderName, StringComparison.CurrentCultureIgnoreCase))
+                        {
+                            break;
+                        }
+                        else
+                        {
+                            folder = null;
+                        }
                     }
-                    else
-                    {
-                        folder = null;
-                    }
+                    pageUrl = jsonDocument.RootElement.TryGetProperty("@odata.nextLink", out System.Text.Json.JsonElement nextLink) ? nextLink.GetString() : null;
                 }
                 return folder;
             }
@@ -425,18 +430,23 @@ namespace IxviVex
             {
                 //Get the mail folders available
                 List<MailFolder> folderList = new List<MailFolder>();
-                string responseString = await GetHttpContentWithToken(GetEndPointURL(graphAPIEndpoint_MailFolders));
-                System.Text.Json.JsonDocument jsonDocument = System.Text.Json.JsonDocument.Parse(responseString);
-                var list = jsonDocument.RootElement.GetProperty("value").EnumerateArray().Select(r => r);
-                MailFolder folder = null;
-                foreach (var folderJson in list)
+                string pageUrl = GetEndPointURL(graphAPIEndpoint_MailFolders);
+                while (!string.IsNullOrEmpty(pageUrl))
                 {
-                    string rawJSON = folderJson.ToString();
-                    folder = JsonConvert.DeserializeObject<MailFolder>(rawJSON);
-                    if (folder != null)
+                    string responseString = await GetHttpContentWithToken(pageUrl);
+                    System.Text.Json.JsonDocument jsonDocument = System.Text.Json.JsonDocument.Parse(responseString);
+                    var list = jsonDocument.RootElement.GetProperty("value").EnumerateArray().Select(r => r);
+                    MailFolder folder = null;
+                    foreach (var folderJson in list)
                     {
-                        folderList.Add(folder);
+                        string rawJSON = folderJson.ToString();
+                        folder = JsonConvert.DeserializeObject<MailFolder>(rawJSON);
+                        if (folder != null)
+                        {
+                            folderList.Add(folder);
+                        }
                     }
+                    pageUrl = jsonDocument.RootElement.TryGetProperty("@odata.nextLink", out System.Text.Json.JsonElement nextLink) ? nextLink.GetString() : null;
                 }
                 return folderList;
             }
@@ -482,7 +492,7 @@ namespace IxviVex
                 int from = serverPath.IndexOf('/');
                 if (from > -1)
                 {
-                    return graphAPIEndpoint + graphAPIEndpoint_Sites + "/" + serverPath.Substring(0, from) + ":" + serverPath.Substring(from + 1);
+                    return graphAPIEndpoint + graphAPIEndpoint_Sites + "/" + serverPath.Substring(0, from) + ":/" + serverPath.Substring(from + 1);
                 }
             }
             return "";
