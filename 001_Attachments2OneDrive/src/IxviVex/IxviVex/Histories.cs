@@ -53,7 +53,7 @@ namespace IxviVex
 
             HistoryList hl = GetContactHistories(_Contact, new List<HistoryType>() { _HistoryType }, _Regarding, _StartTime.Date, _StartTime.Date.AddDays(1));
 
-            if (hl != null && hl.Count > 0)
+            if (hl != null && hl.Count >= _DailyLimit)
                 return null;
             else
                 return NewHistory(_HistoryType, _StartTime, _DurationMinutes, _Regarding, _Details, _IsPrivate, _AttachmentFilename, _AttachAsShortcut, actfwk.Contacts.GetContactAsContactList(_Contact), null, null, null, _RecordManagerID);
@@ -107,9 +107,9 @@ namespace IxviVex
             HistorySortCriteria[] sort = new HistorySortCriteria[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), System.ComponentModel.ListSortDirection.Descending) };
 
 
+            List<IFilterCriteria> filtercrit = new List<IFilterCriteria>();
             if (_Historytypes != null && _Historytypes.Count > 0)
             {
-                List<IFilterCriteria> filtercrit = new List<IFilterCriteria>();
                 List<IFilterCriteria> typecrit = new List<IFilterCriteria>();
 
                 foreach (var htype in _Historytypes)
@@ -120,20 +120,19 @@ namespace IxviVex
 
                 if (typecrit.Count > 0)
                     filtercrit.Add(new FilterClause(typecrit.ToArray(), FilterClause.LogicalConnector.Or));
-
-
-
-                if (_Regarding != null)
-                {
-                    filtercrit.Add(new ComparisonFilterCriteria(new HistoryFieldDescriptor(HistoryField.Regarding), ComparisonFilterCriteria.Operation.StartsWith, _Regarding));
-                }
-
-                if (_FromDate != null && _ToDate != null)
-                    filtercrit.Add(new DateFilterCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), _FromDate.Value, _ToDate.Value));
-
-                return actfwk.Histories.GetHistories(sort, _Company, _AggregationsType, filtercrit.ToArray(), false);
             }
-            return null;
+
+
+
+            if (_Regarding != null)
+            {
+                filtercrit.Add(new ComparisonFilterCriteria(new HistoryFieldDescriptor(HistoryField.Regarding), ComparisonFilterCriteria.Operation.StartsWith, _Regarding));
+            }
+
+            if (_FromDate != null && _ToDate != null)
+                filtercrit.Add(new DateFilterCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), _FromDate.Value, _ToDate.Value));
+
+            return actfwk.Histories.GetHistories(sort, _Company, _AggregationsType, filtercrit.ToArray(), false);
 
 
         }
@@ -143,9 +142,9 @@ namespace IxviVex
         {
             HistorySortCriteria[] sort = new HistorySortCriteria[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), System.ComponentModel.ListSortDirection.Descending) };
 
+            List<IFilterCriteria> filtercrit = new List<IFilterCriteria>();
             if (_Historytypes != null && _Historytypes.Count > 0)
             {
-                List<IFilterCriteria> filtercrit = new List<IFilterCriteria>();
                 List<IFilterCriteria> typecrit = new List<IFilterCriteria>();
                 foreach (var htype in _Historytypes)
                 {
@@ -155,17 +154,16 @@ namespace IxviVex
                 }
                 if (typecrit.Count > 0)
                     filtercrit.Add(new FilterClause(typecrit.ToArray(), FilterClause.LogicalConnector.Or));
-                if (_Regarding != null)
-                {
-                    filtercrit.Add(new ComparisonFilterCriteria(new HistoryFieldDescriptor(HistoryField.Regarding), ComparisonFilterCriteria.Operation.StartsWith, _Regarding));
-                }
-
-                if (_FromDate != null && _ToDate != null)
-                    filtercrit.Add(new DateFilterCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), _FromDate.Value, _ToDate.Value));
-
-                return actfwk.Histories.GetHistories(sort, _Group, _AggregationsType, filtercrit.ToArray(), false);
             }
-            return null;
+            if (_Regarding != null)
+            {
+                filtercrit.Add(new ComparisonFilterCriteria(new HistoryFieldDescriptor(HistoryField.Regarding), ComparisonFilterCriteria.Operation.StartsWith, _Regarding));
+            }
+
+            if (_FromDate != null && _ToDate != null)
+                filtercrit.Add(new DateFilterCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), _FromDate.Value, _ToDate.Value));
+
+            return actfwk.Histories.GetHistories(sort, _Group, _AggregationsType, filtercrit.ToArray(), false);
 
 
         }
@@ -518,6 +516,8 @@ namespace IxviVex
             switch (fieldName ?? "")
             {
                 case var @case when @case == Properties.Resources.RESOURCE_HISTORY_ATTACH:
+                    curReturn = history.AttachmentDisplayName;
+                    break;
                 case var case2 when case2 == Properties.Resources.RESOURCE_HISTORY_DURATION:
                     curReturn = (string)history.Duration;
                     break;
