@@ -713,6 +713,8 @@ namespace IxviVex
             if (string.IsNullOrEmpty(str))
                 return str;
 
+            str = System.Net.WebUtility.HtmlEncode(str);
+
             if (str.Contains(Environment.NewLine))
                 return str.Replace(Environment.NewLine, "<br />");
 
@@ -1486,7 +1488,7 @@ namespace IxviVex
         #region Currency
         public void addField_Currency(string fieldName, bool allowBlank = true, bool isPrimaryField = false, bool generateHistory = false, decimal defaultValue = 0)
         {
-            this.addField_Decimal(fieldName, fieldName, FieldDataType.Currency, true, false, false, defaultValue, 16, 2, null);
+            this.addField_Decimal(fieldName, fieldName, FieldDataType.Currency, allowBlank, isPrimaryField, generateHistory, defaultValue, 16, 2, null);
         }
         #endregion
 
@@ -1523,10 +1525,11 @@ namespace IxviVex
 
             Fd = this.newFieldDescriptor(fieldName, fieldAlias, fieldType, allowBlank, isPrimaryField, generateHistory);
 
+            Fd.Attributes[FieldProperty.DefaultValue] = new Act.Framework.Database.DefaultValueAttribute(defaultValue);
+
             if (fieldType == FieldDataType.Decimal)
             {
                 Fd.Attributes[FieldProperty.DecimalPrecision] = new Act.Framework.Database.DecimalPrecisionAttribute(leftPrecision, rightPrecision);
-                Fd.Attributes[FieldProperty.DefaultValue] = new Act.Framework.Database.DefaultValueAttribute(defaultValue);
 
                 if (dropdownList != null)
                     Fd.Attributes[FieldProperty.PickList] = dropdownList;
