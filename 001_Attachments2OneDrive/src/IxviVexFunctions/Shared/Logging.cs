@@ -37,13 +37,13 @@ namespace IxviVex
             fileExtension = Path.GetExtension(filename);
             logFilename = Path.GetFileNameWithoutExtension(filename);
             timestamp = addTimestamp ? (DailyLogFiles ? "-" + DateTime.Now.ToString("yyyMMdd") : "-" + DateTime.Now.ToString("yyyyMMdd-HHmmss")) : string.Empty;
-            if (!Directory.Exists(dirPath))
+            if (!string.IsNullOrEmpty(dirPath) && !Directory.Exists(dirPath))
                 Directory.CreateDirectory(dirPath);
 
-            Filename = dirPath + "\\" + logFilename + timestamp + fileExtension;
+            Filename = Path.Combine(dirPath ?? string.Empty, logFilename + timestamp + fileExtension);
             FilenameTemplate = logFilename + "*" + fileExtension;
 
-            ErrorFilename = dirPath + "\\" + logFilename + timestamp + ".error" + fileExtension;
+            ErrorFilename = Path.Combine(dirPath ?? string.Empty, logFilename + timestamp + ".error" + fileExtension);
             ErrorFilenameTemplate = logFilename + "*.error" + fileExtension;
 
             Console.WriteLine("Log file: " + Filename);
@@ -176,7 +176,7 @@ namespace IxviVex
         {
             if (wtrError == null && !string.IsNullOrWhiteSpace(ErrorFilename))
             {
-                wtrError = new StreamWriter(ErrorFilename, false);
+                wtrError = new StreamWriter(ErrorFilename, true);
                 wtrError.AutoFlush = true;
             }
 
@@ -200,7 +200,7 @@ namespace IxviVex
         public static void Write(string text, bool? timestamped = null, bool? isError = false, bool? isVerbose = false)
         {
             string Text = formatText(text, timestamped);
-            if (isVerbose == true) VerboseLog.Append(Text);
+            if (isVerbose == true) VerboseLog?.Append(Text);
 
             if (wtr != null && ((isVerbose == true && VerboseLogging) || (isVerbose != true)))
             {
@@ -227,7 +227,7 @@ namespace IxviVex
         public static void WriteLine(string text, bool? timestamped = null, bool includeInCurrentLog = true, bool? isError = false, bool? isVerbose = false, bool? toConsole = null)
         {
             string Text = formatText(text, timestamped);
-            if (isVerbose == true) VerboseLog.AppendLine(Text);
+            if (isVerbose == true) VerboseLog?.AppendLine(Text);
 
             if (wtr != null && ((isVerbose == true && VerboseLogging) || (isVerbose != true)))
             {
