@@ -54,10 +54,26 @@ namespace IxviVex
 
             MailFolderChildFoldersCollectionResponse directoryResult = await responseHandler.HandleResponse<MailFolderChildFoldersCollectionResponse>(httpResponse);
 
-            if (directoryResult != null && directoryResult.Value != null && directoryResult.Value.Count > 0)
+            List<MailFolder> allFolders = directoryResult?.Value != null ? new List<MailFolder>(directoryResult.Value) : new List<MailFolder>();
+            string nextLink = directoryResult?.NextLink;
+            while (string.IsNullOrEmpty(nextLink) == false)
+            {
+                httpResponse = await this.GetHttpResponseWithToken(nextLink);
+
+                await httpResponse.Content.ReadAsStringAsync();
+
+                MailFolderChildFoldersCollectionResponse pageResult = await responseHandler.HandleResponse<MailFolderChildFoldersCollectionResponse>(httpResponse);
+                if (pageResult?.Value != null)
+                {
+                    allFolders.AddRange(pageResult.Value);
+                }
+                nextLink = pageResult?.NextLink;
+            }
+
+            if (allFolders.Count > 0)
             {
 
-                MailFolder inboxFolder = directoryResult.Value.FirstOrDefault(m => m.DisplayName == folderName);
+                MailFolder inboxFolder = allFolders.FirstOrDefault(m => m.DisplayName == folderName);
 
                 if (inboxFolder != null)
                 {
@@ -66,9 +82,9 @@ namespace IxviVex
                 else
                 {
                     Logging.WriteLine("Didn't find the Inbox!!!", false);
-                    Logging.WriteLine(string.Format("Received {0} folder{1}", directoryResult.Value.Count, directoryResult.Value.Count == 1 ? "" : "s"));
+                    Logging.WriteLine(string.Format("Received {0} folder{1}", allFolders.Count, allFolders.Count == 1 ? "" : "s"));
 
-                    foreach (var aRow in directoryResult.Value)
+                    foreach (var aRow in allFolders)
                     {
                         Logging.WriteLine($"=====> From Outlook: {aRow.DisplayName}");
                     }
