@@ -36,7 +36,7 @@ namespace IxviVex
                 categories.Value.Count <= 0)
                 {
                 StringBuilder details = new StringBuilder();
-                foreach (KeyValuePair<string, object> item in categories.AdditionalData)
+                foreach (KeyValuePair<string, object> item in categories?.AdditionalData ?? new Dictionary<string, object>())
                     {
                     details.Append(string.Format("{0}: {1}; ", item.Key, item.Value));
                     }
