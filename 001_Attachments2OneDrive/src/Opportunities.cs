@@ -94,7 +94,7 @@ namespace IxviVex
                 for (int i = 0; i < descriptors.Length; i++)
                 {
                     DBFieldDescriptor d = descriptors[i];
-                    if ((_FieldName == d.TableName + "_" + d.ColumnName) || (_FieldName.ToLower() == d.DisplayName.ToLower()))
+                    if ((_FieldName == d.TableName + "_" + d.ColumnName) || ((d.DisplayName != null) && (d is CustomEntityFieldDescriptor) && (_FieldName.ToLower() == d.DisplayName.ToLower())))
                     {
                         return (CustomEntityFieldDescriptor)d;
                     }
@@ -187,7 +187,7 @@ namespace IxviVex
         [System.Runtime.CompilerServices.MethodImpl(System.Runtime.CompilerServices.MethodImplOptions.NoInlining)]
         public DateTime getProductField_DateTime(OpportunityProduct _OppProduct, string _FieldName)
         {
-            MutableEntityFieldDescriptor fieldDescriptor = this.getFieldDescriptor(_FieldName);
+            MutableEntityFieldDescriptor fieldDescriptor = this.getProductFieldDescriptor(_FieldName);
             return getProductField_DateTime(_OppProduct, fieldDescriptor);
         }
 
@@ -290,6 +290,7 @@ namespace IxviVex
             {
                 return value;
             }
+            value = System.Net.WebUtility.HtmlEncode(value);
             // Address fields In HTML requires breaks where carriage returns are.
             if ((value.Contains(Environment.NewLine)))
             {
@@ -297,7 +298,7 @@ namespace IxviVex
             }
             else if ((value.Contains("https://")))
             {
-                value = value.Replace("https://", "<a href='https://");
+                value = System.Text.RegularExpressions.Regex.Replace(value, @"https://[^\s'<>]+", "<a href='$0'>$0</a>");
             }
             return value;
         }
@@ -419,7 +420,9 @@ namespace IxviVex
 
                 if (_value != System.DBNull.Value && _value != null)
                 {
-                    return (int)_value;
+                    int parsed;
+                    if (int.TryParse(_value.ToString(), out parsed))
+                        return parsed;
                 }
                 
             }
@@ -487,7 +490,9 @@ namespace IxviVex
                     }
                     if (_value != System.DBNull.Value)
                     {
-                        return (decimal)_value;
+                        decimal parsed;
+                        if (decimal.TryParse(_value.ToString(), out parsed))
+                            return parsed;
                     }
                 }
             }
@@ -516,7 +521,10 @@ namespace IxviVex
                     }
                     if (_value != System.DBNull.Value)
                     {
-                        return (decimal)_value;
+                        decimal parsed;
+                        if (decimal.TryParse(_value.ToString(), out parsed))
+                            return parsed;
+                        return _DefaultValue;
                     }
                 }
                 return decimal.Zero;
