@@ -234,7 +234,7 @@ namespace IxviVex
                 }
                 catch
                 {
-                    num2 = 0;
+                    num2 = string.Compare(x.Description, y.Description, StringComparison.CurrentCulture);
                 }
                 return num2;
             }
