@@ -159,6 +159,7 @@ namespace IxviVex
                 }
                 else if (fieldName == LibConstants.ACTIVITY_TIMEZONESTARTABBR)
                 {
+                    if (myTimezone == null) myTimezone = TimeZoneInfo.Local;
                     if (myTimezone.IsDaylightSavingTime(activity.OccurTime))
                     {
                         retVal = Converters.ToInitials(myTimezone.DaylightName);
@@ -183,6 +184,7 @@ namespace IxviVex
                 }
                 else if (fieldName == LibConstants.ACTIVITY_DATESCHEDULEDFORLOCALTIMEZONE)
                 {
+                    if (myTimezone == null) myTimezone = TimeZoneInfo.Local;
                     TimeSpan utcOffset = myTimezone.GetUtcOffset(activity.OccurTime);
                     double totalHours = utcOffset.TotalHours;
                     retVal = string.Format(LibConstants.X01, totalHours > 0 ? " +" : "", totalHours);
@@ -201,6 +203,7 @@ namespace IxviVex
                 }
                 else if (fieldName == LibConstants.ACTIVITY_TIMEZONESTART)
                 {
+                    if (myTimezone == null) myTimezone = TimeZoneInfo.Local;
                     if (myTimezone.IsDaylightSavingTime(activity.OccurTime))
                     {
                         retVal = myTimezone.DaylightName;
@@ -334,7 +337,7 @@ namespace IxviVex
 
 
  
-            return actfwk.Activities.GetActivitiesForCalendar(activityFilterCriteria, activityAccessors, false, endDateStart.Date, endDateStart.Date.AddHours(24));
+            return actfwk.Activities.GetActivitiesForCalendar(activityFilterCriteria, activityAccessors, false, endDateStart.Date, endDateEnd.Date.AddHours(24));
         }
 
 
@@ -346,7 +349,7 @@ namespace IxviVex
                 List<Guid> activityIds = new List<Guid>();
                 activityIds.Add(history.ActivityClearedId);
                 Act.Framework.Activities.ActivityList activityList = actfwk.Activities.GetActivityInstancesByActivityId(activityIds.ToArray());
-                return activityList[0];
+                return activityList != null && activityList.Count > 0 ? activityList[0] : null;
             };
             return null;
         } // end GetActivity
@@ -545,7 +548,7 @@ namespace IxviVex
 
             ActivityTemplate a = (ActivityTemplate)actfwk.Activities.CreateActivity(_Type, _StartDateTime, _StartDateTime.AddMinutes(_DurationMinutes), _ScheduleFor.ID);
             a.SetCompanies(ac.actfwk.Companies.GetCompanyAsCompanyList(_C));
-            a.IsTimeless = true;
+            a.IsTimeless = _isTimeless;
             a.Details = _Details;
             if (_hasAlarm) a.LeadMinutes = _AlarmLeadMinutes;
             a.IsAlarmed = _hasAlarm;
@@ -559,7 +562,7 @@ namespace IxviVex
         {
             ActivityTemplate a = (ActivityTemplate)actfwk.Activities.CreateActivity(_Type, _StartDateTime, _StartDateTime.AddMinutes(_DurationMinutes), _ScheduleFor.ID);
             a.SetOpportunities((ac.actfwk.Opportunities.GetOpportunityAsOpportunityList(_O)));
-            a.IsTimeless = true;
+            a.IsTimeless = _isTimeless;
             if (_LinkToContacts)
             {
                 Act.Framework.Contacts.ContactList cl = _O.GetContacts(null);
@@ -586,7 +589,7 @@ namespace IxviVex
             a.ActivityContacts.Add(_C);
             a.Regarding = _Regarding;
             a.Details = _Details;
-            a.IsTimeless = true;
+            a.IsTimeless = _isTimeless;
             a.IsAlarmed = _hasAlarm;
             if (_hasAlarm) a.LeadMinutes = _AlarmLeadMinutes;
             a.Location = _Location;
@@ -601,7 +604,7 @@ namespace IxviVex
             a.ActivityContacts.Add(_C);
             a.Regarding = _Regarding;
             a.Details = _Details;
-            a.IsTimeless = true;
+            a.IsTimeless = _isTimeless;
             a.IsAlarmed = _hasAlarm;
             if (_hasAlarm) a.LeadMinutes = _AlarmLeadMinutes;
             a.Priority = _Priority;
@@ -621,7 +624,7 @@ namespace IxviVex
             if (_Opportunities != null) a.SetOpportunities(_Opportunities);
             a.Regarding = _Regarding;
             a.Details = _Details;
-            a.IsTimeless = true;
+            a.IsTimeless = _isTimeless;
             a.IsAlarmed = _hasAlarm;
             if (_hasAlarm) a.LeadMinutes = _AlarmLeadMinutes;
 
@@ -647,7 +650,7 @@ namespace IxviVex
             {
                 a.ActivityContacts.Add(_ScheduleFor.Contact);
             };
-            a.IsTimeless = true;
+            a.IsTimeless = _isTimeless;
 
            
             a.IsAlarmed = _hasAlarm;
