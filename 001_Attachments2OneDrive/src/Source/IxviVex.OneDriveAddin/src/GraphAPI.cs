@@ -87,6 +87,9 @@ public partial class GraphAPI
 
 		var response = await graph.PostHttpResponseWithToken(strUrlQuery, strRequestJSON);
 
+		if (response == null)
+			return null;
+
 
 		if (response.IsSuccessStatusCode)
 		{
