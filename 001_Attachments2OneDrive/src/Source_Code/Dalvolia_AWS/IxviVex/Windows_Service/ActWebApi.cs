@@ -12,6 +12,11 @@ namespace IxviVex
 	{
 		public async Task<Attachment> CreateHistoryAttachmentAsync(History NewHistory, string fileName)
 		{
+			return await CreateHistoryAttachmentAsync(NewHistory, fileName, false);
+		}
+
+		private async Task<Attachment> CreateHistoryAttachmentAsync(History NewHistory, string fileName, bool retried)
+		{
 			await AuthoriseAsync();
 
 			Attachment Attachment = null;
@@ -37,10 +42,10 @@ namespace IxviVex
 						string json = await Response.Content.ReadAsStringAsync();
 						if (!Response.IsSuccessStatusCode)
 						{
-							if (Response.StatusCode == System.Net.HttpStatusCode.Unauthorized)
+							if (Response.StatusCode == System.Net.HttpStatusCode.Unauthorized && !retried)
 							{
 								await AuthoriseAsync(true);
-								return await CreateHistoryAttachmentAsync(NewHistory, fileName);
+								return await CreateHistoryAttachmentAsync(NewHistory, fileName, true);
 							}
 							else
 							{
