@@ -1,6 +1,7 @@
 using System;
 using System.Data;
 using System.IO;
+using System.Globalization;
 
 namespace IxviVex.DocArchive
 {
@@ -63,7 +64,7 @@ From ACN_ATTACHMENTS
 
             if (recordOffsetDate.HasValue)
             {
-                sqlSelect += $" and acn_attachments.MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime()}'";
+                sqlSelect += $" and acn_attachments.MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}'";
 
                 var FromDate = $"MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime()}'";
                 Logging.Write(FromDate);
@@ -231,7 +232,7 @@ From ACN_ATTACHMENTS
 
             if (recordOffsetDate.HasValue)
             {
-                sqlSelect += $" and ACN_ATTACHMENTS.MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime()}'";
+                sqlSelect += $" and ACN_ATTACHMENTS.MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}'";
 
                 var FromDate = $"MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime()}'";
                 Logging.Write(FromDate);
@@ -341,7 +342,7 @@ From ACN_ATTACHMENTS
 
             if (recordOffsetDate.HasValue)
             {
-                sqlSelect += $" and ACN_ATTACHMENTS.MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime()}'";
+                sqlSelect += $" and ACN_ATTACHMENTS.MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ss.fff", CultureInfo.InvariantCulture)}'";
 
                 var FromDate = $"MADE_TS > '{((DateTime)recordOffsetDate).ToUniversalTime()}'";
                 Logging.Write(FromDate);
