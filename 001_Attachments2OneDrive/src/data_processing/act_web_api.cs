@@ -92,6 +92,12 @@ namespace IxviVex
                 // Process the returned data.
                 string result = await response.Content.ReadAsStringAsync();
 
+                if (!response.IsSuccessStatusCode)
+                {
+                    // Raise Error
+                    throw new Exception(string.Format("Error HTTP Response '{0}' getting History Type: '{1}'", response.StatusCode, result));
+                }
+
                 // Parse as JSON for return.
                 HistoryType historyType = JsonConvert.DeserializeObject<HistoryType>(result);
 
@@ -127,6 +133,12 @@ namespace IxviVex
 
                 // Process the returned data.
                 string result = await response.Content.ReadAsStringAsync();
+
+                if (!response.IsSuccessStatusCode)
+                {
+                    // Raise Error
+                    throw new Exception(string.Format("Error HTTP Response '{0}' getting History Types: '{1}'", response.StatusCode, result));
+                }
 
                 // Parse as JSON for return.
                 List<HistoryType> historyTypes = JsonConvert.DeserializeObject<List<HistoryType>>(result);
