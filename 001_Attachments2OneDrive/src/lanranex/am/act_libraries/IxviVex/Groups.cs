@@ -102,8 +102,10 @@ namespace IxviVex
                 {
                     try
                     {
-                        if (int.TryParse(getField_String(g, fieldName), out maxFoundGroupsId))
+                        int parsedGroupsId;
+                        if (int.TryParse(getField_String(g, fieldName), out parsedGroupsId))
                         {
+                            maxFoundGroupsId = parsedGroupsId;
                             break;
                         }
                     }
@@ -269,7 +271,7 @@ namespace IxviVex
             {
                 CriteriaColumn cc = actfwk.Lookups.GetCriteriaColumn(fd);
                 criteria[] criteria = null;
-                if (fromDate != null && toDate == null) criteria = new criteria[] { new criteria(LogicalOperator.And, 0, 0, cc, operatorEnum.FirstDateEnteredMinusOneSec, fromDate.Value.ToString("g")) };
+                if (fromDate != null && toDate == null) criteria = new criteria[] { new criteria(LogicalOperator.NoOperator, 0, 0, cc, operatorEnum.FirstDateEnteredMinusOneSec, fromDate.Value.ToString("g")) };
                 else if (fromDate == null && toDate != null) criteria = new criteria[] { new criteria(LogicalOperator.NoOperator, 0, 0, cc, operatorEnum.LastDateEnteredRoundByMinute, toDate.Value.ToString("g")) };
                 else if (fromDate != null && toDate != null)
                 {
