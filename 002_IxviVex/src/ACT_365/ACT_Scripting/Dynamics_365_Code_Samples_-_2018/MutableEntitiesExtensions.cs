@@ -1476,7 +1476,7 @@ namespace IxviVex
         /// </summary>
         public void addField_Currency(string fieldName, bool allowBlank = true, bool isPrimaryField = false, bool generateHistory = false, decimal defaultValue = 0)
         {
-            this.addField_Decimal(fieldName, fieldName, FieldDataType.Currency, true, false, false, defaultValue, 16, 2, null);
+            this.addField_Decimal(fieldName, fieldName, FieldDataType.Currency, allowBlank, isPrimaryField, generateHistory, defaultValue, 16, 2, null);
         }
         #endregion addField_Currency() Methods
 
