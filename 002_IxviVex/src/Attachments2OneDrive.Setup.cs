@@ -83,7 +83,7 @@ namespace IxviVex
                 Guid? _RecordManagerID = null)
         {
             Act.Framework.Histories.HistoryList histories = GetContactHistories(_Contact, new List<Act.Framework.Histories.HistoryType>() { _HistoryType }, _Regarding, _StartTime.Date, _StartTime.Date.AddDays(1));
-            if (histories != null && histories.Count > 0) return null;
+            if (histories != null && histories.Count >= _DailyLimit) return null;
 
             return NewHistory(
                 _HistoryType,
@@ -177,9 +177,9 @@ namespace IxviVex
             Act.Framework.Histories.HistorySortCriteria[] sorts = new Act.Framework.Histories.HistorySortCriteria[] {
                  new Act.Framework.Histories.HistorySortCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.StartDate), System.ComponentModel.ListSortDirection.Descending)
             };
+            System.Collections.Generic.List<Act.Framework.IFilterCriteria> filters = new System.Collections.Generic.List<Act.Framework.IFilterCriteria>();
             if (_Historytypes != null && _Historytypes.Count > 0)
             {
-                System.Collections.Generic.List<Act.Framework.IFilterCriteria> filters = new System.Collections.Generic.List<Act.Framework.IFilterCriteria>();
                 System.Collections.Generic.List<Act.Framework.IFilterCriteria> hTypeFilters = new System.Collections.Generic.List<Act.Framework.IFilterCriteria>();
                 // Adding the filter that defines types of special histories to return
                 foreach (var hdt in _Historytypes)
@@ -190,18 +190,17 @@ namespace IxviVex
                 {
                     filters.Add(new Act.Framework.FilterClause(hTypeFilters.ToArray(), Act.Framework.FilterClause.LogicalConnector.Or));
                 }
-                if (_Regarding != null)
-                {
-                    filters.Add(new Act.Framework.ComparisonFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.Regarding), Act.Framework.ComparisonFilterCriteria.Operation.Equal, _Regarding));
-                }
-                if (_FromDate.HasValue && _ToDate.HasValue)
-                {
-                    filters.Add(new Act.Framework.DateFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.StartDate), _FromDate.Value, _ToDate.Value));
-                }
-                var list = actfwk.Histories.GetHistories(sorts, _Company, _AggregationsType, filters.ToArray(), false);
-                return list;
             }
-            return null;
+            if (_Regarding != null)
+            {
+                filters.Add(new Act.Framework.ComparisonFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.Regarding), Act.Framework.ComparisonFilterCriteria.Operation.Equal, _Regarding));
+            }
+            if (_FromDate.HasValue && _ToDate.HasValue)
+            {
+                filters.Add(new Act.Framework.DateFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.StartDate), _FromDate.Value, _ToDate.Value));
+            }
+            var list = actfwk.Histories.GetHistories(sorts, _Company, _AggregationsType, filters.ToArray(), false);
+            return list;
         }
 
         /// <summary>
@@ -225,9 +224,9 @@ namespace IxviVex
             Act.Framework.Histories.HistorySortCriteria[] sorts = new Act.Framework.Histories.HistorySortCriteria[] {
                  new Act.Framework.Histories.HistorySortCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.StartDate), System.ComponentModel.ListSortDirection.Descending)
             };
+            System.Collections.Generic.List<Act.Framework.IFilterCriteria> filters = new System.Collections.Generic.List<Act.Framework.IFilterCriteria>();
             if (_Historytypes != null && _Historytypes.Count > 0)
             {
-                System.Collections.Generic.List<Act.Framework.IFilterCriteria> filters = new System.Collections.Generic.List<Act.Framework.IFilterCriteria>();
                 System.Collections.Generic.List<Act.Framework.IFilterCriteria> hTypeFilters = new System.Collections.Generic.List<Act.Framework.IFilterCriteria>();
                 // Adding the filter that defines types of special histories to return
                 foreach (var hdt in _Historytypes)
@@ -238,18 +237,17 @@ namespace IxviVex
                 {
                     filters.Add(new Act.Framework.FilterClause(hTypeFilters.ToArray(), Act.Framework.FilterClause.LogicalConnector.Or));
                 }
-                if (_Regarding != null)
-                {
-                    filters.Add(new Act.Framework.ComparisonFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.Regarding), Act.Framework.ComparisonFilterCriteria.Operation.Equal, _Regarding));
-                }
-                if (_FromDate.HasValue && _ToDate.HasValue)
-                {
-                    filters.Add(new Act.Framework.DateFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.StartDate), _FromDate.Value, _ToDate.Value));
-                }
-                var list = actfwk.Histories.GetHistories(sorts, _Group, _AggregationsType, filters.ToArray(), false);
-                return list;
             }
-            return null;
+            if (_Regarding != null)
+            {
+                filters.Add(new Act.Framework.ComparisonFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.Regarding), Act.Framework.ComparisonFilterCriteria.Operation.Equal, _Regarding));
+            }
+            if (_FromDate.HasValue && _ToDate.HasValue)
+            {
+                filters.Add(new Act.Framework.DateFilterCriteria(new Act.Framework.Histories.HistoryFieldDescriptor(Act.Framework.Histories.HistoryField.StartDate), _FromDate.Value, _ToDate.Value));
+            }
+            var list = actfwk.Histories.GetHistories(sorts, _Group, _AggregationsType, filters.ToArray(), false);
+            return list;
         }
 
         /// <summary>
