@@ -370,6 +370,8 @@ namespace IxviVex
                     return ff[ff.Count() - 1].FullName;
                 }
             }
+            else
+                return string.Format(@"{0}\{1}", templatepath, filename);
 
             return null;
         }
@@ -821,7 +823,7 @@ namespace IxviVex
             retval = "";
 
             // Get the list of invalid characters and compare against it
-            invalidfilechars = new List<char>(System.IO.Path.GetInvalidPathChars());
+            invalidfilechars = new List<char>(System.IO.Path.GetInvalidFileNameChars());
             invalidfilechars.Add('/');
             // Hack to include the forward slash in the comparison.
             s = FILENAME;
@@ -855,7 +857,7 @@ namespace IxviVex
 
 
             // Get the list of invalid characters and compare against it
-            invalidfilechars = new List<char>(System.IO.Path.GetInvalidPathChars());
+            invalidfilechars = new List<char>(System.IO.Path.GetInvalidFileNameChars());
             invalidfilechars.Add('/');
             // Hack to include the forward slash in the comparison.
             s = FILENAME;
@@ -1255,6 +1257,11 @@ namespace IxviVex
                         sValue += c;
                         decFound = true; //And now we need to find the end of the value
                     }
+                    else
+                    {
+                        gettingValue = false;
+                        STR_WITHOUTDOLLAR += c;
+                    }
                 }
                 else
                 {
@@ -1321,7 +1328,7 @@ namespace IxviVex
             if (_Value == DateTime.MinValue || _Value == DateTime.MaxValue)
                 return string.Empty;
             else
-                return _Value.ToString("dd-M-yyyy hh:mm:ss");
+                return _Value.ToString("dd-M-yyyy HH:mm:ss");
         }
 
         /// <summary>
@@ -1367,7 +1374,7 @@ namespace IxviVex
         {
             if (_EmailAddress != null && _EmailAddress.ToString() != "")
             {
-                Regex clsRegex = new Regex(@"^[-!#$%&'*+\\.?/^_`{}~\w]+@[a-zA-Z0-9]+[\w-]+\.[a-zA-Z]{2,4}$");
+                Regex clsRegex = new Regex(@"^[-!#$%&'*+\\.?/^_`{}~\w]+@[a-zA-Z0-9][\w-]*(\.[a-zA-Z0-9][\w-]*)*\.[a-zA-Z]{2,}$");
 
                 if (clsRegex.IsMatch(_EmailAddress.ToString()) == false)
                     return false;
@@ -1458,6 +1465,11 @@ namespace IxviVex
             for (j = 0; j < r.Length; j++)
             {
                 i = r[j];
+                if (i.Length == 0)
+                {
+                    returnString += " ";
+                    continue;
+                }
                 returnString += char.ToUpper(i[0]).ToString();
                 returnString += i.Substring(1, (i.Length - 1)) + " ";
             }
@@ -1513,7 +1525,7 @@ namespace IxviVex
 
             foreach (var l in lines)
             {
-                sb.Append(string.Format(htmlLineTemplate, l.Replace("<", "&lt;").Replace(">", "&gt;").Replace(";", "&#059;").Replace("&", "&#038;").Replace("&#38;#038;", "&#038;")));
+                sb.Append(string.Format(htmlLineTemplate, Regex.Replace(l.Replace(";", "&#059;"), "&(?!#059;)", "&#038;").Replace("<", "&lt;").Replace(">", "&gt;").Replace("&#38;#038;", "&#038;")));
             }
 
             return sb.ToString();
