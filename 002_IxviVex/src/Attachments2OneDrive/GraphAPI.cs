@@ -50,7 +50,7 @@ namespace IxviVex
             }
             else
             {
-                fullEndpoint = this.graphAPIEndpoint + "users/" + this.accountName + "/" + endPoint;
+                fullEndpoint = this.graphAPIEndpoint + "users/" + this.accountName + endPoint;
             }
             return fullEndpoint;
         }
@@ -390,7 +390,7 @@ namespace IxviVex
             serverPath = FormatServerURL(serverPath);
 
             //2. Call GRAPH API URL of SharePoint sites to get the previously appended HostName and Relative Path information for this server URL path
-            string graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_Sites}/{serverPath}";
+            string graphUrl = $"{graphAPIEndpoint.TrimEnd('/')}{graphAPIEndpoint_Sites}/{serverPath}";
             HttpResponseMessage response = await GetHttpResponseWithToken(graphUrl);
 
             //3. Validates the GRAPH API response and returns a site with Id, Name and webURL property if successful
@@ -417,7 +417,7 @@ namespace IxviVex
                 {
                     string host = serverPath.Substring(0, position);
                     string relativePath = serverPath.Substring(position + 1);
-                    return $"{graphAPIEndpoint_Sites}/{host}:{relativePath}:";
+                    return $"{host}:/{relativePath}:";
                 }
             }
             return "";
@@ -471,7 +471,7 @@ namespace IxviVex
         /// <returns></returns>
         public async Task<List<MailFolder>> Get_ChildMailFolders(string parentFolderId)
         {
-            string graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_MailFolders}/{parentFolderId}{graphAPIEndpoint_ChildFolders}";
+            string graphUrl = GetEndPointURL($"{graphAPIEndpoint_MailFolders}/{parentFolderId}{graphAPIEndpoint_ChildFolders}");
             HttpResponseMessage response = await GetHttpResponseWithToken(graphUrl);
 
             if (response.StatusCode == HttpStatusCode.OK)
@@ -541,11 +541,11 @@ namespace IxviVex
             {
                 if (includeAttachments == true)
                 {
-                    graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_MailFolders}/{folderId}{graphAPIEndpoint_Messages}?$top=25&$expand=attachments($select=Id,Name,IsInline)&isRead=true";
+                    graphUrl = GetEndPointURL($"{graphAPIEndpoint_MailFolders}/{folderId}{graphAPIEndpoint_Messages}?$filter=isRead eq true&$top=25&$expand=attachments($select=Id,Name,IsInline)");
                 }
                 else
                 {
-                    graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_MailFolders}/{folderId}{graphAPIEndpoint_Messages}?$filter=singleValueExtendedProperties/Any(ep: ep/id eq 'String 0x007D' and ep/value ne '')&$top=125&$sort=receivedDateTime desc";
+                    graphUrl = GetEndPointURL($"{graphAPIEndpoint_MailFolders}/{folderId}{graphAPIEndpoint_Messages}?$filter=singleValueExtendedProperties/Any(ep: ep/id eq 'String 0x007D' and ep/value ne '')&$top=125&$orderby=receivedDateTime desc");
                 }
 
                 //If user wants to filter on what they'll find in the RECEIVED folder, then we need more specific information
@@ -554,7 +554,7 @@ namespace IxviVex
                 if ((isReceived == true) && (receivedSince != null))
                 {
                     string strDateFilter = ((DateTimeOffset)receivedSince).ToUniversalTime().ToString("yyyy-MM-ddTHH:mm:ssZ");
-                    graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_MailFolders}/{folderId}{graphAPIEndpoint_Messages}?$filter=categories/$count ne 0 and isRead eq true and receivedDateTime gt {strDateFilter}&$expand=singleValueExtendedProperties($filter=id eq 'String 0x007D')&$top=25&$sort=receivedDateTime asc";
+                    graphUrl = GetEndPointURL($"{graphAPIEndpoint_MailFolders}/{folderId}{graphAPIEndpoint_Messages}?$filter=categories/$count ne 0 and isRead eq true and receivedDateTime gt {strDateFilter}&$expand=singleValueExtendedProperties($filter=id eq 'String 0x007D')&$top=25&$orderby=receivedDateTime asc");
                 }
             }
             else
@@ -590,7 +590,7 @@ namespace IxviVex
         /// <returns></returns>
         public async Task<string> Get_MailMessage_MIME(string messageId)
         {
-            string graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_Messages}/{messageId}/$value";
+            string graphUrl = GetEndPointURL($"{graphAPIEndpoint_Messages}/{messageId}/$value");
             HttpResponseMessage response = await GetHttpResponseWithToken(graphUrl);
 
             if (response.StatusCode == HttpStatusCode.OK)
@@ -650,7 +650,7 @@ namespace IxviVex
             }
             message.Categories = categories;
 
-            string graphUrl = graphAPIEndpoint + graphAPIEndpoint_Messages + "/" + message.Id;
+            string graphUrl = GetEndPointURL(graphAPIEndpoint_Messages + "/" + message.Id);
             HttpResponseMessage response = await PatchHttpResponseWithToken(graphUrl, jsonValue);
 
             if (response.IsSuccessStatusCode == true)
@@ -677,7 +677,7 @@ namespace IxviVex
 
             try
             {
-                graphUrl = graphAPIEndpoint + graphAPIEndpoint_Messages + "/" + message.Id + "/move";
+                graphUrl = GetEndPointURL(graphAPIEndpoint_Messages + "/" + message.Id + "/move");
                 response = await PostHttpResponseWithToken(graphUrl, json);
 
                 if (response.IsSuccessStatusCode == true)
@@ -715,11 +715,11 @@ namespace IxviVex
             {
                 if( string.IsNullOrEmpty(urlParameters) == true)
                 {
-                    graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_Contacts}?$filter=singleValueExtendedProperties/Any(ep: ep/id eq 'String {{00020329-0000-0000-C000-000000000046}} Name ActRxType' and ep/value eq 'P')&$expand=singleValueExtendedProperties($filter=id eq 'String {{00020329-0000-0000-C000-000000000046}} Name ActRxType')&$sort=lastModifiedDateTime asc&$top=250";
+                    graphUrl = GetEndPointURL($"{graphAPIEndpoint_Contacts}?$filter=singleValueExtendedProperties/Any(ep: ep/id eq 'String {{00020329-0000-0000-C000-000000000046}} Name ActRxType' and ep/value eq 'P')&$expand=singleValueExtendedProperties($filter=id eq 'String {{00020329-0000-0000-C000-000000000046}} Name ActRxType')&$orderby=lastModifiedDateTime asc&$top=250");
                 }
                 else
                 {
-                    graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_Contacts}?{urlParameters}";
+                    graphUrl = GetEndPointURL($"{graphAPIEndpoint_Contacts}?{urlParameters}");
                 }
             }
             else
@@ -743,7 +743,7 @@ namespace IxviVex
         /// <param name="emailContact">The contact we are going to create</param>
         public async Task<Contact> Create_Contact( Contact emailContact)
         {
-            string graphUrl = $"{graphAPIEndpoint}{graphAPIEndpoint_Contacts}";
+            string graphUrl = GetEndPointURL(graphAPIEndpoint_Contacts);
 
             var json = new Microsoft.Graph.Serializer().SerializeObject(emailContact);
             HttpResponseMessage response = await PostHttpResponseWithToken(graphUrl, json);
