@@ -43,7 +43,7 @@ namespace IxviVex
             //See if the custom entity name already exists to prevent duplicate tables.
             try
             {
-                CustomEntities.CustomEntityDescriptor _ed = getCustomEntity(entityName);
+                CustomEntities.CustomEntityDescriptor _ed = getCustomEntity(entityName.Replace(" ", ""));
                 if (_ed != null)
                 {
                     return _ed;
@@ -66,7 +66,7 @@ namespace IxviVex
         #region CustomEntityExists
         public bool exists_Entity(string _EntityName)
         {
-            return (getCustomEntity(_EntityName) != null);
+            return (getCustomEntity(_EntityName.Replace(" ", "")) != null);
         }
         #endregion
         #region getAllCustomEntities
