@@ -133,8 +133,12 @@ namespace IxviVex
 					{
 						try
 						{
-							if (Int32.TryParse(getField_String(i, _FieldName, null, ""), out n))
+							int p;
+							if (Int32.TryParse(getField_String(i, _FieldName, null, ""), out p))
+							{
+								n = p;
 								break;
+							}
 						}
 						catch { }
 					}
@@ -373,7 +377,7 @@ namespace IxviVex
 				{
 					z = new Criteria[]
 							{
-						new Criteria(LogicalOperator.And,0,0,cc,OperatorEnum.Greater_Than_or_Equal_To,
+						new Criteria(LogicalOperator.Nothing,0,0,cc,OperatorEnum.Greater_Than_or_Equal_To,
 						fromDate.Value.ToString("d"))
 					};
 				}
