@@ -121,7 +121,7 @@ namespace IxviVex
             Major = getVersion_Major(Version);
             Minor = getVersion_Minor(Version);
             Release = getVersion_Release(Version);
-            Revision = getVersion_Release(Version);
+            Revision = myAssembly.GetName().Version.Revision;
         }
 
         /// <summary>
