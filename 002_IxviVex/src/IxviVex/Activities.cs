@@ -158,6 +158,7 @@ namespace IxviVex
                     returnVal = activity.Priority.Name;
                     break;
                 case "SCHEDULED_TO_INITIALS":
+                    if (myTimezone == null) myTimezone = TimeZoneInfo.Local;
                     if (myTimezone.IsDaylightSavingTime(activity.OccurTime))
                     {
                         returnVal = Converters.ToInitials(myTimezone.DaylightName);
@@ -188,10 +189,12 @@ namespace IxviVex
                     returnVal = tempTime.ToShortTimeString();
                     break;
                 case "UTC_OFFSET":
+                    if (myTimezone == null) myTimezone = TimeZoneInfo.Local;
                     TimeSpan UTCAdjust = myTimezone.GetUtcOffset(activity.OccurTime);
                     returnVal = string.Format("{0}{1}", UTCAdjust.TotalHours > 0 ? "*" : "", UTCAdjust.TotalHours);
                     break;
                 case "StartTimeZoneName":
+                    if (myTimezone == null) myTimezone = TimeZoneInfo.Local;
                     if (myTimezone.IsDaylightSavingTime(activity.OccurTime))
                     {
                         returnVal = myTimezone.DaylightName;
@@ -306,14 +309,15 @@ namespace IxviVex
                          activityAccessors,
                          false,
                          endDateStart.Date,
-                         endDateStart.Date.AddHours(24));
+                         endDateEnd.Date.AddHours(24));
 
         }
         public Activity GetActivity(Act.Framework.Histories.History history)
         {
             if (history.ActivityClearedId != Guid.Empty)
             {
-                return actfwk.Activities.GetActivityInstancesByActivityId(new Guid[] { history.ActivityClearedId })[0];
+                ActivityList instances = actfwk.Activities.GetActivityInstancesByActivityId(new Guid[] { history.ActivityClearedId });
+                return instances != null && instances.Count > 0 ? instances[0] : null;
             }
             return null;
         }
@@ -669,7 +673,7 @@ namespace IxviVex
 
             rtnVal.Details = _Details;
 
-            rtnVal.IsTimeless = true;
+            rtnVal.IsTimeless = _isTimeless;
 
             rtnVal.IsAlarmed = _hasAlarm;
 
@@ -706,7 +710,7 @@ namespace IxviVex
 
             rtnVal.Details = _Details;
 
-            rtnVal.IsTimeless = true;
+            rtnVal.IsTimeless = _isTimeless;
 
             rtnVal.IsAlarmed = _hasAlarm;
 
@@ -752,7 +756,7 @@ namespace IxviVex
 
             rtnVal.Details = _Details;
 
-            rtnVal.IsTimeless = true;
+            rtnVal.IsTimeless = _isTimeless;
 
             rtnVal.IsAlarmed = _hasAlarm;
 
@@ -784,7 +788,7 @@ namespace IxviVex
 
             meeting.Details = _Details;
 
-            meeting.IsTimeless = true;
+            meeting.IsTimeless = _isTimeless;
 
             meeting.IsAlarmed = _hasAlarm;
 
@@ -833,7 +837,7 @@ namespace IxviVex
 
             rtnVal.Details = _Details;
 
-            rtnVal.IsTimeless = true;
+            rtnVal.IsTimeless = _isTimeless;
 
             rtnVal.IsAlarmed = _hasAlarm;
 
@@ -866,7 +870,7 @@ namespace IxviVex
 
             rtnVal.Details = _Details;
 
-            rtnVal.IsTimeless = true;
+            rtnVal.IsTimeless = _isTimeless;
 
             rtnVal.IsAlarmed = _hasAlarm;
 
@@ -950,7 +954,7 @@ namespace IxviVex
                 {
                     if (_Series.Items[c].Regarding.StartsWith("****"))
                     {
-                        _Series.Items[c].Regarding = string.Format("{0}{1}", _SeriesID, _Series.Items[c].Regarding.Substring(1));
+                        _Series.Items[c].Regarding = string.Format("***{0}{1}", _SeriesID, _Series.Items[c].Regarding.Substring(1));
                     }
                     else
                     {
