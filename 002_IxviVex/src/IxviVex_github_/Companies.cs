@@ -258,7 +258,7 @@ public class Companies : MutableEntities
             {
                 array = new Criteria[1]
                 {
-                    new Criteria(LogicalOperator.And, 0, 0, criteriaColumn, OperatorEnum.GreaterThanEqual,
+                    new Criteria(LogicalOperator.NA, 0, 0, criteriaColumn, OperatorEnum.GreaterThanEqual,
                         fromDate.Value.ToString("d"))
                 };
             }
