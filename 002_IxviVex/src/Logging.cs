@@ -282,7 +282,7 @@ namespace IxviVex
         public static void WriteError(string text, bool? timestamped = null) {
             if (wtrError == null && !string.IsNullOrWhiteSpace(ErrorFilename)) {
                 //Error Logfile hasn't been opened yet
-                wtrError = new StreamWriter(ErrorFilename, false);
+                wtrError = new StreamWriter(ErrorFilename, true);
                 wtrError.AutoFlush = true;
             }
 
