@@ -71,6 +71,7 @@ namespace IxviVex
                 else
                 {
                     var sb = new System.Text.StringBuilder();
+                    if (responseData?.AdditionalData != null)
                     foreach (var item in responseData.AdditionalData)
                         sb.Append(string.Format("Category {0} = {1}\n", item.Key, item.Value));
                     Logging.WriteLine(string.Format("Office365 categories: {0}", sb));
