@@ -86,7 +86,7 @@ namespace IxviVex
                     }
                     else
                     {
-                        if (_FieldName.ToLower() == thefd.DisplayName.ToLower())
+                        if ((thefd.DisplayName != null) && (thefd is CustomEntityFieldDescriptor) && (_FieldName.ToLower() == thefd.DisplayName.ToLower()))
                         {
                             foundit = (CustomEntityFieldDescriptor)thefd;
                             break;
@@ -174,7 +174,7 @@ namespace IxviVex
 
         public DateTime getProductField_DateTime(OpportunityProduct _OppProduct, string _FieldName)
         {
-            MutableEntityFieldDescriptor mefd = getFieldDescriptor(_FieldName);
+            MutableEntityFieldDescriptor mefd = getProductFieldDescriptor(_FieldName);
             return getProductField_DateTime(_OppProduct, mefd);
         }
         public DateTime getProductField_DateTime(OpportunityProduct _OppProduct, MutableEntityFieldDescriptor _FieldDescriptor)
@@ -338,7 +338,9 @@ namespace IxviVex
                 }
                 if (((obj != System.DBNull.Value) && (obj != null)))
                 {
-                    return ((int)obj);
+                    int parsed;
+                    if (int.TryParse(obj.ToString(), out parsed))
+                        return parsed;
                 }
             }
             return null;
@@ -398,7 +400,10 @@ namespace IxviVex
                     }
                     if (((wValue != System.DBNull.Value) && (wValue != null)))
                     {
-                        return (decimal)wValue;
+                        decimal parsed;
+                        if (decimal.TryParse(wValue.ToString(), out parsed))
+                            return parsed;
+                        return _DefaultValue;
                     }
                     return 0;
                 }
@@ -424,7 +429,9 @@ namespace IxviVex
                 }
                 if (((wValue != System.DBNull.Value) && (wValue != null)))
                 {
-                    return (decimal)wValue;
+                    decimal parsed;
+                    if (decimal.TryParse(wValue.ToString(), out parsed))
+                        return parsed;
                 }
                 return 0;
             }
