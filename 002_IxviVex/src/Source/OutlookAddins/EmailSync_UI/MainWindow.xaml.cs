@@ -51,6 +51,12 @@ namespace IxviVex.UI
             catch (Exception ex)
             {
                 MessageBox.Show(ex.Message, Title, MessageBoxButton.OK, MessageBoxImage.Error);
+                if (DataContext == null)
+                {
+                    loadedSettings = new Settings();
+                    loadedSettings.userAccount = new DocArchive.UserCredentials();
+                    DataContext = new SettingsViewModel(loadedSettings);
+                }
             }
         }
 
@@ -296,7 +302,7 @@ namespace IxviVex.UI
         {
             s = this.DataContext as SettingsViewModel;
 
-            if (string.IsNullOrWhiteSpace(s.ScheduledTaskName) || string.IsNullOrWhiteSpace(s.actDatabaseName))
+            if (string.IsNullOrWhiteSpace(s.actDatabaseName))
             {
 
                 MessageBox.Show(
