@@ -89,7 +89,9 @@ public class Groups : MutableEntities {
 		if(((gl != null) && (gl.Count > 0))) {
 			foreach(Act.Framework.Groups.Group group in gl) {
 				try {
-					if(int.TryParse(this.getField_String(group, fieldName, null, ""), out numVal)) {
+					int parsedVal;
+					if(int.TryParse(this.getField_String(group, fieldName, null, ""), out parsedVal)) {
+						numVal = parsedVal;
 						break;
 					}
 				}
@@ -225,7 +227,7 @@ public class Groups : MutableEntities {
 			Act.Framework.Lookups.Criteria[] a = null;
 			if((fromDate.HasValue & !toDate.HasValue)) {
 				a = new Criteria[] {
-						new Criteria(LogicalOperator.And, 0, 0, c, OperatorEnum.GreaterOrEqualThan,
+						new Criteria(LogicalOperator.End, 0, 0, c, OperatorEnum.GreaterOrEqualThan,
 						fromDate.Value.ToString("d"))};
 			}
 			else if((!fromDate.HasValue & toDate.HasValue)) {
