@@ -29,7 +29,7 @@ namespace IxviVex
                     }
                     else
                     {
-                        messagesUrl = messagesUrl + $"?$filter=(SentDateTime ge { receivedSince.Value.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")}";
+                        messagesUrl = messagesUrl + $"?$filter=(SentDateTime ge { receivedSince.Value.UtcDateTime.ToString("yyyy-MM-ddTHH:mm:ssZ")})";
                     }
 
                     if (includeAttachments)
