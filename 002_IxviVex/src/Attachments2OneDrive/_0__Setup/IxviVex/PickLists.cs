@@ -239,7 +239,7 @@ namespace IxviVex
                 }
                 catch
                 {
-                    returnVal = 0;
+                    returnVal = string.Compare(x.Description, y.Description, StringComparison.CurrentCulture);
                 }
 
                 return returnVal;
