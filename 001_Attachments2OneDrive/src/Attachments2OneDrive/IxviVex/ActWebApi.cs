@@ -52,7 +52,12 @@ namespace IxviVex
                 // Unauthorized (e.g. token has expired?)
                 // Refresh the Act WebApi token
                 await this.AuthoriseAsync(true);
-                return await this.PatchHistoryAsync(historyChanges, datesUTC);
+                response = await RestAPI.PatchHttpResponseWithBearerToken(url, this.BearerToken, content, "application/json", null, null);
+                s = await response.Content.ReadAsStringAsync();
+                if (response.IsSuccessStatusCode)
+                {
+                    return true;
+                }
             }
 
             var errorResponse = JsonConvert.DeserializeObject<ErrorResponse>(s);
