@@ -41,6 +41,7 @@ namespace IxviVex.Tests
 
             Assert.Equal(new[] { "Follow-up", "Quote" }, al.Histories.GetContactHistories(ann).Select(h => h.Regarding));
             Assert.Equal(new[] { "Follow-up" }, al.Histories.GetContactHistories(ann, calls).Select(h => h.Regarding));
+            Assert.Equal("Quote", al.Histories.GetCompanyHistories(al.Companies.getCompany("Acme"), Act.Framework.ComponentModel.AggregationType.PrimaryAndSecondary, null, "Quote").Single().Regarding);
             Assert.Empty(al.Histories.GetContactHistories(ann, null, "Quote", new DateTime(2024, 3, 1), new DateTime(2024, 4, 1)));
             Assert.Equal("Call Attempted", al.Histories.GetNotCompletedHistoryType(al.Activities.GetActivityType("Call")).Name);
             Assert.Equal("Quote", al.Histories.GetLibraryDocuments(al.Companies.getCompany("Acme")).Single().Regarding);
@@ -65,6 +66,9 @@ namespace IxviVex.Tests
 
             al.Activities.delete_Activity(found[0]);
             Assert.Empty(LogOn(path).Activities.GetActivities(start.Date, start.Date.AddDays(1), null));
+
+            al.Activities.schedule_Activity(al.Contacts.GetContactBy_Id(AnnLee), call, start.AddDays(1), 30, "Visit", "", al.actfwk.CurrentUser, false, false, 0, "Office");
+            Assert.False(LogOn(path).Activities.GetActivitiesEnding(start.Date, start.Date.AddDays(3), null, null).Single().IsTimeless);
         }
 
         [Fact]

@@ -164,6 +164,7 @@ namespace IxviVex.Tests
         public void EmailAddressTakesLettersAndDigitsBeforeTheAt()
         {
             Assert.True(ActLibrary.validate_EmailAddress("ann.lee2@acme.com"));
+            Assert.True(ActLibrary.validate_EmailAddress("ann@mail.acme.co.uk"));
             Assert.False(ActLibrary.validate_EmailAddress("ann lee@acme.com"));
         }
     }

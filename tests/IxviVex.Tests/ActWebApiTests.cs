@@ -136,6 +136,14 @@ namespace IxviVex.Tests
                 Assert.Equal(file, Client(server).GetAttachmentAsync("history", "H1", file).Result);
                 Assert.Equal("%PDF quote", File.ReadAllText(file));
             }
+
+            // A logon that the server keeps refusing ends the download after one renewal.
+            using (var server = new Listener(c => c.Path == "authorise" ? Token(c, ref issued) : (401, "")))
+            {
+                var download = Client(server).GetAttachmentAsync("history", "H1", Path.Combine(TestFiles.NewFolder(), "quote.pdf"));
+                Assert.True(download.Wait(TimeSpan.FromSeconds(30)));
+                Assert.Null(download.Result);
+            }
         }
 
         [Fact]

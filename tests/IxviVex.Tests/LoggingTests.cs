@@ -21,11 +21,16 @@ namespace IxviVex.Tests
             Logging.SetFilename(Path.Combine(folder, "LeadCapture_log.txt"), true, true);
             Logging.StartLogging();
             Logging.WriteLine("archive run", showDate: true);
+            Logging.WriteLine("first error", isFailMsg: true);
+            Logging.EndLogging(14);
+            Logging.StartLogging();
+            Logging.WriteLine("second error", isFailMsg: true);
             Logging.EndLogging(14);
 
             var today = Path.Combine(folder, "LeadCapture_log_" + DateTime.Now.ToString("yyyyMMdd") + ".txt");
             Assert.Equal(today, Logging.Filename);
             Assert.Contains("archive run", File.ReadAllText(today));
+            Assert.Matches("first error(.|\n)*second error", File.ReadAllText(Path.ChangeExtension(today, null) + "_Errors.txt"));
             Assert.False(File.Exists(old));
             Assert.True(File.Exists(recent));
         }
