@@ -28,7 +28,7 @@ namespace IxviVex.DocArchive
         public override bool? processAttachments(DateTime? recordOffsetDate = null, bool? isTrial =null)
         {
             inTrial = isTrial;
-            bool returnStatus = false;
+            bool hasErrors = false;
 
             if (inTrial == true)
             {
@@ -37,12 +37,12 @@ namespace IxviVex.DocArchive
 
             if (s.processHistoryAttachments == true)
             {
-                returnStatus = !ProcessHistoryAttachments(recordOffsetDate);
+                hasErrors = !ProcessHistoryAttachments(recordOffsetDate);
             }
 
             if (s.processActivityAttachments == true)
             {
-                returnStatus |= !ProcessActivityAttachments(recordOffsetDate);
+                hasErrors |= !ProcessActivityAttachments(recordOffsetDate);
             }
 
             if (s.processNoteAttachments == true)
@@ -50,12 +50,12 @@ namespace IxviVex.DocArchive
                 // ignore for now as there is not capability to deal with links on notes as no attachments
             }
             
-            return !returnStatus;
+            return !hasErrors;
         }
 
         private bool ProcessHistoryAttachments(DateTime? recordOffsetDate = null)
         {
-            bool returnStatus = false;
+            bool hasErrors = false;
 
             HistorySortCriteria[] HistorySortCriteria =
                 new[] { new HistorySortCriteria(new HistoryFieldDescriptor(HistoryField.StartTime), ListSortDirection.Ascending) };
@@ -146,14 +146,14 @@ namespace IxviVex.DocArchive
             {
                 Logging.Failed();
                 Logging.WriteLine(ex, doubleSpace: true);
-                returnStatus = true;
+                hasErrors = true;
             }
-            return !returnStatus;
+            return !hasErrors;
         }
 
         private bool ProcessActivityAttachments(DateTime? recordOffsetDate = null)
         {
-            bool returnStatus = false;
+            bool hasErrors = false;
 
             ActivitySortCriteria activitySortCriteria = new ActivitySortCriteria(new ActivityFieldDescriptor(ActivityField.StartTimeInt), ListSortDirection.Ascending);
 
@@ -220,9 +220,9 @@ namespace IxviVex.DocArchive
             {
                 Logging.Failed();
                 Logging.WriteLine(ex, doubleSpace: true);
-                returnStatus = true;
+                hasErrors = true;
             }
-            return !returnStatus;
+            return !hasErrors;
         }
 
     }

@@ -47,13 +47,13 @@ namespace IxviVex.DocArchive
             this.inTrial = isTrial;
 
             // initialise the processing status flag
-            var wasAnyRecordsProcessedOk = false;
+            var hasErrors = false;
 
-            // Authenticate to MS Graph
-            var graphServiceClient = api.AuthoriseAsync().Result;
-            if (string.IsNullOrWhiteSpace(graphServiceClient))
+            // Authorise with the Act! Web API
+            var bearerToken = api.AuthoriseAsync().Result;
+            if (string.IsNullOrWhiteSpace(bearerToken))
             {
-                Logging.WriteLine(graphServiceClient, isFailMsg: true);
+                Logging.WriteLine(bearerToken, isFailMsg: true);
                 return false;
             }
 
@@ -70,7 +70,7 @@ namespace IxviVex.DocArchive
                 // Process history attachments
                 if (!ProcessHistoryAttachments(recordOffsetDate))
                 {
-                    wasAnyRecordsProcessedOk = true;
+                    hasErrors = true;
                 }
                 else
                 {
@@ -81,7 +81,7 @@ namespace IxviVex.DocArchive
                 // Process document attachments
                 if (!ProcessDocumentAttachments(recordOffsetDate))
                 {
-                    wasAnyRecordsProcessedOk = true;
+                    hasErrors = true;
                 }
                 else
                 {
@@ -95,7 +95,7 @@ namespace IxviVex.DocArchive
             {
                 if (!ProcessActivityAttachments(recordOffsetDate))
                 {
-                    wasAnyRecordsProcessedOk = true;
+                    hasErrors = true;
                 }
                 else
                 {
@@ -111,7 +111,7 @@ namespace IxviVex.DocArchive
                 //   API so they are not processed
             }
 
-            return !wasAnyRecordsProcessedOk;
+            return !hasErrors;
         }
 
         /// <summary>
@@ -186,7 +186,7 @@ namespace IxviVex.DocArchive
         private bool ProcessHistoryAttachments(DateTime? recordOffsetDate = null)
         {
             // initialise the return value (assume no records will be processed 
-            var wasAnyRecordProcessedOk = false;
+            var hasErrors = false;
 
             // retrieve the last processed record date
             string filter = null;
@@ -276,7 +276,7 @@ namespace IxviVex.DocArchive
                     {
                         var exceptionText = Logging.InnerExceptionMessage(ex);
                         Logging.WriteLine(exceptionText, isFailMsg: true);
-                        wasAnyRecordProcessedOk = true;
+                        hasErrors = true;
 
                         // Authentication expired, so break out of the loop
                         if (exceptionText.Contains("(401) Unauthorized") || exceptionText.Contains("(403) Forbidden"))
@@ -290,10 +290,10 @@ namespace IxviVex.DocArchive
             {
                 Logging.Failed();
                 Logging.WriteLine(ex, isFailMsg: true);
-                wasAnyRecordProcessedOk = true;
+                hasErrors = true;
             }
 
-            return !wasAnyRecordProcessedOk;
+            return !hasErrors;
         }
 
         /// <summary>
@@ -304,7 +304,7 @@ namespace IxviVex.DocArchive
         private bool ProcessDocumentAttachments(DateTime? recordOffsetDate = null)
         {
             // initialise the return value (assume no records will be processed 
-            var wasAnyRecordProcessedOk = false;
+            var hasErrors = false;
 
 
             // retrieve the last processed record date
@@ -389,10 +389,10 @@ namespace IxviVex.DocArchive
             {
                 Logging.Failed();
                 Logging.WriteLine(ex, isFailMsg: true);
-                wasAnyRecordProcessedOk = true;
+                hasErrors = true;
             }
 
-            return !wasAnyRecordProcessedOk;
+            return !hasErrors;
         }
 
         /// <summary>
@@ -403,7 +403,7 @@ namespace IxviVex.DocArchive
         private bool ProcessActivityAttachments(DateTime? recordOffsetDate = null)
         {
             // initialise the return value (assume no records will be processed 
-            var wasAnyRecordProcessedOk = false;
+            var hasErrors = false;
 
             // retrieve the last processed record date
             string filter = null;
@@ -492,10 +492,10 @@ namespace IxviVex.DocArchive
             {
                 Logging.Failed();
                 Logging.WriteLine(ex, isFailMsg: true);
-                wasAnyRecordProcessedOk = true;
+                hasErrors = true;
             }
 
-            return !wasAnyRecordProcessedOk;
+            return !hasErrors;
         }
 
         /// <summary>
@@ -506,7 +506,7 @@ namespace IxviVex.DocArchive
         private bool ProcessNoteAttachments(DateTime? recordOffsetDate = null)
         {
             // initialise the return value (assume no records will be processed 
-            var wasAnyRecordProcessedOk = false;
+            var hasErrors = false;
 
             // retrieve the last processed record date
             string filter = null;
@@ -573,10 +573,10 @@ namespace IxviVex.DocArchive
             {
                 Logging.Failed();
                 Logging.WriteLine(ex, isFailMsg: true);
-                wasAnyRecordProcessedOk = true;
+                hasErrors = true;
             }
 
-            return !wasAnyRecordProcessedOk;
+            return !hasErrors;
         }
 
         /// <summary>
