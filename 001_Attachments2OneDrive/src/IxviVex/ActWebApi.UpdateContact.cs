@@ -31,38 +31,37 @@ namespace IxviVex
                 http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(Defines.authenticationSchemeBearer, BearerToken);
 
                 // put is PUT !
-                string y = JsonConvert.SerializeObject
+                string contactJson = JsonConvert.SerializeObject
                 (
                     value: EditedContact,
                     formatting: Newtonsoft.Json.Formatting.Indented,
                     settings: new JsonSerializerSettings() { NullValueHandling = NullValueHandling.Ignore }
                 );
-                var req = new HttpRequestMessage(new HttpMethod("PUT"), UrlAction()) { Content = new StringContent(y, Encoding.UTF8, Defines.contentTypeApplicationJson) };
-                var t = http.SendAsync(req);
-                var ress = t.Result;
-                string json = ress.Content.ReadAsStringAsync().Result;
+                var req = new HttpRequestMessage(new HttpMethod("PUT"), UrlAction()) { Content = new StringContent(contactJson, Encoding.UTF8, Defines.contentTypeApplicationJson) };
+                var response = http.SendAsync(req).Result;
+                string json = response.Content.ReadAsStringAsync().Result;
 
-                if (ress.IsSuccessStatusCode)
+                if (response.IsSuccessStatusCode)
                 {
                     result = JsonConvert.DeserializeObject<Contact>(json);
                     return result;
                 }
 
-                if (ress.StatusCode == HttpStatusCode.Unauthorized)
+                if (response.StatusCode == HttpStatusCode.Unauthorized)
                 {
                     // Session expiry, try again with fresh session Bearer Token.
                     await AuthoriseAsync(true);
                     http.DefaultRequestHeaders.Authorization = new System.Net.Http.Headers.AuthenticationHeaderValue(Defines.authenticationSchemeBearer, BearerToken);
-                    var retryReq = new HttpRequestMessage(new HttpMethod("PUT"), UrlAction()) { Content = new StringContent(y, Encoding.UTF8, Defines.contentTypeApplicationJson) };
-                    ress = await http.SendAsync(retryReq);
-                    json = await ress.Content.ReadAsStringAsync();
-                    if (ress.IsSuccessStatusCode)
+                    var retryReq = new HttpRequestMessage(new HttpMethod("PUT"), UrlAction()) { Content = new StringContent(contactJson, Encoding.UTF8, Defines.contentTypeApplicationJson) };
+                    response = await http.SendAsync(retryReq);
+                    json = await response.Content.ReadAsStringAsync();
+                    if (response.IsSuccessStatusCode)
                     {
                         result = JsonConvert.DeserializeObject<Contact>(json);
                         return result;
                     }
                 }
-                throw new Exception(string.Format("UpdateContactAsync: Unexpected status '{0}', errors '{1}'", ress.StatusCode, json));
+                throw new Exception(string.Format("UpdateContactAsync: Unexpected status '{0}', errors '{1}'", response.StatusCode, json));
             }
         }
     }

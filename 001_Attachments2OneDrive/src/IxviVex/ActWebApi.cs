@@ -314,7 +314,7 @@ namespace IxviVex
         public async Task<List<Activity>> GetContactActivitiesSinglePageAsync(string contactId, string filter, string orderBy, string select, int pageSize, int requestPage, int retryCount = 0)
         {
             var Msg = $"GetContactActivitiesSinglePageAsync({contactId},,,,{pageSize},{requestPage},{retryCount})";
-            var notes = new List<Activity>();
+            var activities = new List<Activity>();
 
             using (Act.Shared.Collections.ContextDictionary.CreateProcessScope(ActUsername, r("UKGut8MUjrWKbaKbrp7"), true))
             {
@@ -334,17 +334,17 @@ namespace IxviVex
 
                     var response = await client.GetAsync(ActServ);
 
-                    var associatedNotes = await response.Content.ReadAsStringAsync();
-                    var jzob = JObject.Parse(associatedNotes
+                    var activitiesJson = await response.Content.ReadAsStringAsync();
+                    var JResult = JObject.Parse(activitiesJson
                     );
-                    notes = jzob[r("cx5jWCMAk3lpGCsF89W")][r("QziskCME5NWKuVgeaqJ")].Select(x => x.ToObject<Activity>()).ToList();
+                    activities = JResult[r("cx5jWCMAk3lpGCsF89W")][r("QziskCME5NWKuVgeaqJ")].Select(x => x.ToObject<Activity>()).ToList();
 
-                    if (notes == null)
+                    if (activities == null)
                     {
                         throw new Exception(r("WE5xmtnJpWate6O"));
                     }
 
-                    return notes;
+                    return activities;
 
                 }
                 catch (Exception ex)
@@ -355,7 +355,7 @@ namespace IxviVex
                         JSONError = Errors.All.FirstOrDefault().Message;
                     }
                     Log.Write($"ERROR: {Msg}: {ex.Message} : {JSONError}");
-                    return notes;
+                    return activities;
                 }
             }
         }

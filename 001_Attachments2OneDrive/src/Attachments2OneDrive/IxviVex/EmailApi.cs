@@ -45,9 +45,9 @@ namespace IxviVex
                 myEmailObject.BodyText = _BodyText;
 
                 string sJSON = JsonConvert.SerializeObject(myEmailObject);
-                HttpResponseMessage goo = client.PostAsync(url, new StringContent(sJSON, Encoding.UTF8, "application/json")).Result;
-                string responseString = (goo.Content.ReadAsStringAsync().Result);
-                if (goo.IsSuccessStatusCode)
+                HttpResponseMessage response = client.PostAsync(url, new StringContent(sJSON, Encoding.UTF8, "application/json")).Result;
+                string responseString = (response.Content.ReadAsStringAsync().Result);
+                if (response.IsSuccessStatusCode)
                 {
                     sResult = "";
                 }

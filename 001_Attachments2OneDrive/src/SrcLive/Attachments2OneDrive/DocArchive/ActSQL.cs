@@ -86,8 +86,7 @@ From ACN_ATTACHMENTS
                 {
                     Logging.Failed(null);
                     Logging.WriteLine(e, true);
-                    var xx = sqlSelect;
-                    Logging.WriteLine(xx, null, true, true);
+                    Logging.WriteLine(sqlSelect, null, true, true);
                     hasErrors = true;
                     return !hasErrors;
                 }

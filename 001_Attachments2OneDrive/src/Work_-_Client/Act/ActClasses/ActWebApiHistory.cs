@@ -35,17 +35,17 @@ namespace IxviVex
         public async Task<List<History>> GetContactHistoriesAsync(string p_ContactId, string p_Filter = "", int p_PageSize = 100)
         {
             List<History> _Response; 
-            int _RequestPage, _AxDataCount;
+            int _RequestPage, _PageDataCount;
 
             _Response = new List<History>();
 
-            for (_RequestPage = 0, _AxDataCount = p_PageSize; _AxDataCount > 0; _RequestPage++)
+            for (_RequestPage = 0, _PageDataCount = p_PageSize; _PageDataCount > 0; _RequestPage++)
             {
-                List<History> _AxData = await GetContactHistoriesSinglePageAsync(p_ContactId, p_Filter, "", "", p_PageSize, _RequestPage, retryCount: null);
+                List<History> _PageData = await GetContactHistoriesSinglePageAsync(p_ContactId, p_Filter, "", "", p_PageSize, _RequestPage, retryCount: null);
 
-                _AxDataCount = (_AxData != null) ? _AxData.Count : 0;
+                _PageDataCount = (_PageData != null) ? _PageData.Count : 0;
 
-                if (_AxData != null) { _Response.AddRange(_AxData); }
+                if (_PageData != null) { _Response.AddRange(_PageData); }
             }
 
             return _Response; 
@@ -100,13 +100,13 @@ namespace IxviVex
 
                 if (_Result.IsSuccessStatusCode) 
                 {
-                    var _AxData = JsonConvert.DeserializeObject<List<History>>(_JsonString);
+                    var _PageData = JsonConvert.DeserializeObject<List<History>>(_JsonString);
 
-                    if (_AxData != null)
+                    if (_PageData != null)
                     {
-                        if (_AxData.Count > 0)
+                        if (_PageData.Count > 0)
                         {
-                            _Response.AddRange(_AxData);
+                            _Response.AddRange(_PageData);
                         }
                     }
 
