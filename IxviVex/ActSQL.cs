@@ -39,11 +39,11 @@ namespace IxviVex
 
         public static string ReadData_String(DataRow row, string column) => Read(row, column)?.ToString();
 
-        public static int? ReadData_Int(DataRow row, string column) => Read(row, column) is object value ? Convert.ToInt32(value) : (int?)null;
+        public static int? ReadData_Int(DataRow row, string column) => Read(row, column) is object value ? Convert.ToInt32(value) : null;
 
-        public static DateTime? ReadData_Date(DataRow row, string column) => Read(row, column) is object value ? Convert.ToDateTime(value) : (DateTime?)null;
+        public static DateTime? ReadData_Date(DataRow row, string column) => Read(row, column) is object value ? Convert.ToDateTime(value) : null;
 
-        public static Guid? ReadData_Guid(DataRow row, string column) => Read(row, column) is object value ? (value is Guid guid ? guid : new Guid(value.ToString())) : (Guid?)null;
+        public static Guid? ReadData_Guid(DataRow row, string column) => Read(row, column) is object value ? (value is Guid guid ? guid : new Guid(value.ToString())) : null;
 
         /// <summary>
         /// Escapes a value put between single quotes in a SQL statement.

@@ -306,7 +306,7 @@ namespace Act.Framework.CustomEntities
         public CustomEntityFieldDescriptor GetCustomEntityFieldDescriptor(string name, FieldNameType how) => Ent.Fd(Fw, E.Name, name, how, Mk);
         public CustomEntityFieldDescriptor[] GetCustomEntityFieldDescriptors() => Ent.Fds(Fw, E.Name, Mk);
         public MutableEntityFieldDescriptor[] GetMutableEntityFieldDescriptors() => GetCustomEntityFieldDescriptors();
-        public T CreateCustomEntity() => (T)(object)MutableEntity.Make<T>(Fw, new Rec { Fields = { ["RECORDMANAGERID"] = Fw.Me.ID } }, E.Name);
+        public T CreateCustomEntity() => MutableEntity.Make<T>(Fw, new Rec { Fields = { ["RECORDMANAGERID"] = Fw.Me.ID } }, E.Name);
         public void DeleteCustomEntity(T entity) => Fw.D.Remove(Fw.D.Entities(E.Name), entity.ID);
     }
 

@@ -299,7 +299,7 @@ namespace Servers
         {
             var local = LocalPath(drive, itemPath);
             bool isFile = File.Exists(local);
-            FileSystemInfo info = isFile ? new FileInfo(local) : (FileSystemInfo)new DirectoryInfo(local);
+            FileSystemInfo info = isFile ? new FileInfo(local) : new DirectoryInfo(local);
             var parent = itemPath.Contains("/") ? itemPath.Substring(0, itemPath.LastIndexOf('/')) : "";
             return new
             {

@@ -148,7 +148,7 @@ namespace IxviVex.Tests
             Contact ann = al.Contacts.GetContactBy_Id(AnnLee);
 
             Assert.True(al.Relationships.relationshipExists(ann, "Colleague"));
-            Assert.Equal("Bob Stone", ((Contact)al.Relationships.getRelatedContact(ann, "Colleague")).FullName);
+            Assert.Equal("Bob Stone", al.Relationships.getRelatedContact(ann, "Colleague").FullName);
             Assert.Empty(al.Relationships.getRelatedContacts(ann, "Partner"));
         }
 
