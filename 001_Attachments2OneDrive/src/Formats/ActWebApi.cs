@@ -36,7 +36,7 @@ public partial class ActWebApi
 
 			int
 				skip = 0,
-				chunk = 50;
+				chunk = PAGE_SIZE;
 
 			List<Contact>
 				allContacts = new List<Contact>();

@@ -42,7 +42,7 @@ namespace IxviVex
             HttpClient client = new HttpClient();
             try
             {
-                int pageSize = 50;
+                int pageSize = PAGE_SIZE;
                 int startIndex = 0;
                 string url = "";
                 List<Contact> queryResults = null;

@@ -220,7 +220,7 @@ namespace IxviVex
             }
         }
         
-        public async Task<List<Contact>> GetGroupContactsAsync(string groupId, string filter = null, string select = null, int startIndex = 0, int pageSize = 50)
+        public async Task<List<Contact>> GetGroupContactsAsync(string groupId, string filter = null, string select = null, int startIndex = 0, int pageSize = PAGE_SIZE)
         {
             var Msg = $"GetGroupContactsAsync({groupId})";
             var contacts = new List<Contact>();
