@@ -126,11 +126,9 @@ namespace IxviVex.UI
         {
             try
             {
-                string accountName = null;
                 var s = (SettingsViewModel)DataContext;
 
-                accountName = await AuthoriseEmailAccount(s.userAccount.emailAddress, s.userAccount.authoriseLabel);
-                s.userAccount.accessToken = accountName;
+                s.userAccount.accessToken = await AuthoriseEmailAccount(s.userAccount.emailAddress, s.userAccount.authoriseLabel);
                 btnTestMasterAccount.Content = s.userAccount.authoriseLabel;
             }
             catch (OperationCanceledException)
@@ -168,13 +166,11 @@ namespace IxviVex.UI
 
                     // Acquire the token silently
                     string[] scopes = new string[] { "User.Read", "Mail.ReadBasic", "Mail.Read" };
-                    IAccount firstAccount = account;
-
                     try
                     {
-                        result = await app.AcquireTokenSilent(scopes, firstAccount).ExecuteAsync();
+                        result = await app.AcquireTokenSilent(scopes, account).ExecuteAsync();
 
-                        return ((string)result.AccessToken);
+                        return result.AccessToken;
                     }
                     catch (MsalUiRequiredException)
                     {
@@ -324,7 +320,7 @@ Please click 'OK' and specify database settings first.",
                 trigger.SetRepetition(TimeSpan.FromMinutes(10), TimeSpan.FromHours(0).Add(TimeSpan.FromHours(12)));
                 trigger.StartBoundary = DateTime.Today.Add(TimeSpan.FromHours(7).Add(TimeSpan.FromMinutes(5)));
 
-                ExecAction showNotepad = ScheduledTask.ArchiveAction(settingsFilename);
+                ExecAction archiveAction = ScheduledTask.ArchiveAction(settingsFilename);
 
 
                 var info = ScheduledTask.CreateScheduledTask(
@@ -332,7 +328,7 @@ Please click 'OK' and specify database settings first.",
                         s.ScheduledTaskName,
                         "The scheduled task to upload mail item, documents and activities to a file archive disk",
                         trigger,
-                        showNotepad,
+                        archiveAction,
                         false);
 
                 ((SettingsViewModel)DataContext).ScheduledTaskName = s.ScheduledTaskName;
@@ -355,10 +351,10 @@ Please click 'OK' and specify database settings first.",
             try
             {
                 cmbSites.Items.Clear();
-                var listOfFolders = await new DocumentArchiveMSGraph(((SettingsViewModel)this.DataContext).userAccount.emailAddress, ((SettingsViewModel)this.DataContext).userAccount.accessToken).GetMyDrives(((SettingsViewModel)this.DataContext).sharepointUrl);
+                var drives = await new DocumentArchiveMSGraph(((SettingsViewModel)this.DataContext).userAccount.emailAddress, ((SettingsViewModel)this.DataContext).userAccount.accessToken).GetMyDrives(((SettingsViewModel)this.DataContext).sharepointUrl);
 
-                foreach (var folderName in listOfFolders)
-                    cmbSites.Items.Add(folderName);
+                foreach (var driveName in drives)
+                    cmbSites.Items.Add(driveName);
             }
             catch (Exception ex)
             {
@@ -376,10 +372,10 @@ Please click 'OK' and specify database settings first.",
                 {
                     var graph = new DocumentArchiveMSGraph(((SettingsViewModel)DataContext).userAccount.emailAddress, ((SettingsViewModel)DataContext).userAccount.accessToken);
 
-                    var folder = await graph.GetMySiteId(((SettingsViewModel)DataContext).sharepointUrl);
+                    var siteId = await graph.GetMySiteId(((SettingsViewModel)DataContext).sharepointUrl);
                     var fileName = System.IO.Path.GetFileName(f.FileName);
                     var path = string.Concat("VelnetoFolder\\", fileName);
-                    var result = await graph.UploadFile(f.FileName, path, folder);
+                    var result = await graph.UploadFile(f.FileName, path, siteId);
 
                     System.Windows.MessageBox.Show(result);
                 }
