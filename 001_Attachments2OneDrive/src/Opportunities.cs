@@ -137,8 +137,7 @@ namespace IxviVex
                     {
                         if (_FieldName.ToLower() == d.DisplayName.ToLower())
                         {
-                            CustomEntityFieldDescriptor o = d;
-                            return o;
+                            return d;
                         }
                     }
                 }
@@ -166,8 +165,7 @@ namespace IxviVex
                     CustomEntityFieldDescriptor d = descriptors[i];
                     if (_FieldName == d.TableName + "_" + d.ColumnName)
                     {
-                        CustomEntityFieldDescriptor o = d;
-                        return o;
+                        return d;
                     }
                 }
                 throw new Exception("Could not locate field descriptor for field '" + _FieldName + "'.");

@@ -19,10 +19,7 @@ public partial class ActWebApi
 	public async Task<List<Contact>> GetContactsAsync(string Filter)
 	{
 
-		ActWebApi
-			z = this;
-
-		await z.AuthoriseAsync();
+		await AuthoriseAsync();
 
 		int
 			authAttempts = 0;
@@ -58,7 +55,7 @@ public partial class ActWebApi
 
 
 				string
-					url = z.BaseUrl + z.BaseEndPoint + z.ContactEndPoint,
+					url = BaseUrl + BaseEndPoint + ContactEndPoint,
 					skipTakeOption = $"$top={chunk}&$skip={skip}";
 					
 
@@ -78,8 +75,8 @@ public partial class ActWebApi
 					
 					
 					httpClient.DefaultRequestHeaders.Remove("X-ActDatabaseName");
-					httpClient.DefaultRequestHeaders.Add("X-ActDatabaseName", z.ActDatabaseName);
-					httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", z.BearerToken);
+					httpClient.DefaultRequestHeaders.Add("X-ActDatabaseName", ActDatabaseName);
+					httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", BearerToken);
 
 					
 				response = httpClient.GetAsync(url).Result;
@@ -105,7 +102,7 @@ public partial class ActWebApi
 
 							authAttempts++;
 
-							await z.AuthoriseAsync(forceNew: true);
+							await AuthoriseAsync(forceNew: true);
 
 							tryAgain = true;
 
@@ -159,7 +156,7 @@ public partial class ActWebApi
 
 
 				string
-					url = z.BaseUrl + z.BaseEndPoint + z.CustomTableEndPoint + "/" + entityName;
+					url = BaseUrl + BaseEndPoint + CustomTableEndPoint + "/" + entityName;
 
 				if (!string.IsNullOrWhiteSpace(filter))
 					url += "/" + filter;
@@ -167,8 +164,8 @@ public partial class ActWebApi
 
 				httpClient.DefaultRequestHeaders.Accept.Clear();
 				httpClient.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-				httpClient.DefaultRequestHeaders.Add("X-ActDatabaseName", z.ActDatabaseName);
-				httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", z.BearerToken);
+				httpClient.DefaultRequestHeaders.Add("X-ActDatabaseName", ActDatabaseName);
+				httpClient.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Bearer", BearerToken);
 				HttpResponseMessage response = httpClient.GetAsync(url).Result;
 
 

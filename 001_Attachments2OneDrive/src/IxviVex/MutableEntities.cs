@@ -1575,10 +1575,10 @@ namespace IxviVex
 
             accessors = actfwk.Contacts.GetAccessors();
 
-            string CheckMe = "Act.Framework.MutableEntities.AccessorType.Team:" + teamName;
+            string accessorKey = "Act.Framework.MutableEntities.AccessorType.Team:" + teamName;
             for (int i = 0; i < accessors.Length; i++)
             {
-                if (((accessors[i].AccessorType.ToString() + ":" + accessors[i].Name) == CheckMe))
+                if (((accessors[i].AccessorType.ToString() + ":" + accessors[i].Name) == accessorKey))
                 {
                     return accessors[i];
                 }
@@ -1598,10 +1598,10 @@ namespace IxviVex
 
             accessors = actfwk.Contacts.GetAccessors();
 
-            string CheckMe = "Act.Framework.MutableEntities.AccessorType.User:" + userName;
+            string accessorKey = "Act.Framework.MutableEntities.AccessorType.User:" + userName;
             for (int i = 0; i < accessors.Length; i++)
             {
-                if ((accessors[i].AccessorType.ToString() + ":" + accessors[i].Name == CheckMe))
+                if ((accessors[i].AccessorType.ToString() + ":" + accessors[i].Name == accessorKey))
                 {
                     return accessors[i];
                 }

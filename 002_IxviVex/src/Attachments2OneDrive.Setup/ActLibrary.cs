@@ -20,7 +20,7 @@ namespace IxviVex
     /// </summary>
     public class ActLibrary
     {
-        private static ActLibrary fb;
+        private static ActLibrary _instance;
 
         /// <summary>
         /// The maximum length of a character field.
@@ -78,8 +78,8 @@ namespace IxviVex
         /// <returns></returns>
         public static ActLibrary instance
         {
-            get { return ActLibrary.fb; }
-            set { ActLibrary.fb = value; }
+            get { return ActLibrary._instance; }
+            set { ActLibrary._instance = value; }
         }
         #endregion
 

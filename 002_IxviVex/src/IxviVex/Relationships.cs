@@ -4,12 +4,12 @@ using Act.Framework.Contacts;
 
 namespace IxviVex {
 	public class Relationships {
-		private readonly ActLibrary fm;
+		private readonly ActLibrary actLibrary;
 
-		private ActLibrary al => this.fm;
+		private ActLibrary al => this.actLibrary;
 
 		public Relationships ( ActLibrary actLibrary ) {
-			this.fm = actLibrary;
+			this.actLibrary = actLibrary;
 		}
 
 		public bool relationshipExists ( Contact _Contact, string _Role ) {
