@@ -389,39 +389,8 @@ namespace IxviVex
         #region Mailfolder Actions
         public async Task<MailFolder> Get_MailFolder(string folderName)
         {
-            try
-            {
-                //Get the mail folders available
-                string pageUrl = GetEndPointURL(graphAPIEndpoint_MailFolders);
-                MailFolder folder = null;
-                while (folder == null && !string.IsNullOrEmpty(pageUrl))
-                {
-                    string responseString = await GetHttpContentWithToken(pageUrl);
-                    System.Text.Json.JsonDocument jsonDocument = System.Text.Json.JsonDocument.Parse(responseString);
-                    var list = jsonDocument.RootElement.GetProperty("value").EnumerateArray().Select(r => r);
-                    foreach (var folderJson in list)
-                    {
-                        string rawJSON = folderJson.ToString();
-                        folder = JsonConvert.DeserializeObject<MailFolder>(rawJSON);
-                        if (folder.DisplayName.Equals(folderName, StringComparison.CurrentCultureIgnoreCase))
-                        {
-                            break;
-                        }
-                        else
-                        {
-                            folder = null;
-                        }
-                    }
-                    pageUrl = jsonDocument.RootElement.TryGetProperty("@odata.nextLink", out System.Text.Json.JsonElement nextLink) ? nextLink.GetString() : null;
-                }
-                return folder;
-            }
-            catch (Exception ex)
-            {
-                string errorMessage = "Error in Get_MailFolder: " + ex.Message + ". API: " + GetEndPointURL(graphAPIEndpoint_MailFolders);
-                throw new Exception(errorMessage);
-            }
-
+            // Get_MailFolders pages through the mail folders and reports a failure as "Error in Get_MailFolder"
+            return (await Get_MailFolders()).FirstOrDefault(folder => folder.DisplayName.Equals(folderName, StringComparison.CurrentCultureIgnoreCase));
         }
 
         public async Task<List<MailFolder>> Get_MailFolders()
