@@ -100,9 +100,9 @@ namespace IxviVex.Tests
             var al = LogOn(Create());
             var ann = al.Contacts.GetContactBy_Id(AnnLee);
 
-            string text = new TextMerge(al).MergeText("Dear «Contact|First Name» of «Company|Company», from «My|Contact»", ann, al.Companies.getCompany("Acme"));
+            string text = new TextMerge(al).MergeText("Dear «Contact|First Name» of «Company|Company» in «Group|Group Name», from «My|Contact»", ann, al.Companies.getCompany("Acme"), al.Groups.getGroup("Customers"));
 
-            Assert.Equal("Dear Ann of Acme, from Chris Huffman", text);
+            Assert.Equal("Dear Ann of Acme in Customers, from Chris Huffman", text);
         }
     }
 }

@@ -273,6 +273,14 @@ namespace IxviVex
 												}
 												break;
 
+											case "g":
+											case "group":
+												if (group != null)
+												{
+													replacement = this.ac.Groups.getField_String(group, fieldName, formatting, "");
+												}
+												break;
+
 											case "h":
 											case "history":
 												if (history != null)
