@@ -86,6 +86,7 @@ namespace IxviVex.Tests
                 await other.Get_Site("contoso.sharepoint.com/sites/Team");
 
                 Assert.Equal(new[] { "Bearer " + CachedToken, "Bearer saved-token" }, graph.Requests.Select(r => r.Authorization));
+                Assert.True(await api.GetTokenSilent(User, true, null));
             }
         }
 

@@ -99,6 +99,7 @@ namespace IxviVex
                                                               .WithAuthority(GraphAPI_Authority, true)
                                                               .WithDefaultRedirectUri()
                                                               .Build();
+                TokenCacheHelper.EnableSerialization(clientApp.UserTokenCache);
 
                 var accounts = await clientApp.GetAccountsAsync();
                 var account = accounts.FirstOrDefault(x => x.Username == userAccount);
