@@ -17,7 +17,7 @@ namespace SignInStandIn
         public const string Scopes = "user.read mail.read Mail.ReadBasic Files.Read.All https://graph.microsoft.com/.default";
 
         /// <summary>The cache file TokenCacheHelper uses for a program whose IxviVex.dll is in <paramref name="programFolder"/>.</summary>
-        public static string CacheFile(string programFolder) => Path.GetFullPath(programFolder).TrimEnd('/', '\\') + ".msalcache.bin2";
+        public static string CacheFile(string programFolder) => Path.Combine(Path.GetFullPath(programFolder), ".msalcache.bin2");
 
         public static void Write(string cacheFile, string user, string accessToken)
         {

@@ -87,6 +87,7 @@ namespace IxviVex.Tests
 
                 Assert.Equal(new[] { "Bearer " + CachedToken, "Bearer saved-token" }, graph.Requests.Select(r => r.Authorization));
                 Assert.True(await api.GetTokenSilent(User, true, null));
+                Assert.Equal(Path.GetDirectoryName(typeof(GraphAPI).Assembly.Location), Path.GetDirectoryName(TokenCacheHelper.CacheFilePath));
             }
         }
 
